@@ -1,0 +1,7 @@
+using Mirror;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class PlayerGameObjectInteractive : NetworkBehaviour
+{
+}

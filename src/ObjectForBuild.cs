@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class ObjectForBuild
+{
+    public int id_object;
+    public GameObject prefab_object;
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+using Mirror;
+
+public class MiniGameManager : NetworkBehaviour
+{
+    public GameObject player1;
+    public GameObject player2;
+
+    public int stavka;
+
+    [ClientRpc]
+    public void Textdf(string texdfg)
+    {
+        Debug.Log(texdfg);
+    }
+
+}
