@@ -87,4 +87,18 @@ namespace NetManager
         public int rotate_object = 0;
 
     }
+
+    public struct NickAndPass : NetworkMessage
+    {
+        public string nick;
+        public string pass;
+        public float version;
+    }
+
+    public struct ResultAuth : NetworkMessage
+    {
+        public string code_result;
+        public string nickname;
+        public string money;
+    }
 }
