@@ -414,7 +414,7 @@ public class BuildRezhim : NetworkBehaviour
                 {
                     for (int checkY = y; checkY > y - height; checkY--)
                     {
-                        if (occupiedCoordinates.Contains(new Vector2(checkX, checkY)) || x < 0 || x > 9 || y < 0 || y > 9)
+                        if (occupiedCoordinates.Contains(new Vector2(checkX, checkY)) || checkX < 0 || checkX > 9 || checkY < 0 || checkY > 9)
                         {
                             Debug.Log("занятая клетка: " + checkX + " " + checkY);
                             noUstanovka = true;

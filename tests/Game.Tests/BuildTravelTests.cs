@@ -1,0 +1,172 @@
+using System;
+using System.Linq;
+using Mirror;
+using NetManager;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class BuildTravelTests
+    {
+        const float W = 11.27f / 2, H = 5.37f / 2;
+
+        static Vector3 Cell(int x, int y) { return new Vector3((x - y) * W, -(x + y) * H, 0f); }
+
+        static void Press(GameObject button) { button.GetComponent<Button>().onClick.Invoke(); Engine.Tick(); }
+
+        /// <summary>Mouse down on a world point, moves through the cells (their middles), mouse up.</summary>
+        static void Drag(Vector3 from, params (int x, int y)[] cells)
+        {
+            Input.mousePosition = Camera.main.WorldToScreenPoint(from);
+            Input.mouseDown.Add(0);
+            Engine.Tick();
+            foreach (var c in cells)
+            {
+                Input.mousePosition = Camera.main.WorldToScreenPoint(Cell(c.x, c.y) - new Vector3(0f, H, 0f));
+                Engine.Tick();
+            }
+            Input.mouseUp.Add(0);
+            Engine.Tick();
+        }
+
+        static string Post(string fields)
+        {
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                var form = new System.Net.Http.StringContent(fields, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+                return http.PostAsync(CustomNetworkManager.singleton.domen + "/request.php", form).Result.Content.ReadAsStringAsync().Result;
+            }
+        }
+
+        static void Tap(Vector3 world)
+        {
+            var t = new Touch { position = Camera.main.WorldToScreenPoint(world), phase = TouchPhase.Began };
+            Input.touches.Add(t);
+            Engine.Tick();
+            t.phase = TouchPhase.Ended;
+            Input.touches.Add(t);
+            Engine.Tick();
+        }
+
+        [Fact]
+        public void BuildModePlacesMovesAndSavesTheRoom()
+        {
+            using (var world = new World())
+            {
+                GameObject me = world.SignIn("stroitel");
+                var build = me.GetComponent<BuildRezhim>();
+                var iso = me.GetComponent<IsoTileGenerator>();
+                var ui = World.Ui;
+                var tutorial = me.GetComponent<PlayerTutorial>();
+                Tap(Cell(5, 5));                       // tutorial step 0: walk
+                Press(ui.save_skin.gameObject);         // step 1: the wardrobe's save
+                Assert.Equal(2, tutorial.id_step);
+
+                Press(ui.button_toggle_rezhim_build);
+                Assert.True(build.building);
+                Assert.True(ui.button_ustanovka_object.activeSelf && ui.panel_spisok_objects.activeSelf);
+                Transform list = ui.panel_spisok_objects.transform.GetChild(0);
+                Press(ui.panel_spisok_objects.transform.GetChild(2).gameObject);
+                Assert.Equal(5, list.childCount);
+                Press(ui.panel_spisok_objects.transform.GetChild(1).gameObject);
+                Assert.Equal(10, list.childCount);
+
+                Press(list.GetChild(1).gameObject);
+                Assert.Equal(Cell(9, 9), build.object_for_building.transform.position);
+                Drag(Cell(9, 9), (8, 9), (7, 9));
+                Assert.Equal(Cell(7, 9), build.object_for_building.transform.position);
+                Press(ui.button_ustanovka_object);
+                Assert.Equal(2, iso.roomStructure.Single(o => o.x == 7 && o.y == 9).type);
+
+                // the brush places a floor on every cell it is dragged over
+                Press(ui.button_toggle_brush);
+                Press(list.GetChild(2).gameObject);
+                Drag(Cell(9, 9), (9, 8), (9, 7));
+                Assert.All(new[] { 9, 8, 7 }, y => Assert.Equal(3, iso.roomStructure.Single(o => o.x == 9 && o.y == y).type));
+                Press(ui.button_toggle_brush);
+                Press(ui.button_delete_object);
+                Assert.True(build.object_for_building == null);
+
+                // a 2x1 object turned: it stands on (9,9) and (9,8)
+                Press(ui.panel_spisok_objects.transform.GetChild(2).gameObject);
+                Press(list.GetChild(1).gameObject);
+                Assert.Equal(Cell(9, 9), build.object_for_building.transform.position);
+                Press(ui.button_rotate_object_build);
+                Assert.Equal(-1f, build.object_for_building.transform.localScale.x);
+                Press(ui.button_ustanovka_object);
+                RoomObjectBlock block = iso.roomStructureBlocks.Single();
+                Assert.Equal((9, 9, 2, -1), (block.x, block.y, block.type, block.rotate_object));
+                Assert.Equal(new[] { new Vector2(9, 9), new Vector2(9, 8) }, build.occupiedCoordinates);
+
+                // tapping it while building picks it up again
+                Tap(block.object_in_room.transform.position + new Vector3(0f, 5f, 0f));
+                Assert.Empty(iso.roomStructureBlocks);
+                Assert.Empty(build.occupiedCoordinates);
+                Drag(Cell(9, 9), (5, 5));
+                Press(ui.button_ustanovka_object);
+                block = iso.roomStructureBlocks.Single();
+                Assert.Equal((5, 5, -1), (block.x, block.y, block.rotate_object));
+
+                // the build button again saves: the backend keeps the room and the map is built anew from it
+                GameObject oldTile = iso.roomStructure[0].object_in_room;
+                Press(ui.button_toggle_rezhim_build);
+                Assert.False(build.building || ui.panel_spisok_objects.activeSelf || ui.button_ustanovka_object.activeSelf);
+                string saved = Post("get_info_room=" + world.manager.spisok_connectov.Single().room_id);
+                Assert.Contains("7:9:2/", saved);
+                Assert.Contains("9:8:3/", saved);
+                Assert.EndsWith("?5:5:2:-1", saved);
+                Assert.True(oldTile == null);
+                Assert.Equal(100, iso.roomStructure.Count);
+                Assert.Equal(3, tutorial.id_step);
+                Assert.Contains(ui.gameCanvas.GetComponentsInChildren<TMPro.TMP_Text>(), t => t.text == "Изменения в комнате сохранены!");
+                Assert.DoesNotContain(Debug.history, l => l.StartsWith("Exception"));
+            }
+        }
+
+        [Fact]
+        public void PlacementRulesRefuseOccupiedOutsideAndBadStrings()
+        {
+            using (var world = new World())
+            {
+                GameObject me = world.SignIn("stroitel");
+                var build = me.GetComponent<BuildRezhim>();
+                var iso = me.GetComponent<IsoTileGenerator>();
+                var ui = World.Ui;
+                Transform list = ui.panel_spisok_objects.transform.GetChild(0);
+                // a saved 2x2 object on (9,9): its cells count as occupied when building starts again
+                Press(ui.button_toggle_rezhim_build);
+                Press(ui.panel_spisok_objects.transform.GetChild(2).gameObject);
+                Press(list.GetChild(2).gameObject);
+                Press(ui.button_ustanovka_object);
+                Press(ui.button_toggle_rezhim_build);
+                Press(ui.button_toggle_rezhim_build);
+                Assert.Equal(4, build.occupiedCoordinates.Count);
+
+                Press(ui.panel_spisok_objects.transform.GetChild(2).gameObject);
+                Press(list.GetChild(0).gameObject);
+                Drag(Cell(9, 9), (8, 8));
+                Press(ui.button_ustanovka_object);      // occupied
+                Drag(Cell(8, 8), (10, 5));
+                Press(ui.button_ustanovka_object);      // outside the room
+                Press(ui.button_delete_object);
+                Press(list.GetChild(1).gameObject);     // 2x1: at x 0 it would need the cell x -1
+                Drag(Cell(9, 9), (0, 5));
+                Press(ui.button_ustanovka_object);
+                Assert.Single(iso.roomStructureBlocks);
+                Assert.Equal(4, build.occupiedCoordinates.Count);
+
+                // the server refuses strings that are not a room
+                Room room = world.manager.spisok_room.Single(r => r.owner == "stroitel");
+                string pol = room.structura;
+                foreach (var (p, b) in new[] { ("0:0:99", ""), ("10:0:1", ""), ("0:0", ""), ("x:0:1", ""), ("0:0:1", "3:3:3:2"), ("0:0:1", "3:3:7:1") })
+                    build.CmdChangeRoom(p, b);
+                Engine.Tick();
+                Assert.Equal(pol, room.structura);
+                Assert.StartsWith(pol + "?", Post("get_info_room=" + world.manager.spisok_connectov.Single().room_id));
+                Assert.DoesNotContain(Debug.history, l => l.StartsWith("Exception"));
+            }
+        }
+    }
+}
