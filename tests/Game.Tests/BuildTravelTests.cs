@@ -75,6 +75,7 @@ namespace Game.Tests
 
                 Press(list.GetChild(1).gameObject);
                 Assert.Equal(Cell(9, 9), build.object_for_building.transform.position);
+                Assert.Equal(new Color(0.5f, 1f, 0.5f), build.object_for_building.GetComponent<SpriteRenderer>().color);
                 Drag(Cell(9, 9), (8, 9), (7, 9));
                 Assert.Equal(Cell(7, 9), build.object_for_building.transform.position);
                 Press(ui.button_ustanovka_object);
@@ -165,6 +166,99 @@ namespace Game.Tests
                 Engine.Tick();
                 Assert.Equal(pol, room.structura);
                 Assert.StartsWith(pol + "?", Post("get_info_room=" + world.manager.spisok_connectov.Single().room_id));
+                Assert.DoesNotContain(Debug.history, l => l.StartsWith("Exception"));
+            }
+        }
+
+        [Fact]
+        public void TravelToRoomCasinoAndRoulette()
+        {
+            using (var world = new World())
+            {
+                // the guest built his room before: one floor tile of id 7
+                Post("nickname=gost&password=secret");
+                Post("change_room_pol=5:5:7&change_room_blocks=&id_room=1");
+                GameObject guest = world.SignInRemote("gost");
+                GameObject me = world.SignIn("hozyain");
+                var ui = World.Ui;
+                var travel = me.GetComponent<ToggleSpisokRoom>();
+                var iso = me.GetComponent<IsoTileGenerator>();
+                var voice = UnityEngine.Object.FindObjectOfType<Dissonance.VoiceBroadcastTrigger>();
+                Room Of(GameObject p) => world.manager.spisok_room.Single(r => r.network_id == p.GetComponent<ToggleSpisokRoom>().current_room_id);
+                Guid Match(GameObject p) => p.GetComponent<NetworkMatch>().matchId;
+
+                // walk aside, tap the guest, open his profile and go to his room
+                Tap(Cell(5, 5));
+                Engine.Run(6f);
+                Tap(guest.transform.position + new Vector3(0f, 10f, 0f));
+                Press(ui.panelPlayer.transform.GetChild(6).gameObject);
+                Press(ui.parent_profile_panel.transform.GetChild(0).GetChild(9).gameObject);
+                Engine.Run(0.5f);
+                Assert.Equal(0, ui.parent_profile_panel.transform.childCount);
+                Assert.Same(Of(guest), Of(me));
+                Assert.Equal((2, "gost"), (Of(me).count_players, travel.current_room_owner));
+                Assert.Equal(Match(guest), Match(me));
+                Assert.Equal(7, iso.roomStructure.Single().type);
+                Assert.Equal(travel.current_room_id.ToString(), voice.RoomName);
+                Assert.DoesNotContain(world.manager.spisok_room, r => r.owner == "hozyain");
+
+                // the casino
+                GameObject rooms = ui.button_start_casino.transform.parent.gameObject;
+                rooms.SetActive(true);
+                Press(ui.button_start_casino);
+                Assert.False(rooms.activeSelf);
+                Assert.Same(world.manager.room_casino, Of(me));
+                Assert.Equal(1, Of(guest).count_players);
+                Assert.Equal(Match(world.manager.room_casino.network_objectes[0]), Match(me));
+                Assert.Equal(100, iso.roomStructure.Count(o => o.type == 10));
+                Assert.Equal(travel.current_room_id.ToString(), voice.RoomName);
+
+                // the roulette: hidden, anonymous, then the guest joins and both like
+                rooms.SetActive(true);
+                Press(ui.button_start_ruletka);
+                Assert.False(rooms.activeSelf);
+                Assert.Equal("ruletka", Of(me).type);
+                Assert.False(me.GetComponent<SkinHR>().visible);
+                Assert.Equal("ОСТАНОВИТЬ", ui.button_start_ruletka.GetComponentInChildren<TMPro.TMP_Text>().text);
+                Assert.True(ui.button_stop_ruletka.activeSelf && ui.button_like_ruletka.activeSelf);
+                Assert.Equal(100, iso.roomStructure.Count(o => o.type == 10));
+                Assert.Equal(travel.current_room_id.ToString(), voice.RoomName);
+                ui.inputChat.text = "privet";
+                Press(ui.buttonSendChat.gameObject);
+                Assert.Equal("АНОНИМ: privet", ui.panelChat.transform.GetChild(ui.panelChat.transform.childCount - 1).GetComponent<TMPro.TMP_Text>().text);
+
+                guest.GetComponent<ToggleSpisokRoom>().StartRuletka();
+                Engine.Tick();
+                Assert.Same(Of(me), Of(guest));
+                Assert.Equal(Match(me), Match(guest));
+                Assert.False(guest.GetComponent<SkinHR>().objectTextNick.activeSelf);
+                Assert.Equal(new Color(0f, 0f, 0f), guest.GetComponent<SkinHR>().body[0].color);
+                Press(ui.button_like_ruletka);
+                Assert.False(me.GetComponent<SkinHR>().visible);
+                guest.GetComponent<ToggleSpisokRoom>().LikeRuletka();
+                Engine.Tick();
+                Assert.True(me.GetComponent<SkinHR>().visible && guest.GetComponent<SkinHR>().visible);
+                Assert.True(guest.GetComponent<SkinHR>().objectTextNick.activeSelf);
+
+                // stop: both go home
+                Press(ui.button_stop_ruletka);
+                Engine.Run(0.5f);
+                Assert.Equal(("hozyain", "gost"), (Of(me).owner, Of(guest).owner));
+                Assert.Equal(("hozyain", "gost"), (travel.current_room_owner, guest.GetComponent<ToggleSpisokRoom>().current_room_owner));
+                Assert.Empty(world.manager.spisok_ruletok);
+                Assert.Equal("РУЛЕТКА", ui.button_start_ruletka.GetComponentInChildren<TMPro.TMP_Text>().text);
+                Assert.False(ui.button_stop_ruletka.activeSelf || ui.button_like_ruletka.activeSelf);
+                Assert.Equal(100, iso.roomStructure.Count(o => o.type == 1));
+                Assert.Equal(travel.current_room_id.ToString(), voice.RoomName);
+
+                // the roulette button again also leaves it
+                Press(ui.button_start_ruletka);
+                Assert.Equal("ruletka", Of(me).type);
+                Press(ui.button_start_ruletka);
+                Engine.Run(0.5f);
+                Assert.Equal("hozyain", Of(me).owner);
+                Assert.True(me.GetComponent<SkinHR>().visible);
+                Assert.Equal("РУЛЕТКА", ui.button_start_ruletka.GetComponentInChildren<TMPro.TMP_Text>().text);
                 Assert.DoesNotContain(Debug.history, l => l.StartsWith("Exception"));
             }
         }
