@@ -21,11 +21,12 @@ namespace Game.Tests
         public readonly CustomNetworkManager manager;
         public DateTime today = DateTime.Now;
 
-        public World()
+        /// <summary>dataPath: the device's persistentDataPath (given again for a next start on the same device).</summary>
+        public World(string dataPath = null)
         {
             Engine.Reset();
             Debug.echo = false;
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Application.persistentDataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             backend = BackendServer.Start("http://127.0.0.1:0", () => today);
             Scenes.GameScenes.Register();
             SceneManager.LoadScene("Auth");
