@@ -233,6 +233,7 @@ namespace Scenes
                 var shopSkins = r.AddComponent<ShopSkins>();
                 shopSkins.skin = parts[1];
                 shopSkins.prefab_skin_in_shop = skinSlot;
+                r.AddComponent<Skin>().skin = parts[1];   // the single-sprite skin (c:\Skins\<id>.png)
 
                 var pp = r.AddComponent<PanelPlayer>();
                 pp.prefab_money = coin;

@@ -176,6 +176,12 @@ namespace Scenes
             }
             m.panel_my_skins = SkinsPanel("PanelMySkins", out m.parent_spisok_my_skins, out m.buttonsChangeTypeMySkins);
             m.save_skin = B(Btn("ButtonSaveSkin", m.panel_my_skins, "СОХРАНИТЬ"));
+            // 4-5 the eye buttons of the full-height body (SkinManager cycles its eyes)
+            var glaza = fullBody.AddComponent<SkinManager>();
+            glaza.glaza = fullBody.GetComponent<SkinNaznachenie>().spriteRenderersEyes[0];
+            glaza.glazaList = new[] { Blank(), Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f)), Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f)) };
+            B(Btn("ButtonGlazaLeft", m.panel_my_skins, "<")).onClick.AddListener(glaza.ChangeGlazaLeft);
+            B(Btn("ButtonGlazaRight", m.panel_my_skins, ">")).onClick.AddListener(glaza.ChangeGlazaRight);
             m.panel_shop_skins = SkinsPanel("PanelShopSkins", out m.parent_spisok_shop_skins, out m.buttonsChangeTypeShopSkins);
 
             // the tapped player: 0 close, 1 nick, 2 caption, 3 gold slider (text child), 4 caption, 5 send gold,
