@@ -24,7 +24,7 @@ public class Skin : NetworkBehaviour {
     {
         if (!isServer)
         {
-            GameObject local_player = Mirror.NetworkClient.localPlayer.gameObject;
+            GameObject local_player = Mirror.NetworkClient.localPlayer != null ? Mirror.NetworkClient.localPlayer.gameObject : null;
             if (local_player != null)
                 StartCoroutine(local_player.GetComponent<Skin>().ShowSkin(this.gameObject, id_skin));
         }
