@@ -145,7 +145,11 @@ namespace Scenes
             // ---- room builder: floor tiles (ids 1..10; 10 is the casino/roulette floor) and objects ----
             var floors = new List<ObjectForBuild>();
             for (int id = 1; id <= 10; id++)
-                floors.Add(new ObjectForBuild { id_object = id, prefab_object = Prefab("Pol" + id, r => Tile(r, new Vector2(TileW, TileH), Vector2.zero)) });
+                floors.Add(new ObjectForBuild { id_object = id, prefab_object = Prefab("Pol" + id, r =>
+                {
+                    Tile(r, new Vector2(TileW, TileH), Vector2.zero);
+                    r.GetComponent<SpriteRenderer>().sortingOrder = -5;   // the floor is drawn under the room's objects (BuildRezhim puts a laid tile back to -5)
+                }) });
             var blocks = new List<ObjectForBuildBlock>();
             foreach (var (id, w, h) in Blocks)
                 blocks.Add(new ObjectForBuildBlock
