@@ -187,11 +187,11 @@ namespace Game.Tests
                 Room Of(GameObject p) => world.manager.spisok_room.Single(r => r.network_id == p.GetComponent<ToggleSpisokRoom>().current_room_id);
                 Guid Match(GameObject p) => p.GetComponent<NetworkMatch>().matchId;
 
-                // walk aside, tap the guest, open his profile and go to his room
-                Tap(Cell(5, 5));
-                Engine.Run(6f);
-                Tap(guest.transform.position + new Vector3(0f, 10f, 0f));
-                Press(ui.panelPlayer.transform.GetChild(6).gameObject);
+                // open the guest's profile from the rich rating (richest first, ties by nick) and go to his room
+                Press(ui.button_open_rating);
+                Engine.Run(1f);
+                Press(ui.panel_rating_rich.transform.GetChild(2).GetChild(0).gameObject);
+                Engine.Run(1f);
                 Press(ui.parent_profile_panel.transform.GetChild(0).GetChild(9).gameObject);
                 Engine.Run(0.5f);
                 Assert.Equal(0, ui.parent_profile_panel.transform.childCount);

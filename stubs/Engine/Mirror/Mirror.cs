@@ -252,6 +252,14 @@ namespace Mirror
             NetworkServer.Deliver(NetworkServer.localConnection, message);
         }
 
+        /// <summary>Match interest management: the local client has no copy of a networked object of another match.</summary>
+        internal static bool Sees(GameObject go)
+        {
+            NetworkMatch match = go.GetComponentInParent<NetworkMatch>();
+            NetworkMatch own = localPlayer == null ? null : localPlayer.GetComponent<NetworkMatch>();
+            return match == null || own == null || match.matchId == own.matchId;
+        }
+
         internal static void Deliver(object message)
         {
             if (message is SceneMessage scene && scene.sceneOperation == SceneOperation.LoadAdditive

@@ -246,7 +246,7 @@ namespace UnityEngine
 
         public static Collider2D OverlapPoint(Vector2 point)
         {
-            return Engine.LiveObjects().Where(go => go.activeInHierarchy && go.sceneOf.isLoaded)
+            return Engine.LiveObjects().Where(go => go.activeInHierarchy && go.sceneOf.isLoaded && Mirror.NetworkClient.Sees(go))
                 .SelectMany(go => go.GetComponents<Collider2D>())
                 .Where(c => c.enabled && c.Contains(point))
                 .Select((c, i) => new { c, i, order = c.GetComponent<SpriteRenderer>() is SpriteRenderer r ? r.sortingOrder : 0 })
