@@ -216,6 +216,8 @@ namespace Scenes
             m.parent_ls = ls;
             m.panel_sobesedniki = sobesedniki;
             m.panel_perepiska = perepiska;
+            // the dialog's back button: CloseDialog, wired in the inspector (PlayerStartGame adds ClosePerepiska to it)
+            B(perepiska.transform.GetChild(0).gameObject).onClick.AddListener(Object.FindObjectOfType<ManagerBottomPanel>().CloseDialog);
 
             // casino table and room bet game: 0 text, 1 close, 2 play, 3 bet (0 label, 1 input), 4 coin front,
             // 5 coin back, 6 side (0 label, 1 blue, 2 green)
