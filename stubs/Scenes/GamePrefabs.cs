@@ -68,6 +68,10 @@ namespace Scenes
             GameObject heart = Prefab("ProjectileLike", r => { r.AddComponent<SpriteRenderer>().sprite = Blank(); r.AddComponent<ProjectileMovement>(); });
             GameObject moveMetka = Prefab("MoveMetka", r => r.AddComponent<SpriteRenderer>().sprite = Blank());
             GameObject tutorial = Prefab("PanelTutorial", r => { r.AddComponent<Image>(); Btn("ButtonClose", r, "OK"); Label("Text", r); });
+            // its OK button (child 0) shows 2 s after the panel (SetActiveTrue)
+            GameObject tutorialOk = tutorial.transform.GetChild(0).gameObject;
+            tutorialOk.SetActive(false);
+            tutorial.AddComponent<SetActiveTrue>().objectt = tutorialOk;
             GameObject card = Prefab("CardButton", r => { AsBtn(r); Label("Text", r); });
             GameObject buildButton = Prefab("ButtonObjectForBuild", r => { AsBtn(r); Img("Icon", r); });
             kit.cloud = Prefab("Cloud", r => { r.AddComponent<SpriteRenderer>().sprite = Blank(); r.AddComponent<Cloud>(); });
@@ -146,6 +150,8 @@ namespace Scenes
             var floors = new List<ObjectForBuild>();
             for (int id = 1; id <= 10; id++)
                 floors.Add(new ObjectForBuild { id_object = id, prefab_object = Prefab("Pol" + id, r => Tile(r, new Vector2(TileW, TileH), Vector2.zero)) });
+            // floors lie under players, objects and game tables (BuildRezhim lays its floors at -5 too)
+            foreach (ObjectForBuild floor in floors) floor.prefab_object.GetComponent<SpriteRenderer>().sortingOrder = -5;
             var blocks = new List<ObjectForBuildBlock>();
             foreach (var (id, w, h) in Blocks)
                 blocks.Add(new ObjectForBuildBlock

@@ -293,6 +293,12 @@ namespace Scenes
             Dropdown("DropdownHobby", filters, "Любые");
             Btn("ButtonApply", filters, "ПРИМЕНИТЬ");
             m.panel_find_players = findPlayers;
+
+            // a coin that spins on the Space key (CoinRotation): 0 front, 1 back
+            GameObject coin = Node("Coin", null);
+            var coinRotation = coin.AddComponent<CoinRotation>();
+            coinRotation.frontImage = Img("Front", coin).GetComponent<Image>();
+            coinRotation.backImage = Img("Back", coin).GetComponent<Image>();
         }
     }
 }
