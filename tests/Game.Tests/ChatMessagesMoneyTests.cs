@@ -220,6 +220,7 @@ namespace Game.Tests
             {
                 GameObject me = world.SignIn("Ivan");
                 GameObject petr = world.SignInRemote("Petr");
+                petr.GetComponent<NetManager.ToggleSpisokRoom>().CmdChangeRoomVoid(world.manager.spisok_connectov.First(c => c.nick == "Ivan").room_id, "Ivan");
                 var ui = World.Ui;
                 Tap(new Vector3(21f, -35f, 0f));   // Ivan walks away from Petr
                 Engine.Run(8f);

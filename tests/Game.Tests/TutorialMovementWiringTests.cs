@@ -87,6 +87,7 @@ public class TutorialMovementWiringTests
         using (var world = new World())
         {
             GameObject anna = world.SignIn("anna"), boris = world.SignInRemote("boris");
+            boris.GetComponent<ToggleSpisokRoom>().CmdChangeRoomVoid(world.manager.spisok_connectov.First(c => c.nick == "anna").room_id, "anna");
             EventSystem.pointerOverUI = true;
             Tap(Tile(3, 3));
             EventSystem.pointerOverUI = false;
