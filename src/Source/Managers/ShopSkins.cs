@@ -53,6 +53,11 @@ public class ShopSkins : NetworkBehaviour
             
 
             CmdLoadSpisokShopSkins(type, false);
+
+            if (GetComponent<PlayerTutorial>().id_step == 3)
+            {
+                GetComponent<PlayerTutorial>().EndStep();
+            }
         }
     }
 
