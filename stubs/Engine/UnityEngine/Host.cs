@@ -237,7 +237,8 @@ namespace UnityEngine
     public static class Physics2D
     {
         /// <summary>A ray along `direction` from `origin`; with a zero direction it hits the collider that holds the point.
-        /// Of several, the one drawn on top (the highest sorting order, then the last made) is hit.</summary>
+        /// Of several, the one with the lowest Z (as Unity's OverlapPoint), then the one drawn on top (the highest sorting
+        /// order, then the last made) is hit.</summary>
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
         {
             Collider2D hit = OverlapPoint(origin);
@@ -250,7 +251,7 @@ namespace UnityEngine
                 .SelectMany(go => go.GetComponents<Collider2D>())
                 .Where(c => c.enabled && c.Contains(point))
                 .Select((c, i) => new { c, i, order = c.GetComponent<SpriteRenderer>() is SpriteRenderer r ? r.sortingOrder : 0 })
-                .OrderBy(x => x.order).ThenBy(x => x.i)
+                .OrderByDescending(x => x.c.transform.position.z).ThenBy(x => x.order).ThenBy(x => x.i)
                 .Select(x => x.c).LastOrDefault();
         }
     }
