@@ -475,6 +475,10 @@ namespace NetManager
                 spisok_room.Add(new_room);
 
             }
+            if (new_room.mini_game_manager != null)
+            {
+                player.GetComponent<PlayerMiniGame>().mini_game_manager = new_room.mini_game_manager.GetComponent<MiniGameManager>();
+            }
 
 
 
@@ -549,6 +553,10 @@ namespace NetManager
             joe.GetComponent<ToggleSpisokRoom>().Networkcurrent_room_owner = connectedPlayer.nick;
             joe.GetComponent<PlayerNick>().Networknick = connectedPlayer.nick;
             joe.GetComponent<Money>().Networkmoney = connectedPlayer.money;
+            if (targetRoom.mini_game_manager != null)
+            {
+                joe.GetComponent<PlayerMiniGame>().mini_game_manager = targetRoom.mini_game_manager.GetComponent<MiniGameManager>();
+            }
 
 
 
