@@ -1,0 +1,185 @@
+using System.Linq;
+using Mirror;
+using NetManager;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>J18 daily reward and gold, J19 casino table, J23 room bet game.</summary>
+    public class MoneyCasinoBetTests
+    {
+        static string GoldText { get { return GameObject.Find("TextMoney").GetComponent<TextMeshProUGUI>().text; } }
+
+        static Transform Panel { get { return World.Ui.panel_mini_game.transform; } }
+
+        static string PanelText { get { return Panel.GetChild(0).GetComponent<TextMeshProUGUI>().text; } }
+
+        static bool BetShown { get { return Panel.GetChild(3).gameObject.activeSelf; } }
+
+        static void Press(Transform button) { button.GetComponent<Button>().onClick.Invoke(); Engine.Run(0.2f); }
+
+        static void Bet(string stake) { Panel.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text = stake; Press(Panel.GetChild(2)); }
+
+        static string AlertText
+        {
+            get { Transform canvas = World.Ui.gameCanvas.transform; return canvas.GetChild(canvas.childCount - 1).GetChild(0).GetComponent<TextMeshProUGUI>().text; }
+        }
+
+        /// <summary>The player's finger touches the object where it is drawn and lifts without moving.</summary>
+        static void Tap(GameObject target)
+        {
+            Vector3 point = target.transform.position + (Vector3)target.GetComponent<BoxCollider2D>().offset;
+            Vector2 screen = Camera.main.WorldToScreenPoint(point);
+            Input.touches.Add(new Touch { position = screen, phase = TouchPhase.Began });
+            Engine.Tick();
+            Input.touches.Add(new Touch { position = screen, phase = TouchPhase.Ended });
+            Engine.Tick();
+        }
+
+        static CasinoObject EnterCasino(World world, params GameObject[] remotes)
+        {
+            Press(World.Ui.button_start_casino.transform);
+            foreach (var remote in remotes) remote.GetComponent<ToggleSpisokRoom>().StartCasino();
+            Engine.Tick();
+            var table = world.manager.room_casino.network_objectes[0];
+            Tap(table);
+            return table.GetComponent<CasinoObject>();
+        }
+
+        static void NoException() { Assert.DoesNotContain(Debug.history, l => l.Contains("Exception:")); }
+
+        [Fact]
+        public void DailyRewardAddsFiveGoldOnceAndGoldTextFollows()
+        {
+            using (var world = new World())
+            {
+                // the account was made on another device earlier, so today's reward is waiting
+                var earlier = world.SignInRemote("ivan");
+                earlier.GetComponent<NetworkIdentity>().connectionToClient.Disconnect();
+                Engine.Tick();
+                var player = world.SignIn("ivan");
+                var button = World.Ui.button_get_daily_nagrada;
+                Assert.True(button.activeSelf);
+                Assert.Equal("100", GoldText);
+
+                Press(button.transform);
+                Assert.False(button.activeSelf);
+                var plusFive = World.Ui.parentPlusMoneyInfo.GetChild(0).gameObject;
+                Assert.Equal("+5", plusFive.GetComponentInChildren<TextMeshProUGUI>().text);
+                Assert.Equal(105, player.GetComponent<Money>().money);
+                Assert.Equal("105", GoldText);
+
+                Press(button.transform);
+                Assert.True(plusFive != null && World.Ui.parentPlusMoneyInfo.childCount == 1);
+                Assert.Equal(105, player.GetComponent<Money>().money);
+
+                Press(GameObject.Find("BgMoney").transform);
+                Assert.Contains(world.manager.domen + "/index.php", Application.openedUrls);
+                NoException();
+            }
+        }
+
+        [Fact]
+        public void CasinoTableCoinFlipPaysTheWinnerTwiceTheStake()
+        {
+            using (var world = new World())
+            {
+                var anna = world.SignIn("anna");
+                var boris = world.SignInRemote("boris");
+                var casino = EnterCasino(world, boris);
+                Assert.True(Panel.gameObject.activeSelf);
+                Assert.Equal("", PanelText);
+                Assert.True(BetShown && Panel.GetChild(6).gameObject.activeSelf);
+
+                Press(Panel.GetChild(6).GetChild(2));   // green
+                Bet("10");
+                Assert.Equal("90", GoldText);
+                Assert.StartsWith("<color=blue>[ОЖИДАНИЕ]</color> vs <color=green>anna</color>", PanelText);
+                Assert.False(BetShown);
+
+                Random.InitState(1);   // the draw falls on blue: boris wins
+                casino.CmdInteractivCasino(boris.GetComponent<NetworkIdentity>().netId, 10, "blue");
+                Engine.Run(0.2f);
+                Assert.Equal(90, boris.GetComponent<Money>().money);
+                Assert.StartsWith("<color=blue>boris</color> vs <color=green>anna</color>", PanelText);
+                Assert.False(Panel.GetChild(2).gameObject.activeSelf);   // the coin spins
+
+                Engine.Run(3f);
+                Assert.True(Panel.GetChild(2).gameObject.activeSelf);
+                Assert.True(World.Ui.backImage.enabled && !World.Ui.frontImage.enabled);   // blue side up
+                Assert.Equal((90, 110), (anna.GetComponent<Money>().money, boris.GetComponent<Money>().money));
+                Assert.Equal("Вы проиграли за игровым столом!", AlertText);   // anna's own alert (boris's goes to his device)
+                Assert.True(casino.player1 == null && casino.player2 == null);
+                Assert.Equal("", PanelText);
+                Assert.True(BetShown);
+                NoException();
+            }
+        }
+
+        [Fact]
+        public void CasinoTableRefusesZeroAndRepeatedBetsAndFreesThePlaceOnFailedPayment()
+        {
+            using (var world = new World())
+            {
+                world.SignIn("anna");
+                var casino = EnterCasino(world);
+
+                Bet("");
+                Bet("0");
+                Assert.Equal("", PanelText);
+
+                Bet("500");   // more than her gold: the backend refuses
+                Assert.Equal("100", GoldText);
+                Tap(casino.gameObject);
+                Assert.Equal("", PanelText);
+                Assert.True(BetShown);
+
+                Bet("10");
+                Press(Panel.GetChild(2));
+                Assert.Equal("90", GoldText);
+                Tap(casino.gameObject);
+                Assert.StartsWith("<color=blue>anna</color> vs <color=green>[ОЖИДАНИЕ]</color>", PanelText);
+                NoException();
+            }
+        }
+
+        [Fact]
+        public void RoomBetGamePaysOneOfTwoPlayersTwiceTheStake()
+        {
+            using (var world = new World())
+            {
+                var anna = world.SignIn("anna");
+                var boris = world.SignInRemote("boris");
+                var game = anna.GetComponent<PlayerMiniGame>();
+                game.ClickOnMiniGame();
+                Assert.Equal("Список ожидания пуст", PanelText);
+                Assert.True(BetShown);
+
+                Panel.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text = "10";
+                game.InteractivMiniGame();
+                Engine.Run(0.2f);
+                Assert.Equal("90", GoldText);
+                Assert.False(BetShown);
+                game.ClickOnMiniGame();
+                Assert.Equal("anna ожидает второго игрока | Ставка: 10 Победитель получит: 20", PanelText);
+
+                // boris comes to anna's room (from her profile) and bets the same stake
+                int annaRoom = world.manager.spisok_connectov.Single(c => c.nick == "anna").room_id;
+                boris.GetComponent<ToggleSpisokRoom>().CmdChangeRoomVoid(annaRoom, "anna");
+                Engine.Tick();
+                boris.GetComponent<PlayerMiniGame>().CmdInteractiveMiniGame(10);
+                Engine.Run(0.5f);
+                int a = anna.GetComponent<Money>().money, b = boris.GetComponent<Money>().money;
+                Assert.True((a, b) == (110, 90) || (a, b) == (90, 110));
+                Assert.Equal("Список ожидания пуст", PanelText);
+                Assert.True(BetShown);
+                game.ClickOnMiniGame();
+                Assert.Equal("Список ожидания пуст", PanelText);
+                NoException();
+            }
+        }
+    }
+}
