@@ -126,6 +126,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FindPairs_AllPairsFoundNamesTheWinnerAndTheTableResets()
+        {
+            using (var world = new World())
+            {
+                int[] deal = StartPairs(world);
+                var panel = World.Ui.panel_find_para_game;
+                Button[] cards = Cards(panel);
+                var table = world.manager.room_casino.network_objectes[FindPara].GetComponent<FindParaObject>();
+                // bob's card button on his own device calls the [Command] CmdCardClicked: his UI is not in this process
+                var bobTaps = typeof(FindParaObject).GetMethod("CmdCardClicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                int[][] pairs = Enumerable.Range(1, 10).Select(v => Enumerable.Range(0, 20).Where(i => deal[i] == v).ToArray()).ToArray();
+                void Turn(bool anna, int first, int second)
+                {
+                    if (anna) { cards[first].onClick.Invoke(); cards[second].onClick.Invoke(); }
+                    else { bobTaps.Invoke(table, new object[] { first }); bobTaps.Invoke(table, new object[] { second }); }
+                    Engine.Run(1.5f);
+                }
+                Turn(true, pairs[0][0], pairs[0][1]);
+                Turn(false, pairs[1][0], pairs[2][0]);   // bob misses
+                bool annaMoves = true;
+                for (int p = 1; p < 10; p++, annaMoves = !annaMoves) Turn(annaMoves, pairs[p][0], pairs[p][1]);
+                Assert.Equal(("6", "4"), (Text(panel, 8), Text(panel, 9)));
+                Assert.Equal("Игра окончена! Побеждает anna!", Text(panel, 3));
+                Engine.Run(1f);
+                Assert.Equal("Список оджидания пуст", Text(panel, 3));
+                Assert.False(World.Logged("Exception:"));
+            }
+        }
+
+        [Fact]
         public void Quiz_TapShowsMaskedQuestionAndFirstRightAnswerScores()
         {
             using (var world = new World())
