@@ -3,7 +3,6 @@ using System.Linq;
 using Mirror;
 using NetManager;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -14,7 +13,7 @@ namespace Game.Tests
 
         static Vector3 Cell(int x, int y) { return new Vector3((x - y) * W, -(x + y) * H, 0f); }
 
-        static void Press(GameObject button) { button.GetComponent<Button>().onClick.Invoke(); Engine.Tick(); }
+        static void Press(GameObject button) { World.Press(button); Engine.Tick(); }
 
         /// <summary>Mouse down on a world point, moves through the cells (their middles), mouse up.</summary>
         static void Drag(Vector3 from, params (int x, int y)[] cells)
@@ -40,16 +39,6 @@ namespace Game.Tests
             }
         }
 
-        static void Tap(Vector3 world)
-        {
-            var t = new Touch { position = Camera.main.WorldToScreenPoint(world), phase = TouchPhase.Began };
-            Input.touches.Add(t);
-            Engine.Tick();
-            t.phase = TouchPhase.Ended;
-            Input.touches.Add(t);
-            Engine.Tick();
-        }
-
         [Fact]
         public void BuildModePlacesMovesAndSavesTheRoom()
         {
@@ -60,7 +49,7 @@ namespace Game.Tests
                 var iso = me.GetComponent<IsoTileGenerator>();
                 var ui = World.Ui;
                 var tutorial = me.GetComponent<PlayerTutorial>();
-                Tap(Cell(5, 5));                       // tutorial step 0: walk
+                World.Tap(Cell(5, 5));                  // tutorial step 0: walk
                 Press(ui.save_skin.gameObject);         // step 1: the wardrobe's save
                 Assert.Equal(2, tutorial.id_step);
 
@@ -102,7 +91,7 @@ namespace Game.Tests
                 Assert.Equal(new[] { new Vector2(9, 9), new Vector2(9, 8) }, build.occupiedCoordinates);
 
                 // tapping it while building picks it up again
-                Tap(block.object_in_room.transform.position + new Vector3(0f, 5f, 0f));
+                World.Tap(block.object_in_room.transform.position + new Vector3(0f, 5f, 0f));
                 Assert.Empty(iso.roomStructureBlocks);
                 Assert.Empty(build.occupiedCoordinates);
                 Drag(Cell(9, 9), (5, 5));

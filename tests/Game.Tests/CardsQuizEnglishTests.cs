@@ -19,25 +19,18 @@ namespace Game.Tests
         {
             var me = world.SignIn("anna");
             bob = world.SignInRemote("bob");
-            World.Ui.button_start_casino.GetComponent<Button>().onClick.Invoke();
+            World.Press(World.Ui.button_start_casino);
             bob.GetComponent<NetManager.ToggleSpisokRoom>().StartCasino();
             Engine.Run(1f);
             return me;
         }
 
         /// <summary>A finger taps the table's picture on the screen (PlayerMovement's tap path).</summary>
-        static void Tap(GameObject table)
-        {
-            Vector2 at = Camera.main.WorldToScreenPoint(table.transform.position + new Vector3(0f, 5f, 0f));
-            Input.touches.Add(new Touch { position = at, phase = TouchPhase.Began });
-            Engine.Tick();
-            Input.touches.Add(new Touch { position = at, phase = TouchPhase.Ended });
-            Engine.Tick();
-        }
+        static void Tap(GameObject table) { World.Tap(table.transform.position + new Vector3(0f, 5f, 0f)); }
 
         static string Text(GameObject panel, int child) { return panel.transform.GetChild(child).GetComponent<TextMeshProUGUI>().text; }
 
-        static void Press(GameObject panel, int child) { panel.transform.GetChild(child).GetComponent<Button>().onClick.Invoke(); Engine.Tick(); }
+        static void Press(GameObject panel, int child) { World.Press(panel.transform.GetChild(child)); Engine.Tick(); }
 
         static void Answer(GameObject panel, string text) { panel.transform.GetChild(2).GetComponent<TMP_InputField>().text = text; Press(panel, 3); }
 
@@ -96,7 +89,7 @@ namespace Game.Tests
                 Assert.Equal(new Color(158 / 255f, 238 / 255f, 158 / 255f, 1f), cards[pair].GetComponent<Image>().color);
                 Assert.Equal(("1", "0"), (Text(panel, 8), Text(panel, 9)));
                 Assert.Equal("Ход игрока bob", Text(panel, 5));
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -121,7 +114,7 @@ namespace Game.Tests
                 cards[0].onClick.Invoke();   // bob's turn: anna's tap turns nothing
                 Engine.Run(1.5f);
                 Assert.Equal(" ", CardText(cards[0]));
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -151,7 +144,7 @@ namespace Game.Tests
                 Assert.Equal("Игра окончена! Побеждает anna!", Text(panel, 3));
                 Engine.Run(1f);
                 Assert.Equal("Список оджидания пуст", Text(panel, 3));
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -171,7 +164,7 @@ namespace Game.Tests
                 Press(panel, 4);
                 Assert.True(panel.transform.GetChild(5).gameObject.activeSelf);
                 Assert.Equal("TOП-5 ИГРОКОВ:\n1. anna - 1\n\nВАШ СЧЕТ - 1", panel.transform.GetChild(5).GetChild(3).GetComponent<TextMeshProUGUI>().text);
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -188,7 +181,7 @@ namespace Game.Tests
                 Answer(panel, "КОШКА");
                 Assert.True(Alerted("Правильно! +1 балл!"));
                 Assert.EndsWith("Перевод: кошка (anna)\n\n Ожидайте следующее слово :)", Text(panel, 1));
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -232,7 +225,7 @@ namespace Game.Tests
                 Assert.Equal(100, bob.GetComponent<Money>().money);
                 Press(panel, 4);
                 Assert.Equal("СЕГОДНЯ ЕЩЕ НИКТО НЕ ОТВЕТИЛ\n\nВАШ СЧЕТ - 0", top.text);
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
     }

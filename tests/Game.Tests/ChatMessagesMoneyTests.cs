@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Mirror;
 using TMPro;
@@ -12,36 +11,16 @@ namespace Game.Tests
     public class ChatMessagesMoneyTests
     {
         /// <summary>The game server's skin pictures (c:\Skins\type\1.png beside it): blank 32×16 PNGs.</summary>
-        static void Skins()
-        {
-            foreach (string type in new[] { "jackets", "trousers", "hats", "eyes", "hairs" })
-            {
-                string path = Path.Combine(@"c:\Skins\", type, "1.png");
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllBytes(path, System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAACAAAAAQCAYAAAB3AH1ZAAAAF0lEQVR42mNgGAWjYBSMglEwCkbBSAcACBAAAb475JcAAAAASUVORK5CYII="));
-            }
-        }
+        static void Skins() { foreach (string type in World.SkinTypes) World.SkinPicture(type, 1); }
 
         static string Text(Transform t) { return t.GetComponent<TextMeshProUGUI>().text; }
 
         static string[] Texts(Transform parent) { return parent.Cast<Transform>().Select(Text).ToArray(); }
 
-        static void Press(GameObject button) { button.GetComponent<Button>().onClick.Invoke(); }
-
         static void Say(string text)
         {
             World.Ui.inputChat.text = text;
             World.Ui.buttonSendChat.onClick.Invoke();
-        }
-
-        static void Tap(Vector3 world)
-        {
-            Vector3 screen = Camera.main.WorldToScreenPoint(world);
-            foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
-            {
-                Input.touches.Add(new Touch { position = screen, phase = phase });
-                Engine.Tick();
-            }
         }
 
         /// <summary>null: no avatar drawn; else whether its online mark shows.</summary>
@@ -76,14 +55,14 @@ namespace Game.Tests
                 Assert.All(b, t => Assert.Equal(own, t.GetComponent<Image>().color));
                 Assert.True(Mathf.Abs(b[0].position.y - b[1].position.y) >= b[0].rect.height);   // pushed apart
 
-                Press(line.GetChild(3).gameObject);
+                World.Press(line.GetChild(3).gameObject);
                 Engine.Run(1f);
                 Assert.Equal("Ivan", Text(ui.parent_profile_panel.transform.GetChild(0).GetChild(1)));
                 Engine.Run(4.5f);
                 Assert.Equal(2, bubbles.childCount);
                 Engine.Run(1f);
                 Assert.Equal(0, bubbles.childCount);
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -104,21 +83,21 @@ namespace Game.Tests
                 Assert.Equal(0, ui.panelChat.transform.childCount);
                 Assert.Equal(0, me.transform.GetChild(2).childCount);
 
-                Press(ui.button_start_ruletka);   // in the roulette the player is not seen
+                World.Press(ui.button_start_ruletka);   // in the roulette the player is not seen
                 Engine.Run(1f);
                 Say("кто я");
                 Engine.Run(1f);
                 Transform line = ui.panelChat.transform.Cast<Transform>().Single();
                 Assert.Equal("АНОНИМ: кто я", Text(line));
                 Assert.Null(Online(line.GetChild(2)));
-                Press(line.GetChild(3).gameObject);
+                World.Press(line.GetChild(3).gameObject);
                 Engine.Run(1f);
                 Assert.Equal(0, ui.parent_profile_panel.transform.childCount);
                 Transform bubble = me.transform.GetChild(2).GetChild(0);
                 Assert.Equal("<b>АНОНИМ</b>: кто я", Text(bubble.GetChild(0)));
                 ColorUtility.TryParseHtmlString("#6860A4", out Color own);
                 Assert.NotEqual(own, bubble.GetComponent<Image>().color);
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -140,7 +119,7 @@ namespace Game.Tests
                 Assert.True(alert.GetChild(1).gameObject.activeSelf);
                 Assert.True(Online(alert.GetChild(2)));
                 int shown = canvas.childCount;
-                Press(alert.gameObject);
+                World.Press(alert.gameObject);
                 Engine.Run(1f);
                 Assert.True(alert == null && ui.parent_ls.activeSelf && dialog.gameObject.activeSelf);
                 Assert.Equal(new[] { "Petr - Привет, Иван" }, Texts(dialog.GetChild(1)));
@@ -153,24 +132,24 @@ namespace Game.Tests
                 petr.GetComponent<NetworkIdentity>().connectionToClient.Disconnect();
                 Engine.Run(1f);
                 dialog.GetChild(2).GetComponent<TMP_InputField>().text = "Да, привет!";
-                Press(dialog.GetChild(3).gameObject);
+                World.Press(dialog.GetChild(3).gameObject);
                 Engine.Run(1f);
                 string[] all = { "Petr - Привет, Иван", "Petr - Ты тут?", "Ivan - Да, привет!" };
                 Assert.Equal(all, Texts(dialog.GetChild(1)));
                 Assert.Equal("", dialog.GetChild(2).GetComponent<TMP_InputField>().text);
 
-                Press(dialog.GetChild(0).gameObject);
+                World.Press(dialog.GetChild(0).gameObject);
                 Engine.Run(0.5f);
                 Assert.True(ui.parent_ls.activeSelf && !dialog.gameObject.activeSelf);
-                Press(ui.button_open_ls);
+                World.Press(ui.button_open_ls);
                 Engine.Run(1f);
                 Transform row = ui.panel_sobesedniki.transform.GetChild(1).Cast<Transform>().Single();
                 Assert.Equal("Petr", Text(row.GetChild(0)));
                 Assert.False(Online(row.GetChild(2)));
-                Press(row.gameObject);
+                World.Press(row.gameObject);
                 Engine.Run(1f);
                 Assert.Equal(all, Texts(dialog.GetChild(1)));
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -182,22 +161,22 @@ namespace Game.Tests
                 GameObject me = world.SignIn("Ivan");
                 world.SignInRemote("Petr");
                 var ui = World.Ui;
-                Press(ui.button_open_rating);
+                World.Press(ui.button_open_rating);
                 Engine.Run(1f);
-                Press(ui.panel_rating_rich.transform.GetChild(2).GetChild(1).gameObject);
+                World.Press(ui.panel_rating_rich.transform.GetChild(2).GetChild(1).gameObject);
                 Engine.Run(1f);
                 Transform profile = ui.parent_profile_panel.transform.GetChild(0);
                 Assert.Equal("Petr", Text(profile.GetChild(1)));
-                Press(profile.GetChild(10).gameObject);   // НАПИСАТЬ
+                World.Press(profile.GetChild(10).gameObject);   // НАПИСАТЬ
                 Engine.Run(1f);
                 Assert.True(ui.parent_ls.activeSelf && ui.panel_perepiska.activeSelf);
-                Press(ui.panel_perepiska.transform.GetChild(0).gameObject);
+                World.Press(ui.panel_perepiska.transform.GetChild(0).gameObject);
                 Engine.Run(0.5f);
                 Assert.True(ui.parent_profile_panel.activeSelf && !ui.parent_ls.activeSelf && !ui.panel_perepiska.activeSelf);
 
                 var pa = me.GetComponent<PlayerAlert>();
                 float top = Screen.height / 2 + pa.spawn_distance, low = pa.alertDistance, inTime = (top - low) / pa.alertSpeed;
-                Press(ui.save_skin.gameObject);   // "Образ сохранен!"
+                World.Press(ui.save_skin.gameObject);   // "Образ сохранен!"
                 var alert = (RectTransform)ui.gameCanvas.transform.GetChild(ui.gameCanvas.transform.childCount - 1);
                 Assert.Equal("Образ сохранен!", Text(alert.GetChild(0)));
                 Assert.True(alert.anchoredPosition.y < top && alert.anchoredPosition.y > low);
@@ -209,7 +188,7 @@ namespace Game.Tests
                 Assert.True(alert.anchoredPosition.y > low);
                 Engine.Run(inTime);
                 Assert.True(alert == null);
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -222,7 +201,7 @@ namespace Game.Tests
                 GameObject petr = world.SignInRemote("Petr");
                 petr.GetComponent<NetManager.ToggleSpisokRoom>().CmdChangeRoomVoid(world.manager.spisok_connectov.First(c => c.nick == "Ivan").room_id, "Ivan");
                 var ui = World.Ui;
-                Tap(new Vector3(21f, -35f, 0f));   // Ivan walks away from Petr
+                World.Tap(new Vector3(21f, -35f, 0f));   // Ivan walks away from Petr
                 Engine.Run(8f);
                 petr.GetComponent<PanelPlayer>().CmdSendMoney(me.GetComponent<NetworkIdentity>().netId, 30);
                 Engine.Tick();
@@ -236,13 +215,13 @@ namespace Game.Tests
                 Assert.Equal((petr.transform.position + up, end), (coin.startPoint, coin.endPoint));
                 Flight(coin, end);
 
-                Tap(petr.transform.position + new Vector3(0f, 10f, 0f));
+                World.Tap(petr.transform.position + new Vector3(0f, 10f, 0f));
                 Assert.Equal("Petr", ui.textNickPanelPlayer.text);
-                Press(ui.panelPlayer.transform.GetChild(9).gameObject);   // like
+                World.Press(ui.panelPlayer.transform.GetChild(9).gameObject);   // like
                 var heart = Object.FindObjectOfType<ProjectileMovement>();
                 Assert.Equal(me.transform.position + up, heart.startPoint);
                 Flight(heart, petr.transform.position + up);
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -292,7 +271,7 @@ namespace Game.Tests
                 olga.GetComponent<NetworkIdentity>().connectionToClient.Disconnect();
                 Engine.Run(1f);
                 var ui = World.Ui;
-                Press(ui.button_open_rating);
+                World.Press(ui.button_open_rating);
                 Engine.Run(2f);
                 Assert.True(ui.panel_rating_rich.activeSelf);
 
@@ -300,10 +279,10 @@ namespace Game.Tests
                 Assert.Equal(new[] { "Ivan | 130 золота", "Olga | 100 золота", "Petr | 70 золота" },
                     list.Cast<Transform>().Select(t => Text(t.GetChild(0))));
                 Assert.Equal(new bool?[] { true, false, true }, list.Cast<Transform>().Select(t => Online(t.GetChild(2))));
-                Press(list.GetChild(1).gameObject);
+                World.Press(list.GetChild(1).gameObject);
                 Engine.Run(1f);
                 Assert.Equal("Olga", Text(ui.parent_profile_panel.transform.GetChild(0).GetChild(1)));
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
     }

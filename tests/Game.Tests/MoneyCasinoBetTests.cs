@@ -3,7 +3,6 @@ using Mirror;
 using NetManager;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -19,7 +18,7 @@ namespace Game.Tests
 
         static bool BetShown { get { return Panel.GetChild(3).gameObject.activeSelf; } }
 
-        static void Press(Transform button) { button.GetComponent<Button>().onClick.Invoke(); Engine.Run(0.2f); }
+        static void Press(Transform button) { World.Press(button); Engine.Run(0.2f); }
 
         static void Bet(string stake) { Panel.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text = stake; Press(Panel.GetChild(2)); }
 
@@ -29,15 +28,7 @@ namespace Game.Tests
         }
 
         /// <summary>The player's finger touches the object where it is drawn and lifts without moving.</summary>
-        static void Tap(GameObject target)
-        {
-            Vector3 point = target.transform.position + (Vector3)target.GetComponent<BoxCollider2D>().offset;
-            Vector2 screen = Camera.main.WorldToScreenPoint(point);
-            Input.touches.Add(new Touch { position = screen, phase = TouchPhase.Began });
-            Engine.Tick();
-            Input.touches.Add(new Touch { position = screen, phase = TouchPhase.Ended });
-            Engine.Tick();
-        }
+        static void Tap(GameObject target) { World.Tap(target.transform.position + (Vector3)target.GetComponent<BoxCollider2D>().offset); }
 
         static CasinoObject EnterCasino(World world, params GameObject[] remotes)
         {
@@ -48,8 +39,6 @@ namespace Game.Tests
             Tap(table);
             return table.GetComponent<CasinoObject>();
         }
-
-        static void NoException() { Assert.DoesNotContain(Debug.history, l => l.Contains("Exception:")); }
 
         [Fact]
         public void DailyRewardAddsFiveGoldOnceAndGoldTextFollows()
@@ -78,7 +67,7 @@ namespace Game.Tests
 
                 Press(GameObject.Find("BgMoney").transform);
                 Assert.Contains(world.manager.domen + "/index.php", Application.openedUrls);
-                NoException();
+                World.NoException();
             }
         }
 
@@ -115,7 +104,7 @@ namespace Game.Tests
                 Assert.True(casino.player1 == null && casino.player2 == null);
                 Assert.Equal("", PanelText);
                 Assert.True(BetShown);
-                NoException();
+                World.NoException();
             }
         }
 
@@ -142,7 +131,7 @@ namespace Game.Tests
                 Assert.Equal("90", GoldText);
                 Tap(casino.gameObject);
                 Assert.StartsWith("<color=blue>anna</color> vs <color=green>[ОЖИДАНИЕ]</color>", PanelText);
-                NoException();
+                World.NoException();
             }
         }
 
@@ -178,7 +167,7 @@ namespace Game.Tests
                 Assert.True(BetShown);
                 game.ClickOnMiniGame();
                 Assert.Equal("Список ожидания пуст", PanelText);
-                NoException();
+                World.NoException();
             }
         }
     }

@@ -1,7 +1,5 @@
 // J9 profile, J10 edit profile, J11 gifts, J14 find players, as Alice uses them; the others sign in from other devices.
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Mirror;
 using NetManager;
@@ -25,33 +23,13 @@ namespace Game.Tests
         static string[] Nicks(Transform list) { return list.Cast<Transform>().Select(r => Text(r.GetChild(0))).ToArray(); }
         static Transform Row(Transform list, string nick) { return list.Cast<Transform>().First(r => Text(r.GetChild(0)) == nick); }
 
-        static void Press(Component c) { c.GetComponent<Button>().onClick.Invoke(); Engine.Run(0.3f); }
+        static void Press(Component c) { World.Press(c); Engine.Run(0.3f); }
         static void Press(string name) { Press(GameObject.Find(name).transform); }
-
-        // a finger touches the screen over a world point and lifts without moving
-        static void Tap(Vector3 world)
-        {
-            Vector2 p = Camera.main.WorldToScreenPoint(world);
-            Input.touches.Add(new Touch { position = p, phase = TouchPhase.Began });
-            Engine.Tick();
-            Input.touches.Add(new Touch { position = p, phase = TouchPhase.Ended });
-            Engine.Tick();
-        }
 
         static Vector3 Floor(int x) { return UnityEngine.Object.FindObjectsOfType<ObjectOnMap>().First(t => t.x == x && t.y == 0).transform.position; }
 
         static string Alert() { return Text(Ui.gameCanvas.transform.Cast<Transform>().Last(t => t.name == "Alert(Clone)").GetChild(0)); }
         static List<string> Thrown(int from) { return Debug.history.Skip(from).Where(l => l.Contains("Exception:")).ToList(); }
-
-        // the game server's pictures of the shop's jackets (c:\Skins\jackets\ID.png beside it): blank 32×16 PNGs
-        static void JacketPictures()
-        {
-            string dir = Path.Combine(@"c:\Skins\", "jackets");
-            Directory.CreateDirectory(dir);
-            foreach (int id in new[] { 2, 3, 4 })
-                File.WriteAllBytes(Path.Combine(dir, id + ".png"), Convert.FromBase64String(
-                    "iVBORw0KGgoAAAANSUhEUgAAACAAAAAQCAIAAAD4YuoOAAAAG0lEQVR42mP4T2PAMGrBqAWjFoxaMGrBULAAAOXS+kzVJeSvAAAAAElFTkSuQmCC"));
-        }
 
         static void OpenFoundProfile(string nick)
         {
@@ -69,15 +47,15 @@ namespace Game.Tests
                 b.GetComponent<ToggleSpisokRoom>().CmdChangeRoomVoid(world.manager.spisok_connectov.First(c => c.nick == "Alice").room_id, "Alice");
                 Engine.Run(0.5f);
                 int from = Debug.history.Count;
-                Tap(Floor(4));   // Alice walks away from Bob, who stands where both came in
+                World.Tap(Floor(4));   // Alice walks away from Bob, who stands where both came in
                 Engine.Run(6f);
 
                 int[] sendParts = { 2, 3, 4, 5, 7, 9 };
-                Tap(a.transform.position + new Vector3(0f, 15f, 0f));
+                World.Tap(a.transform.position + new Vector3(0f, 15f, 0f));
                 Assert.True(Ui.panelPlayer.activeSelf);
                 Assert.Equal("Alice", Ui.textNickPanelPlayer.text);
                 Assert.All(sendParts, i => Assert.False(Ui.panelPlayer.transform.GetChild(i).gameObject.activeSelf));
-                Tap(b.transform.position + new Vector3(0f, 15f, 0f));
+                World.Tap(b.transform.position + new Vector3(0f, 15f, 0f));
                 Assert.Equal("Bob", Ui.textNickPanelPlayer.text);
                 Assert.All(sendParts, i => Assert.True(Ui.panelPlayer.transform.GetChild(i).gameObject.activeSelf));
 
@@ -127,10 +105,10 @@ namespace Game.Tests
             {
                 var a = world.SignIn("Alice");
                 world.SignInRemote("Bob");
-                JacketPictures();
+                foreach (int id in new[] { 2, 3, 4 }) World.SkinPicture("jackets", id);   // the shop's jackets on the game server
                 int from = Debug.history.Count;
                 // tutorial steps 0-4: walk, save a look, build, open the shop, visit Bob's room from his profile
-                Tap(Floor(4));
+                World.Tap(Floor(4));
                 Press(Ui.button_toggle_my_skins);
                 Press(Ui.save_skin);
                 Press(Ui.button_toggle_rezhim_build.transform);

@@ -5,7 +5,6 @@ using Mirror;
 using NetManager;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -53,7 +52,7 @@ namespace Game.Tests
             using (var world = new World(device))
             {
                 Assert.Equal(("Bepa", "Poca123"), (SendNick.singleton.inputNick.text, SendNick.singleton.inputPass.text));
-                GameObject.Find("ButtonAuth").GetComponent<Button>().onClick.Invoke();
+                World.Press(GameObject.Find("ButtonAuth"));
                 Engine.Run(1f);
                 Assert.Equal("Bepa", NetworkClient.localPlayer.GetComponent<PlayerNick>().nick);
             }
@@ -68,7 +67,7 @@ namespace Game.Tests
                 NetworkClient.Send(new NickAndPass { nick = "petya", pass = "secret", version = world.manager.version + 1 });
                 Engine.Run(1f);
                 Assert.True(SendNick.singleton.panel_download_update.activeSelf);
-                GameObject.Find("ButtonDownload").GetComponent<Button>().onClick.Invoke();
+                World.Press(GameObject.Find("ButtonDownload"));
                 Assert.Contains(SendNick.singleton.urlToOpen, Application.openedUrls);
 
                 // three characters are not enough (after trimming)
@@ -185,7 +184,7 @@ namespace Game.Tests
             using (var world = new World())
             {
                 world.SignIn("vasya");
-                World.Ui.button_start_casino.GetComponent<Button>().onClick.Invoke();
+                World.Press(World.Ui.button_start_casino);
                 Engine.Run(0.5f);
                 Assert.Null(RoomOf(world, "vasya"));
 

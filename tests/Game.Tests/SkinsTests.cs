@@ -14,37 +14,11 @@ namespace Game.Tests
     public class SkinsTests : IDisposable
     {
         const string Root = @"c:\Skins\";
-        static readonly string[] Types = { "jackets", "trousers", "hats", "eyes", "hairs" };
-
-        /// <summary>A blank PNG placeholder: its IHDR gives width and height (as LoadImage reads them); or other bytes.</summary>
-        static byte[] Png(int width, int height, bool png = true)
-        {
-            var bytes = new byte[33];
-            if (png) new byte[] { 0x89, 0x50, 0x4E, 0x47, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82 }.CopyTo(bytes, 0);
-            bytes[18] = (byte)(width >> 8); bytes[19] = (byte)width; bytes[22] = (byte)(height >> 8); bytes[23] = (byte)height;
-            return bytes;
-        }
-
-        /// <summary>The game server's picture c:\Skins\type\id.png (type "": c:\Skins\id.png) under the working folder.</summary>
-        static void Picture(string type, int id, int width = 32, bool png = true)
-        {
-            Directory.CreateDirectory(Path.Combine(Root, type));
-            File.WriteAllBytes(Path.Combine(Root, type, id + ".png"), Png(width, 16, png));
-        }
 
         public void Dispose()
         {
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
             File.Delete("outside.png");
-        }
-
-        static void Tap(Vector3 world)
-        {
-            Vector2 screen = Camera.main.WorldToScreenPoint(world);
-            Input.touches.Add(new Touch { position = screen, phase = TouchPhase.Began });
-            Engine.Tick();
-            Input.touches.Add(new Touch { position = screen, phase = TouchPhase.Ended });
-            Engine.Tick();
         }
 
         static void Press(Button button, float seconds = 1f) { button.onClick.Invoke(); Engine.Run(seconds); }
@@ -57,11 +31,11 @@ namespace Game.Tests
         {
             using (var world = new World())
             {
-                foreach (var t in Types) Picture(t, 1);
-                Picture("jackets", 3, 48);
+                foreach (var t in World.SkinTypes) World.SkinPicture(t, 1);
+                World.SkinPicture("jackets", 3, 48);
                 var player = world.SignIn("anna");
                 var ui = World.Ui;
-                Tap(player.GetComponent<IsoTileGenerator>().roomStructure.First(r => r.x == 9 && r.y == 0).object_in_room.transform.position);
+                World.Tap(player.GetComponent<IsoTileGenerator>().roomStructure.First(r => r.x == 9 && r.y == 0).object_in_room.transform.position);
                 player.GetComponent<ShopSkins>().CmdBuySkin(3);
                 Engine.Run(0.5f);
                 Assert.Equal(1, player.GetComponent<PlayerTutorial>().id_step);
@@ -83,7 +57,7 @@ namespace Game.Tests
                 Assert.True(Shown("Образ сохранен!"));
                 Assert.False(ui.panel_my_skins.activeSelf);
                 Assert.Equal(2, player.GetComponent<PlayerTutorial>().id_step);
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -92,9 +66,9 @@ namespace Game.Tests
         {
             using (var world = new World())
             {
-                foreach (var t in Types) Picture(t, 1);
-                foreach (int id in new[] { 2, 3, 4 }) Picture("jackets", id, 32 + id);
-                foreach (int id in new[] { 5, 6, 7 }) Picture("trousers", id);
+                foreach (var t in World.SkinTypes) World.SkinPicture(t, 1);
+                foreach (int id in new[] { 2, 3, 4 }) World.SkinPicture("jackets", id, 32 + id);
+                foreach (int id in new[] { 5, 6, 7 }) World.SkinPicture("trousers", id);
                 var player = world.SignIn("anna");
                 var ui = World.Ui;
                 var list = ui.parent_spisok_shop_skins.transform;
@@ -116,7 +90,7 @@ namespace Game.Tests
 
                 Press(ui.button_toggle_my_skins);
                 Assert.Equal(2, ui.parent_spisok_my_skins.transform.childCount);   // jackets 1 and the bought 2
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -125,10 +99,10 @@ namespace Game.Tests
         {
             using (var world = new World())
             {
-                foreach (var t in Types) Picture(t, 1);
-                Picture("jackets", 2, 40);
-                Picture("", 1, 20);
-                Picture("", 2, 24);
+                foreach (var t in World.SkinTypes) World.SkinPicture(t, 1);
+                World.SkinPicture("jackets", 2, 40);
+                World.SkinPicture("", 1, 20);
+                World.SkinPicture("", 2, 24);
                 var carl = world.SignInRemote("carl");
                 carl.GetComponent<NetworkIdentity>().connectionToClient.Disconnect();
                 var anna = world.SignIn("anna");
@@ -180,7 +154,7 @@ namespace Game.Tests
                     Assert.All(p.GetComponent<SkinHR>().clothes, c => Assert.False(c.activeSelf));
                 }
                 Assert.Equal((true, false), (anna.GetComponent<SkinHR>().objectTextNick.activeSelf, boris.GetComponent<SkinHR>().objectTextNick.activeSelf));
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
 
@@ -189,9 +163,9 @@ namespace Game.Tests
         {
             using (var world = new World())
             {
-                foreach (var t in Types) Picture(t, 1);
-                Picture("jackets", 3, png: false);
-                File.WriteAllBytes("outside.png", Png(32, 16));
+                foreach (var t in World.SkinTypes) World.SkinPicture(t, 1);
+                World.SkinPicture("jackets", 3, png: false);
+                File.WriteAllBytes("outside.png", World.Png(32, 16));
                 var player = world.SignIn("anna");
                 var ui = World.Ui;
 
@@ -211,7 +185,7 @@ namespace Game.Tests
                 player.GetComponent<SkinHR>().CmdChangeSkin(3, "jackets");
                 Engine.Run(0.5f);
                 Assert.Same(jacket, Clothes(player).spriteRenderersJackets[0].sprite);
-                Assert.False(World.Logged("Exception:"));
+                World.NoException();
             }
         }
     }

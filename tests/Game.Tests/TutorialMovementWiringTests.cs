@@ -13,17 +13,15 @@ using Xunit;
 using static UnityEngine.Object;
 using static UnityEngine.Engine;
 using static UnityEngine.TouchPhase;
+using static Game.Tests.World;
 
 namespace Game.Tests;
 public class TutorialMovementWiringTests
 {
     static ManagerNaznacheniya Ui { get { return World.Ui; } }
-    static void Press(GameObject button) { button.GetComponent<Button>().onClick.Invoke(); }
-    static void NoException() { Assert.False(World.Logged("Exception:")); }
     static Vector2 Scr(Vector2 world) { return Camera.main.WorldToScreenPoint(world); }
     static Touch T(Vector2 at, TouchPhase phase, float dx = 0f, int id = 0) { return new Touch { position = at, phase = phase, deltaPosition = new Vector2(dx, 0f), fingerId = id }; }
     static void Touches(params Touch[] touches) { Input.touches.AddRange(touches); Tick(); }
-    static void Tap(Vector2 world) { Touches(T(Scr(world), Began)); Touches(T(Scr(world), Ended)); }
     // the centre of floor tile (x, y); the tiles tapped are clear of the casino tables
     static Vector2 Tile(int x, int y) { return new Vector2((x - y) * 5.635f, -(x + y) * 2.685f); }
     static string[] Tutorial()

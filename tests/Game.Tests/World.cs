@@ -9,6 +9,7 @@ using Mirror;
 using NetManager;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -59,6 +60,41 @@ namespace Game.Tests
         public static ManagerNaznacheniya Ui { get { return GameObject.Find("ManagerNaznacheniya").GetComponent<ManagerNaznacheniya>(); } }
 
         public static bool Logged(string text) { return Debug.history.Any(line => line.Contains(text)); }
+
+        /// <summary>No "Exception:" line was logged so far.</summary>
+        public static void NoException() { Assert.DoesNotContain(Debug.history, l => l.Contains("Exception:")); }
+
+        /// <summary>The player presses the button (no frame is run).</summary>
+        public static void Press(GameObject button) { button.GetComponent<Button>().onClick.Invoke(); }
+        public static void Press(Component button) { button.GetComponent<Button>().onClick.Invoke(); }
+
+        /// <summary>A finger touches the screen over a world point and lifts without moving: one frame each.</summary>
+        public static void Tap(Vector3 worldPoint)
+        {
+            Vector2 screen = Camera.main.WorldToScreenPoint(worldPoint);
+            Input.touches.Add(new Touch { position = screen, phase = TouchPhase.Began });
+            Engine.Tick();
+            Input.touches.Add(new Touch { position = screen, phase = TouchPhase.Ended });
+            Engine.Tick();
+        }
+
+        public static readonly string[] SkinTypes = { "jackets", "trousers", "hats", "eyes", "hairs" };
+
+        /// <summary>A blank PNG placeholder: its IHDR gives width and height (as LoadImage reads them); or other bytes.</summary>
+        public static byte[] Png(int width, int height, bool png = true)
+        {
+            var bytes = new byte[33];
+            if (png) new byte[] { 0x89, 0x50, 0x4E, 0x47, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82 }.CopyTo(bytes, 0);
+            bytes[18] = (byte)(width >> 8); bytes[19] = (byte)width; bytes[22] = (byte)(height >> 8); bytes[23] = (byte)height;
+            return bytes;
+        }
+
+        /// <summary>The game server's skin picture c:\Skins\type\id.png (type "": c:\Skins\id.png) under the working folder, width×16.</summary>
+        public static void SkinPicture(string type, int id, int width = 32, bool png = true)
+        {
+            Directory.CreateDirectory(Path.Combine(@"c:\Skins\", type));
+            File.WriteAllBytes(Path.Combine(@"c:\Skins\", type, id + ".png"), Png(width, 16, png));
+        }
 
         public void Dispose()
         {
