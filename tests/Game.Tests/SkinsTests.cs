@@ -15,11 +15,7 @@ namespace Game.Tests
     {
         const string Root = @"c:\Skins\";
 
-        public void Dispose()
-        {
-            if (Directory.Exists(Root)) Directory.Delete(Root, true);
-            File.Delete("outside.png");
-        }
+        public void Dispose() { File.Delete("outside.png"); }
 
         static void Press(Button button, float seconds = 1f) { button.onClick.Invoke(); Engine.Run(seconds); }
         static Button Child(GameObject parent, int i) { return parent.transform.GetChild(i).GetComponent<Button>(); }

@@ -101,6 +101,7 @@ namespace Game.Tests
             backend.StopAsync().GetAwaiter().GetResult();
             ((IDisposable)backend).Dispose();
             Engine.Reset();
+            if (Directory.Exists(@"c:\Skins\")) Directory.Delete(@"c:\Skins\", true);
         }
     }
 }
