@@ -13,8 +13,6 @@ namespace Game.Tests
     /// <summary>J15 my skins, J16 skin shop, J17 skins shown; the game server reads c:\Skins\ under the working folder.</summary>
     public class SkinsTests : IDisposable
     {
-        const string Root = @"c:\Skins\";
-
         public void Dispose() { File.Delete("outside.png"); }
 
         static void Press(Button button, float seconds = 1f) { button.onClick.Invoke(); Engine.Run(seconds); }
