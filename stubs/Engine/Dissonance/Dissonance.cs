@@ -6,9 +6,9 @@ using UnityEngine;
 
 namespace Dissonance
 {
-    public enum ChannelPriority { None, Low, Default, Medium, High }
+    public enum ChannelPriority { Default }
 
-    public enum NetworkPlayerType { Unknown, Local, Remote }
+    public enum NetworkPlayerType { Local, Remote }
 
     public interface IDissonancePlayer
     {

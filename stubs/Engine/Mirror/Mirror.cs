@@ -13,44 +13,33 @@ namespace Mirror
 {
     public interface NetworkMessage { }
 
-    public enum SceneOperation : byte { Normal, LoadAdditive, UnloadAdditive }
+    public enum SceneOperation : byte { Normal, LoadAdditive }
 
     public struct SceneMessage : NetworkMessage
     {
         public string sceneName;
         public SceneOperation sceneOperation;
-        public bool customHandling;
     }
 
     [AttributeUsage(AttributeTargets.Field)]
     public class SyncVarAttribute : Attribute { public string hook; }
 
     [AttributeUsage(AttributeTargets.Method)]
-    public class CommandAttribute : Attribute { public bool requiresAuthority = true; public int channel; }
+    public class CommandAttribute : Attribute { public bool requiresAuthority = true; }
 
     [AttributeUsage(AttributeTargets.Method)]
-    public class ClientRpcAttribute : Attribute { public bool includeOwner = true; public int channel; }
+    public class ClientRpcAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Method)]
-    public class TargetRpcAttribute : Attribute { public int channel; }
+    public class TargetRpcAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class ServerAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ClientAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ServerCallbackAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ClientCallbackAttribute : Attribute { }
 
     public class NetworkConnection
     {
         public int connectionId { get; protected set; }
         public NetworkIdentity identity { get; internal set; }
-        public bool isReady = true;
 
         public virtual void Send<T>(T message) where T : struct, NetworkMessage { }
 
@@ -73,14 +62,11 @@ namespace Mirror
         }
     }
 
-    public class NetworkConnectionToServer : NetworkConnection { }
-
     public sealed class NetworkIdentity : MonoBehaviour
     {
         public uint netId { get; internal set; }
         public NetworkConnectionToClient connectionToClient { get; internal set; }
         public bool isServer { get; internal set; }
-        public bool isClient { get { return NetworkClient.active; } }
         public bool isLocalPlayer { get { return NetworkClient.localPlayer == this; } }
     }
 
@@ -98,8 +84,6 @@ namespace Mirror
         public bool isServer { get { return netIdentity != null && netIdentity.isServer; } }
         public bool isClient { get { return NetworkClient.active; } }
         public bool isLocalPlayer { get { return netIdentity != null && netIdentity.isLocalPlayer; } }
-        public bool isOwned { get { return isLocalPlayer; } }
-        public NetworkConnectionToClient connectionToClient { get { return netIdentity == null ? null : netIdentity.connectionToClient; } }
 
         public virtual bool Weaved() { return false; }
 
@@ -275,7 +259,6 @@ namespace Mirror
     {
         public static NetworkManager singleton { get; internal set; }
         public GameObject playerPrefab;
-        public string networkAddress = "localhost";
 
         public virtual void Awake() { singleton = this; }
 

@@ -9,7 +9,6 @@ namespace TMPro
     public class TMP_Text : Graphic
     {
         [SerializeField] string content = "";
-        public float fontSize = 36f;
 
         public virtual string text
         {
@@ -20,17 +19,12 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text { }
 
-    public class TextMeshPro : TMP_Text { }
-
     public class TMP_InputField : Selectable
     {
         public class OnChangeEvent : UnityEvent<string> { }
-        public class SubmitEvent : UnityEvent<string> { }
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
         public TMP_Text textComponent;
-        public int characterLimit;
         [SerializeField] string content = "";
 
         public string text
@@ -52,12 +46,8 @@ namespace TMPro
         public class OptionData
         {
             public string text;
-            public Sprite image;
 
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
-            public OptionData(Sprite image) { this.image = image; }
         }
 
         public class DropdownEvent : UnityEvent<int> { }
@@ -83,25 +73,6 @@ namespace TMPro
         public void AddOptions(List<string> texts)
         {
             foreach (string t in texts) options.Add(new OptionData(t));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<OptionData> data)
-        {
-            options.AddRange(data);
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> images)
-        {
-            foreach (Sprite s in images) options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            selected = 0;
             RefreshShownValue();
         }
 

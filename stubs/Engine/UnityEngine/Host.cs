@@ -64,22 +64,6 @@ namespace UnityEngine
             values[key] = value;
             Store(values);
         }
-
-        public static int GetInt(string key, int defaultValue = 0)
-        {
-            return int.TryParse(GetString(key, ""), out int v) ? v : defaultValue;
-        }
-
-        public static void SetInt(string key, int value) { SetString(key, value.ToString()); }
-
-        public static void DeleteKey(string key)
-        {
-            var values = Load();
-            values.Remove(key);
-            Store(values);
-        }
-
-        public static void Save() { }
     }
 
     public static class Application
@@ -94,11 +78,9 @@ namespace UnityEngine
             openedUrls.Add(url);
             Debug.Log("OpenURL: " + url);
         }
-
-        public static void Quit() { Debug.Log("Application.Quit"); }
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Ended }
 
     public struct Touch
     {
@@ -108,7 +90,7 @@ namespace UnityEngine
         public TouchPhase phase;
     }
 
-    public enum KeyCode { None, Space, Return, Escape, LeftArrow, RightArrow, UpArrow, DownArrow, Mouse0 }
+    public enum KeyCode { Space }
 
     /// <summary>Input is state that the host or a test sets for a frame; the presses and touches end with the frame.</summary>
     public static class Input
@@ -129,11 +111,7 @@ namespace UnityEngine
 
         public static bool GetMouseButtonUp(int button) { return mouseUp.Contains(button); }
 
-        public static bool GetMouseButton(int button) { return mouseHeld.Contains(button) || mouseDown.Contains(button); }
-
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-
-        public static float GetAxis(string axisName) { return axisName == "Mouse ScrollWheel" ? mouseScrollDelta : 0f; }
 
         internal static void SendMouseEvents()
         {
@@ -172,8 +150,6 @@ namespace UnityEngine
         public bool orthographic = true;
         public float orthographicSize = 50f;
         public RenderTexture targetTexture;
-        public Color backgroundColor = Color.black;
-        public int cullingMask = -1;
         public int renders;
 
         public static Camera main
@@ -205,7 +181,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public Vector2 offset;
-        public bool isTrigger;
 
         internal virtual bool Contains(Vector2 point) { return false; }
     }
@@ -230,8 +205,6 @@ namespace UnityEngine
         public Vector2 point;
 
         public Transform transform { get { return collider == null ? null : collider.transform; } }
-
-        public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
     public static class Physics2D
@@ -258,17 +231,13 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public int sortingOrder;
-        public string sortingLayerName = "Default";
     }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX;
-        public bool flipY;
     }
 
     public class Animator : Behaviour
@@ -285,12 +254,9 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
         public bool isPlaying { get; private set; }
 
         public void Play() { isPlaying = clip != null; }
-
-        public void Stop() { isPlaying = false; }
 
         public void PlayOneShot(AudioClip audioClip) { }
     }
@@ -299,12 +265,9 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode;
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
-
-    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGBA32 = 4 }
 
     public class Texture2D : Texture
     {
@@ -343,10 +306,6 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
-
-        public bool Create() { return true; }
-
-        public void Release() { }
     }
 
     public class Sprite : Object
@@ -387,8 +346,5 @@ namespace UnityEngine
         }
     }
 
-    public class Canvas : Behaviour
-    {
-        public int sortingOrder;
-    }
+    public class Canvas : Behaviour { }
 }

@@ -31,7 +31,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         static HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
@@ -41,7 +41,6 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; private set; } = new DownloadHandler();
-        public bool isDone { get { return result != Result.InProgress; } }
         WWWForm form;
 
         internal static void Reset() { }
@@ -50,8 +49,6 @@ namespace UnityEngine.Networking
         {
             return new UnityWebRequest { url = uri, method = "POST", form = postData };
         }
-
-        public static UnityWebRequest Get(string uri) { return new UnityWebRequest { url = uri, method = "GET" }; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

@@ -8,7 +8,7 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
 
-    public enum LocalPhysicsMode { None, Physics2D, Physics3D }
+    public enum LocalPhysicsMode { None, Physics2D }
 
     public struct LoadSceneParameters
     {
@@ -136,7 +136,5 @@ namespace UnityEngine.SceneManagement
         {
             if (go.transform.parent == null && scene.IsValid()) go.scene = scene;
         }
-
-        public static int sceneCount { get { return scenes.Count(s => !s.unloaded); } }
     }
 }

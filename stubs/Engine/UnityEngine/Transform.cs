@@ -27,8 +27,6 @@ namespace UnityEngine
 
         public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
 
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
-
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             Vector3 world = position;
@@ -44,43 +42,6 @@ namespace UnityEngine
             bool nowActive = gameObject.activeInHierarchy;
             if (!wasActive && nowActive) Engine.Activate(gameObject);
             if (wasActive && !nowActive) Engine.Deactivate(gameObject);
-        }
-
-        public void SetAsLastSibling()
-        {
-            if (parentTransform == null) return;
-            parentTransform.children.Remove(this);
-            parentTransform.children.Add(this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            if (parentTransform == null) return;
-            parentTransform.children.Remove(this);
-            parentTransform.children.Insert(0, this);
-        }
-
-        public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTransform == null) return;
-            parentTransform.children.Remove(this);
-            parentTransform.children.Insert(System.Math.Min(index, parentTransform.children.Count), this);
-        }
-
-        public Transform Find(string childName)
-        {
-            foreach (Transform child in children)
-            {
-                if (child.name == childName) return child;
-            }
-            return null;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in new List<Transform>(children)) child.SetParent(null);
         }
 
         public Vector3 lossyScale
@@ -126,15 +87,7 @@ namespace UnityEngine
             set { eulerAngles = value.eulerAngles; }
         }
 
-        public Quaternion localRotation
-        {
-            get { return Quaternion.Euler(localEulerAngles); }
-            set { localEulerAngles = value.eulerAngles; }
-        }
-
         public void Rotate(Vector3 eulers) { localEulerAngles = Wrap(localEulerAngles + eulers); }
-
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 
         public void Rotate(Vector3 axis, float angle) { Rotate(axis * angle); }
 
@@ -145,25 +98,12 @@ namespace UnityEngine
             a %= 360f;
             return a < 0f ? a + 360f : a;
         }
-
-        public void Translate(Vector3 translation) { position = position + translation; }
-
-        public Vector3 up { get { return Vector3.up; } }
-
-        public Vector3 right { get { return Vector3.right; } }
-
-        public Vector3 TransformPoint(Vector3 local)
-        {
-            return position + Vector3.Scale(lossyScale, local);
-        }
     }
 
     public class RectTransform : Transform
     {
         public Vector2 sizeDelta = new Vector2(100f, 100f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
 
         public Vector2 anchoredPosition
         {
@@ -172,14 +112,6 @@ namespace UnityEngine
         }
 
         public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
-
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-        {
-            if (axis == Axis.Horizontal) sizeDelta = new Vector2(size, sizeDelta.y);
-            else sizeDelta = new Vector2(sizeDelta.x, size);
-        }
-
-        public enum Axis { Horizontal, Vertical }
 
         public void GetWorldCorners(Vector3[] corners)
         {
