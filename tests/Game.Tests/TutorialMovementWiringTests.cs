@@ -167,7 +167,6 @@ public class TutorialMovementWiringTests
             Press(Ui.panel_spisok_objects.transform.GetChild(0).GetChild(0).gameObject);   // floor 1 in hand
             Input.mousePosition = Scr(Tile(9, 9));
             Input.mouseDown.Add(0);
-            Input.mouseHeld.Add(0);
             Touches(T(far, Began));
             Touches(T(a, Moved));
             Assert.Equal(edge, cam.transform.position);

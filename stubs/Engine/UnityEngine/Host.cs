@@ -97,11 +97,9 @@ namespace UnityEngine
     {
         public static Vector3 mousePosition;
         public static readonly List<Touch> touches = new List<Touch>();
-        public static readonly HashSet<int> mouseHeld = new HashSet<int>();
         public static readonly HashSet<int> mouseDown = new HashSet<int>();
         public static readonly HashSet<int> mouseUp = new HashSet<int>();
         public static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        public static float mouseScrollDelta;
 
         public static int touchCount { get { return touches.Count; } }
 
@@ -127,13 +125,11 @@ namespace UnityEngine
             mouseDown.Clear();
             mouseUp.Clear();
             keysDown.Clear();
-            mouseScrollDelta = 0f;
         }
 
         internal static void Reset()
         {
             EndFrame();
-            mouseHeld.Clear();
             mousePosition = Vector3.zero;
             EventSystems.EventSystem.pointerOverUI = false;
         }
