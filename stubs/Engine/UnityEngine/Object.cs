@@ -108,7 +108,7 @@ namespace UnityEngine
             }
         }
 
-        public Scene sceneOf { get { return transform.root.gameObject.scene; } }
+        internal Scene sceneOf { get { return transform.root.gameObject.scene; } }
 
         public bool CompareTag(string t) { return tag == t; }
 
