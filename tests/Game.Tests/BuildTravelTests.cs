@@ -94,7 +94,15 @@ namespace Game.Tests
                 World.Tap(block.object_in_room.transform.position + new Vector3(0f, 5f, 0f));
                 Assert.Empty(iso.roomStructureBlocks);
                 Assert.Empty(build.occupiedCoordinates);
-                Drag(Cell(9, 9), (5, 5));
+                // on a phone a finger presses it and drags it (Unity moves the mouse position with the touch)
+                Application.isMobilePlatform = true;
+                Vector2 at = Camera.main.WorldToScreenPoint(Cell(9, 9)), to = Camera.main.WorldToScreenPoint(Cell(5, 5) - new Vector3(0f, H, 0f));
+                foreach (var (p, phase) in new[] { (at, TouchPhase.Began), (to, TouchPhase.Moved), (to, TouchPhase.Ended) })
+                {
+                    Input.touches.Add(new Touch { position = p, phase = phase });
+                    Engine.Tick();
+                }
+                Assert.Equal(Cell(5, 5), build.object_for_building.transform.position);
                 Press(ui.button_ustanovka_object);
                 block = iso.roomStructureBlocks.Single();
                 Assert.Equal((5, 5, -1), (block.x, block.y, block.rotate_object));

@@ -165,9 +165,8 @@ public class TutorialMovementWiringTests
             Assert.Equal(edge, cam.transform.position);
             Press(Ui.button_toggle_rezhim_build);
             Press(Ui.panel_spisok_objects.transform.GetChild(0).GetChild(0).gameObject);   // floor 1 in hand
-            Input.mousePosition = Scr(Tile(9, 9));
-            Input.mouseDown.Add(0);
-            Touches(T(far, Began));
+            Input.mouseDown.Add(0);   // the finger presses the held floor: the mouse position follows the touch
+            Touches(T(Scr(Tile(9, 9)), Began));
             Touches(T(a, Moved));
             Assert.Equal(edge, cam.transform.position);
             void Fingers(float d) { Touches(T(new Vector2(450f - d, 960f), Moved, -d), T(new Vector2(650f + d, 960f), Moved, d, 1)); }

@@ -95,7 +95,15 @@ namespace UnityEngine
     /// <summary>Input is state that the host or a test sets for a frame; the presses and touches end with the frame.</summary>
     public static class Input
     {
-        public static Vector3 mousePosition;
+        static Vector3 mouse;
+
+        /// <summary>On a touch screen Unity moves the mouse position with the first finger.</summary>
+        public static Vector3 mousePosition
+        {
+            get { return touches.Count > 0 ? (Vector3)touches[0].position : mouse; }
+            set { mouse = value; }
+        }
+
         public static readonly List<Touch> touches = new List<Touch>();
         public static readonly HashSet<int> mouseDown = new HashSet<int>();
         public static readonly HashSet<int> mouseUp = new HashSet<int>();
@@ -130,7 +138,8 @@ namespace UnityEngine
         internal static void Reset()
         {
             EndFrame();
-            mousePosition = Vector3.zero;
+            mouse = Vector3.zero;
+            Application.isMobilePlatform = false;
             EventSystems.EventSystem.pointerOverUI = false;
         }
     }
