@@ -50,13 +50,7 @@ namespace NetManager
         public void LikeRuletka()
         {
             string nick = GetComponent<PlayerNick>().nick;
-            ConnectIgroka igrok = CustomNetworkManager.singleton.spisok_connectov.Find(player => player.nick == nick);
-            Ruletka ruletka_igroka = null;
-
-            if (igrok != null)
-            {
-                ruletka_igroka = CustomNetworkManager.singleton.spisok_ruletok.Find(ruletka => ruletka.spisok_connectov.Contains(igrok));
-            }
+            Ruletka ruletka_igroka = CustomNetworkManager.singleton.spisok_ruletok.Find(ruletka => ruletka.spisok_connectov.Exists(player => player.nick == nick));
 
             if (ruletka_igroka == null)
             {
