@@ -362,7 +362,6 @@ namespace UnityEngine
                 {
                     if (pair.Value is Mirror.NetworkBehaviour nb) nb.SeeSyncVars();
                 }
-                copy.transform.localPosition = source.transform.localPosition;
                 if (parent != null) copy.transform.SetParent(parent, false);
                 if (position.HasValue) copy.transform.position = position.Value;
                 if (rotation.HasValue) copy.transform.rotation = rotation.Value;
