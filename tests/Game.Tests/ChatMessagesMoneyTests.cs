@@ -221,6 +221,16 @@ namespace Game.Tests
                 var heart = Object.FindObjectOfType<ProjectileMovement>();
                 Assert.Equal(me.transform.position + up, heart.startPoint);
                 Flight(heart, petr.transform.position + up);
+
+                // Ivan sends 7 gold from his own panel: his screen shows his own gold and his coin flying to Petr
+                ui.sliderValueDisplay.slider.value = 7;
+                World.Press(ui.panelPlayer.transform.GetChild(5).gameObject);
+                Engine.Tick();
+                Assert.Equal((123, 77), (me.GetComponent<Money>().money, petr.GetComponent<Money>().money));
+                Assert.Equal("123", Text(GameObject.Find("TextMoney").transform));
+                var sent = Object.FindObjectOfType<ProjectileMovement>();
+                Assert.Equal("7", Text(sent.transform.GetChild(0).GetChild(0)));
+                Flight(sent, petr.transform.position + up);
                 World.NoException();
             }
         }

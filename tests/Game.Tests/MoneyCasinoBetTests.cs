@@ -100,6 +100,7 @@ namespace Game.Tests
                 Assert.True(Panel.GetChild(2).gameObject.activeSelf);
                 Assert.True(World.Ui.backImage.enabled && !World.Ui.frontImage.enabled);   // blue side up
                 Assert.Equal((90, 110), (anna.GetComponent<Money>().money, boris.GetComponent<Money>().money));
+                Assert.Equal("90", GoldText);
                 Assert.Equal("Вы проиграли за игровым столом!", AlertText);   // anna's own alert (boris's goes to his device)
                 Assert.True(casino.player1 == null && casino.player2 == null);
                 Assert.Equal("", PanelText);

@@ -174,8 +174,7 @@ namespace Game.Tests
                 Assert.Equal(90, a.GetComponent<Money>().money);
                 Assert.Equal("90", Text(GameObject.Find("TextMoney").transform));
                 Assert.Equal("Подарок игроку Bob успешно отправлен!", Alert());
-                // Bob's alert reaches Bob's copy, whose canvas only Bob's own device wires: in one process it cannot draw
-                Assert.Contains("PlayerAlert.RpcAlert", Assert.Single(Thrown(from)));
+                Assert.Empty(Thrown(from));   // Bob's alert goes to Bob's device
 
                 Press(shop.GetChild(2));
                 Press(Top.GetChild(12));

@@ -155,6 +155,44 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RemotePlayersSignInTravelRouletteAndTableTapLeaveTheLocalScreenAlone()
+        {
+            using (var world = new World())
+            {
+                // petya built his room before: one floor tile of id 7
+                world.SignInRemote("petya").GetComponent<BuildRezhim>().CmdChangeRoom("5:5:7", "");
+                Engine.Run(0.5f);
+                Disconnect(world, "petya");
+                GameObject me = world.SignIn("vasya");
+                var ui = World.Ui;
+                var voice = UnityEngine.Object.FindObjectOfType<Dissonance.VoiceBroadcastTrigger>();
+                string room = me.GetComponent<ToggleSpisokRoom>().current_room_id.ToString();
+                void OwnScreen()
+                {
+                    Engine.Tick();
+                    ObjectOnMap[] map = Map();
+                    Assert.True(map.Length == 100 && map.All(o => o.id == 1));
+                    Assert.Equal(room, voice.RoomName);
+                    Assert.Equal("РУЛЕТКА", ui.button_start_ruletka.GetComponentInChildren<TMPro.TMP_Text>().text);
+                    Assert.False(ui.panel_mini_game.activeSelf);
+                }
+                OwnScreen();
+
+                GameObject petya = world.SignInRemote("petya");
+                OwnScreen();
+                petya.GetComponent<BuildRezhim>().CmdChangeRoom("5:5:8", "");
+                OwnScreen();
+                petya.GetComponent<ToggleSpisokRoom>().StartCasino();
+                OwnScreen();
+                world.manager.room_casino.network_objectes[0].GetComponent<CasinoObject>().CmdMethod(petya.GetComponent<NetworkIdentity>().netId);
+                OwnScreen();
+                petya.GetComponent<ToggleSpisokRoom>().StartRuletka();
+                OwnScreen();
+                NoException();
+            }
+        }
+
+        [Fact]
         public void DisconnectSavesSkinsAndRemovesEmptiedRoom()
         {
             using (var world = new World())

@@ -94,11 +94,6 @@ namespace NetManager
         [TargetRpc]
         public void SuccessChangeRoom(int id_room, string owner)
         {
-            if (!isLocalPlayer)
-            {
-                return;
-            }
-
             FindObjectOfType<VoiceBroadcastTrigger>().RoomName = id_room.ToString();
             FindObjectOfType<VoiceReceiptTrigger>().RoomName = id_room.ToString();
 
@@ -108,11 +103,6 @@ namespace NetManager
         [TargetRpc]
         public void ChangeTextButtonRuletka(string text)
         {
-            if (!isLocalPlayer)
-            {
-                return;
-            }
-
             button_start_ruletka.GetComponentInChildren<TMP_Text>().text = text;
 
             bool v_ruletke = text == "ОСТАНОВИТЬ";

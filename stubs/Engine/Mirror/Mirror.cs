@@ -1,6 +1,9 @@
 // Stand-in for Mirror networking in one process, like Mirror's host mode: server and local client share each object.
-// Without Mirror's weaver a [Command], [ClientRpc] or [TargetRpc] call simply runs the method. Messages of the local
-// client reach the server's handlers and back; what is sent to other (remote) connections is not delivered.
+// A [Command] call simply runs the method. An RPC reaches only the clients that Mirror sends it to, and here the local
+// client is the only one with a screen: the weaver (stubs/Weaver) puts at the start of each [TargetRpc] a return unless
+// its target is the local client's connection, and of each [ClientRpc] a return unless the local client observes the
+// object (match interest management). Messages of the local client reach the server's handlers and back; what is sent
+// to other (remote) connections is not delivered.
 // [SyncVar] hooks are called by the frame loop when a field's value changed since it was last seen.
 using System;
 using System.Collections.Generic;
@@ -86,6 +89,19 @@ namespace Mirror
         public bool isLocalPlayer { get { return netIdentity != null && netIdentity.isLocalPlayer; } }
 
         public virtual bool Weaved() { return false; }
+
+        /// <summary>Woven into each [TargetRpc]: Mirror sends it to the given connection, else to the object's owner.</summary>
+        protected bool TargetRpcReachesLocalClient(NetworkConnection target)
+        {
+            NetworkConnection to = target ?? (netIdentity == null ? null : netIdentity.connectionToClient);
+            return to != null && to == NetworkServer.localConnection;
+        }
+
+        /// <summary>Woven into each [ClientRpc]: Mirror sends it to the clients that observe the object.</summary>
+        protected bool ClientRpcReachesLocalClient()
+        {
+            return NetworkClient.active && NetworkClient.Sees(gameObject);
+        }
 
         static IEnumerable<FieldInfo> HookedFields(Type type)
         {
