@@ -167,10 +167,6 @@ namespace Scenes
                 });
 
             // ---- network objects ----
-            kit.miniGameManager = Prefab("MiniGameManager", r =>
-            {
-                r.AddComponent<NetworkIdentity>(); r.AddComponent<NetworkMatch>(); r.AddComponent<MiniGameManager>();
-            });
             GameObject GameTable(string name, System.Action<GameObject> add) => Prefab(name, r =>
             {
                 r.tag = "Game";
@@ -178,6 +174,7 @@ namespace Scenes
                 Tile(r, new Vector2(10f, 10f), new Vector2(0f, 5f));
                 add(r);
             });
+            kit.miniGameManager = GameTable("MiniGameManager", r => r.AddComponent<MiniGameManager>());
             kit.casino = GameTable("CasinoObject", r => r.AddComponent<CasinoObject>());
             kit.findPara = GameTable("FindParaObject", r => r.AddComponent<FindParaObject>().cardButtonPrefab = card);
             kit.victorina = GameTable("VictorinaObject", r => r.AddComponent<VictorinaObject>());

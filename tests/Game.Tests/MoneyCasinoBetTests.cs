@@ -136,6 +136,27 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The bet table of the owner's room, tapped beside the players who stand at the spawn point.</summary>
+        static void TapBetTable(World world, string owner)
+        {
+            var table = world.manager.spisok_room.Single(r => r.owner == owner && r.type == "player").mini_game_manager;
+            World.Tap(table.transform.position + new Vector3(4f, 5f, 0f));
+        }
+
+        /// <summary>boris bets the same stake from his device: one game is played and the table is free again.</summary>
+        static void SecondBetPlaysOneGame(World world, GameObject anna, GameObject boris)
+        {
+            boris.GetComponent<PlayerMiniGame>().CmdInteractiveMiniGame(10);
+            Engine.Run(0.5f);
+            int a = anna.GetComponent<Money>().money, b = boris.GetComponent<Money>().money;
+            Assert.True((a, b) == (110, 90) || (a, b) == (90, 110));
+            Assert.Equal(a.ToString(), GoldText);
+            Assert.Equal("Список ожидания пуст", PanelText);
+            Assert.True(BetShown);
+            TapBetTable(world, "anna");
+            Assert.Equal("Список ожидания пуст", PanelText);
+        }
+
         [Fact]
         public void RoomBetGamePaysOneOfTwoPlayersTwiceTheStake()
         {
@@ -143,31 +164,44 @@ namespace Game.Tests
             {
                 var anna = world.SignIn("anna");
                 var boris = world.SignInRemote("boris");
-                var game = anna.GetComponent<PlayerMiniGame>();
-                game.ClickOnMiniGame();
+                TapBetTable(world, "anna");
                 Assert.Equal("Список ожидания пуст", PanelText);
                 Assert.True(BetShown);
 
-                Panel.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text = "10";
-                game.InteractivMiniGame();
-                Engine.Run(0.2f);
+                Bet("10");
                 Assert.Equal("90", GoldText);
                 Assert.False(BetShown);
-                game.ClickOnMiniGame();
+                TapBetTable(world, "anna");
                 Assert.Equal("anna ожидает второго игрока | Ставка: 10 Победитель получит: 20", PanelText);
 
                 // boris comes to anna's room (from her profile) and bets the same stake
                 int annaRoom = world.manager.spisok_connectov.Single(c => c.nick == "anna").room_id;
                 boris.GetComponent<ToggleSpisokRoom>().CmdChangeRoomVoid(annaRoom, "anna");
                 Engine.Tick();
-                boris.GetComponent<PlayerMiniGame>().CmdInteractiveMiniGame(10);
-                Engine.Run(0.5f);
-                int a = anna.GetComponent<Money>().money, b = boris.GetComponent<Money>().money;
-                Assert.True((a, b) == (110, 90) || (a, b) == (90, 110));
-                Assert.Equal("Список ожидания пуст", PanelText);
-                Assert.True(BetShown);
-                game.ClickOnMiniGame();
-                Assert.Equal("Список ожидания пуст", PanelText);
+                SecondBetPlaysOneGame(world, anna, boris);
+                World.NoException();
+            }
+        }
+
+        [Fact]
+        public void RoomBetGameInARoomEmptiedAndEnteredAgainIsOneGame()
+        {
+            using (var world = new World())
+            {
+                var anna = world.SignIn("anna");
+                var boris = world.SignInRemote("boris");
+                int Room(string nick) => world.manager.spisok_connectov.Single(c => c.nick == nick).room_id;
+                // anna visits boris, so her room is removed; both come to her room, which is made anew
+                anna.GetComponent<ToggleSpisokRoom>().CmdChangeRoomVoid(Room("boris"), "boris");
+                Engine.Tick();
+                anna.GetComponent<ToggleSpisokRoom>().CmdChangeRoomVoid(Room("anna"), "anna");
+                boris.GetComponent<ToggleSpisokRoom>().CmdChangeRoomVoid(Room("anna"), "anna");
+                Engine.Tick();
+
+                TapBetTable(world, "anna");
+                Bet("10");
+                Assert.Equal("90", GoldText);
+                SecondBetPlaysOneGame(world, anna, boris);
                 World.NoException();
             }
         }

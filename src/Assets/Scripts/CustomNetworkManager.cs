@@ -470,6 +470,11 @@ namespace NetManager
                 new_room.type = "player";
                 id_room = new_room.network_id;
 
+                GameObject mini_game_manager = Instantiate(prefab_mini_game_manager, Vector3.zero, Quaternion.identity);
+                mini_game_manager.GetComponent<NetworkMatch>().matchId = new System.Guid(id_room, 0, 0, new byte[8]);
+                NetworkServer.Spawn(mini_game_manager);
+                new_room.mini_game_manager = mini_game_manager;
+
 
 
                 spisok_room.Add(new_room);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.UI;
 
 public class PlayerMiniGame : NetworkBehaviour
 {
@@ -37,6 +38,8 @@ public class PlayerMiniGame : NetworkBehaviour
         {
             panel_mini_game.transform.GetChild(3).gameObject.SetActive(false);
         }
+        panel_mini_game.transform.GetChild(2).GetComponent<Button>().onClick.RemoveAllListeners();
+        panel_mini_game.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(InteractivMiniGame);
     }
     public void InteractivMiniGame()
     {

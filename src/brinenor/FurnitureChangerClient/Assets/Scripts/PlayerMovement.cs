@@ -180,6 +180,11 @@ public class PlayerMovement : NetworkBehaviour
                                         english.CmdMethod(GetComponent<NetworkIdentity>().netId);
                                         return;
                                     }
+                                    else if (hit.collider.gameObject.GetComponent<MiniGameManager>() != null)
+                                    {
+                                        GetComponent<PlayerMiniGame>().ClickOnMiniGame();
+                                        return;
+                                    }
                                 }
                                 else
                                 {
