@@ -7,6 +7,7 @@ using System.Linq;
 using Mirror;
 using NetManager;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -68,10 +69,13 @@ namespace Scenes
             GameObject heart = Prefab("ProjectileLike", r => { r.AddComponent<SpriteRenderer>().sprite = Blank(); r.AddComponent<ProjectileMovement>(); });
             GameObject moveMetka = Prefab("MoveMetka", r => r.AddComponent<SpriteRenderer>().sprite = Blank());
             GameObject tutorial = Prefab("PanelTutorial", r => { r.AddComponent<Image>(); Btn("ButtonClose", r, "OK"); Label("Text", r); });
-            // its OK button (child 0) shows 2 s after the panel (SetActiveTrue)
+            // its OK button (child 0) shows 2 s after the panel (SetActiveTrue) and closes the panel
             GameObject tutorialOk = tutorial.transform.GetChild(0).gameObject;
             tutorialOk.SetActive(false);
             tutorial.AddComponent<SetActiveTrue>().objectt = tutorialOk;
+            var tutorialClose = tutorialOk.AddComponent<ClosePanel>();
+            tutorialClose.panel = tutorial;
+            UnityEventTools.AddPersistentListener(B(tutorialOk).onClick, tutorialClose.VoidClosePanel);
             GameObject card = Prefab("CardButton", r => { AsBtn(r); Label("Text", r); });
             GameObject buildButton = Prefab("ButtonObjectForBuild", r => { AsBtn(r); Img("Icon", r); });
             kit.cloud = Prefab("Cloud", r => { r.AddComponent<SpriteRenderer>().sprite = Blank(); r.AddComponent<Cloud>(); });
@@ -233,10 +237,8 @@ namespace Scenes
                 r.AddComponent<PlayerStartGame>();
 
                 var mySkins = r.AddComponent<MySkins>();
-                mySkins.skin = parts[1];
                 mySkins.prefab_skin_in_shop = skinSlot;
                 var shopSkins = r.AddComponent<ShopSkins>();
-                shopSkins.skin = parts[1];
                 shopSkins.prefab_skin_in_shop = skinSlot;
                 r.AddComponent<Skin>().skin = parts[1];   // the single-sprite skin (c:\Skins\<id>.png)
 

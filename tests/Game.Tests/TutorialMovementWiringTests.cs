@@ -52,6 +52,10 @@ public class TutorialMovementWiringTests
             for (int i = 1; i < tutorial.text_tutorial.Length; i++) { tutorial.EndStep(); Run(1.1f); }   // as the steps' actions call it
             Assert.Equal(tutorial.text_tutorial.Length, Tutorial().Length);   // the step past the texts is only logged
             Assert.True(World.Logged("Warning: Tutorial step index out of bounds."));
+            Transform last = GameObject.Find("Canvas").transform.Cast<Transform>().Last(t => t.name == "PanelTutorial(Clone)");
+            Run(2f);   // its OK shows
+            Press(last.GetChild(0));
+            Assert.False(last.gameObject.activeSelf);
             NoException();
         }
     }

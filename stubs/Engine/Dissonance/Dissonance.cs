@@ -8,27 +8,19 @@ namespace Dissonance
 {
     public enum ChannelPriority { Default }
 
-    public enum NetworkPlayerType { Local, Remote }
-
     public interface IDissonancePlayer
     {
         string PlayerId { get; }
-        Vector3 Position { get; }
-        Quaternion Rotation { get; }
-        NetworkPlayerType Type { get; }
-        bool IsTracking { get; }
     }
 
     public class VoicePlayerState
     {
-        public string Name { get; internal set; }
         public bool IsSpeaking { get; set; }
     }
 
     public struct RoomChannel
     {
         public string Name;
-        public ChannelPriority Priority;
     }
 
     public class RoomChannels
@@ -37,7 +29,7 @@ namespace Dissonance
 
         public RoomChannel Open(string roomName, bool amPriority = false, ChannelPriority priority = ChannelPriority.Default)
         {
-            var channel = new RoomChannel { Name = roomName, Priority = priority };
+            var channel = new RoomChannel { Name = roomName };
             open.Add(channel);
             return channel;
         }
@@ -55,7 +47,7 @@ namespace Dissonance
         {
             if (!players.TryGetValue(playerId, out VoicePlayerState state))
             {
-                state = new VoicePlayerState { Name = playerId };
+                state = new VoicePlayerState();
                 players[playerId] = state;
             }
             return state;
@@ -79,9 +71,5 @@ namespace Dissonance.Integrations.MirrorIgnorance
     public class MirrorIgnorancePlayer : NetworkBehaviour, IDissonancePlayer
     {
         public string PlayerId { get { return "player" + netId; } }
-        public Vector3 Position { get { return transform.position; } }
-        public Quaternion Rotation { get { return transform.rotation; } }
-        public NetworkPlayerType Type { get { return isLocalPlayer ? NetworkPlayerType.Local : NetworkPlayerType.Remote; } }
-        public bool IsTracking { get { return true; } }
     }
 }

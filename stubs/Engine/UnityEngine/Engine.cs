@@ -340,8 +340,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Instantiate: clones a hierarchy with its components, copies their serialized fields and remaps
-    /// references that point inside the original to the clone.</summary>
+    /// <summary>Instantiate: clones a hierarchy with its components, copies their serialized fields (of their events
+    /// the inspector's listeners, not those added at run time) and remaps references that point inside the original
+    /// to the clone.</summary>
     internal static class Cloner
     {
         internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation,
@@ -430,6 +431,16 @@ namespace UnityEngine
             Type t = value.GetType();
             if (t.IsPrimitive || t.IsEnum || value is string || t.IsValueType) return value;
             if (depth > 8) return fresh;
+            if (value is Events.UnityEvent calls)
+            {
+                // persistent listeners are copied, pointed at the clone where their target lies inside it
+                var copy = (Events.UnityEvent)Activator.CreateInstance(t);
+                foreach (Events.UnityAction call in calls.persistent)
+                {
+                    copy.persistent.Add((Events.UnityAction)Delegate.CreateDelegate(typeof(Events.UnityAction), CopyValue(call.Target, null, map, depth), call.Method));
+                }
+                return copy;
+            }
             if (value is Events.UnityEventBase) return Activator.CreateInstance(t);
             if (value is Array array)
             {

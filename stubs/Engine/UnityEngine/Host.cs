@@ -259,9 +259,8 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public bool isPlaying { get; private set; }
 
-        public void Play() { isPlaying = clip != null; }
+        public void Play() { }
 
         public void PlayOneShot(AudioClip audioClip) { }
     }

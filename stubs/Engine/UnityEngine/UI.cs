@@ -12,12 +12,15 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
+        /// <summary>The listeners set in the inspector (Unity's persistent calls): Instantiate copies them.</summary>
+        internal readonly List<UnityAction> persistent = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke()
         {
+            foreach (UnityAction call in persistent.ToArray()) call();
             foreach (UnityAction call in listeners.ToArray()) call();
         }
     }
@@ -32,6 +35,17 @@ namespace UnityEngine.Events
         {
             foreach (UnityAction<T0> call in listeners.ToArray()) call(arg0);
         }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    using UnityEngine.Events;
+
+    public static class UnityEventTools
+    {
+        /// <summary>A listener as the inspector sets it: it stays with the object and its clones.</summary>
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) { unityEvent.persistent.Add(call); }
     }
 }
 
