@@ -89,7 +89,7 @@ public class FindPlayers : NetworkBehaviour
         // Ждем указанное время
         yield return new WaitForSeconds(delay);
 
-        chast_nicka = chast_nicka.Trim().Replace("а", "a").Replace("о", "o").Replace("е", "e")
+        this.chast_nicka = chast_nicka = chast_nicka.Trim().Replace("а", "a").Replace("о", "o").Replace("е", "e")
             .Replace("с", "c").Replace("р", "p").Replace("у", "y").Replace("А", "A").Replace("В", "B")
         .Replace("Т", "T").Replace("В", "B").Replace("О", "O").Replace("Р", "P").Replace("М", "M")
         .Replace("Н", "H").Replace("К", "K").Replace("Е", "E").Replace("С", "C");;

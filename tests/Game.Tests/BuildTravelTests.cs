@@ -162,7 +162,17 @@ namespace Game.Tests
                     build.CmdChangeRoom(p, b);
                 Engine.Tick();
                 Assert.Equal(pol, room.structura);
-                Assert.StartsWith(pol + "?", Post("get_info_room=" + world.manager.spisok_connectov.Single().room_id));
+                int own = world.manager.spisok_connectov.Single().room_id;
+                Assert.StartsWith(pol + "?", Post("get_info_room=" + own));
+
+                // visiting a room while his own is no longer loaded, he builds and saves: nothing is saved
+                world.SignInRemote("gost");
+                me.GetComponent<ToggleSpisokRoom>().CmdChangeRoomVoid(world.manager.spisok_connectov.Single(c => c.nick == "gost").room_id, "gost");
+                Engine.Tick();
+                Assert.DoesNotContain(world.manager.spisok_room, r => r.owner == "stroitel");
+                Press(ui.button_toggle_rezhim_build);
+                Press(ui.button_toggle_rezhim_build);
+                Assert.StartsWith(pol + "?", Post("get_info_room=" + own));
                 Assert.DoesNotContain(Debug.history, l => l.StartsWith("Exception"));
             }
         }

@@ -221,7 +221,7 @@ namespace Game.Tests
                 Assert.Equal("Petr", Text(Top.GetChild(1)));
                 Press(Top.GetChild(0));
 
-                Ui.input_findPlayers.text = "";
+                Ui.input_findPlayers.text = "А";   // Cyrillic, as the Latin "A": the filters search for it too
                 Engine.Run(1.1f);
                 Transform filters = Ui.panel_find_players.transform.GetChild(5);
                 Press(Ui.panel_find_players.transform.GetChild(4));

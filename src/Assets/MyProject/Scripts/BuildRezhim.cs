@@ -700,9 +700,8 @@ public class BuildRezhim : NetworkBehaviour
             change_room.structura = change_room_pol;
             change_room.structura_blocks = change_room_blocks;
             StartCoroutine(SaveChangeRoom(change_room.player_id_room, change_room_pol, change_room.structura_blocks));
+            RpcChangeRoom(change_room_pol, change_room.structura_blocks);
         }        
-
-        RpcChangeRoom(change_room_pol, change_room.structura_blocks);
     }
 
     private bool IsValidStructure(string structure, bool blocks)
