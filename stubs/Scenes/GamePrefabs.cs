@@ -178,7 +178,9 @@ namespace Scenes
                 Tile(r, new Vector2(10f, 10f), new Vector2(0f, 5f));
                 add(r);
             });
+            // the room's bet table is placed at the origin, as the players are: its collider stands on the floor's cell (1, 7), clear of them
             kit.miniGameManager = GameTable("MiniGameManager", r => r.AddComponent<MiniGameManager>());
+            kit.miniGameManager.GetComponent<BoxCollider2D>().offset = new Vector2(-3f * TileW, 5f - 4f * TileH);
             kit.casino = GameTable("CasinoObject", r => r.AddComponent<CasinoObject>());
             kit.findPara = GameTable("FindParaObject", r => r.AddComponent<FindParaObject>().cardButtonPrefab = card);
             kit.victorina = GameTable("VictorinaObject", r => r.AddComponent<VictorinaObject>());

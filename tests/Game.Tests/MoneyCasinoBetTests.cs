@@ -136,11 +136,10 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>The bet table of the owner's room, tapped beside the players who stand at the spawn point.</summary>
+        /// <summary>The bet table of the owner's room, tapped where it stands.</summary>
         static void TapBetTable(World world, string owner)
         {
-            var table = world.manager.spisok_room.Single(r => r.owner == owner && r.type == "player").mini_game_manager;
-            World.Tap(table.transform.position + new Vector3(4f, 5f, 0f));
+            Tap(world.manager.spisok_room.Single(r => r.owner == owner && r.type == "player").mini_game_manager);
         }
 
         /// <summary>boris bets the same stake from his device: one game is played and the table is free again.</summary>

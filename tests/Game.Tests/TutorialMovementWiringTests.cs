@@ -89,7 +89,11 @@ public class TutorialMovementWiringTests
         using (var world = new World())
         {
             GameObject anna = world.SignIn("anna"), boris = world.SignInRemote("boris");
-            boris.GetComponent<ToggleSpisokRoom>().CmdChangeRoomVoid(world.manager.spisok_connectov.First(c => c.nick == "anna").room_id, "anna");
+            int Room(string nick) => world.manager.spisok_connectov.First(c => c.nick == nick).room_id;
+            // anna visits boris and comes back: her room and its bet table are made anew, after boris, who then stands at the spawn point
+            anna.GetComponent<ToggleSpisokRoom>().CmdChangeRoomVoid(Room("boris"), "boris");
+            anna.GetComponent<ToggleSpisokRoom>().CmdChangeRoomVoid(Room("anna"), "anna");
+            boris.GetComponent<ToggleSpisokRoom>().CmdChangeRoomVoid(Room("anna"), "anna");
             EventSystem.pointerOverUI = true;
             Tap(Tile(3, 3));
             EventSystem.pointerOverUI = false;
@@ -103,11 +107,11 @@ public class TutorialMovementWiringTests
             Vector2 onAnna = anna.transform.position + new Vector3(0f, 10f, 0f);
             Tap(onAnna);
             Assert.Equal((true, "anna"), (Ui.panelPlayer.activeSelf, Ui.textNickPanelPlayer.text));
-            Tap(new Vector2(0f, 15f));
+            Tap(new Vector2(0f, 8f));
             Assert.Equal((true, "boris"), (Ui.panelPlayer.activeSelf, Ui.textNickPanelPlayer.text));
             Press(Ui.panelPlayer.transform.GetChild(0).gameObject);
             boris.GetComponent<ToggleSpisokRoom>().StartRuletka();   // boris is hidden in the roulette
-            Tap(new Vector2(0f, 15f));
+            Tap(new Vector2(0f, 8f));
             Assert.False(Ui.panelPlayer.activeSelf);
             Input.mousePosition = Scr(onAnna);
             Input.mouseDown.Add(0);
