@@ -1,7 +1,9 @@
 // Stand-in for Mirror's weaver (post-compile, with Mono.Cecil as Mirror's own): an RPC reaches only the clients that
 // Mirror sends it to. At the start of each [TargetRpc] it puts a return unless its target (the NetworkConnection first
 // parameter, else the object's owner) is the local client's connection; at the start of each [ClientRpc] a return
-// unless the local client observes the object. Nothing else is woven; a woven assembly is left as it is.
+// unless the local client observes the object. A [Command] whose last parameter is `NetworkConnectionToClient sender`
+// gets, when it is called with none (as the local client calls it), the local client's connection on the server, as
+// Mirror's weaver fills the sender. Nothing else is woven; a woven assembly is left as it is.
 // Usage: Weaver <assembly.dll>
 using System;
 using System.IO;
@@ -14,6 +16,7 @@ static class Weaver
 {
     const string TargetCheck = "TargetRpcReachesLocalClient";
     const string ObserversCheck = "ClientRpcReachesLocalClient";
+    const string LocalConnection = "get_localConnection";
 
     static int Main(string[] args)
     {
@@ -28,8 +31,25 @@ static class Weaver
             MethodReference targetCheck = new MethodReference(TargetCheck, module.TypeSystem.Boolean, behaviour) { HasThis = true };
             targetCheck.Parameters.Add(new ParameterDefinition(new TypeReference("Mirror", "NetworkConnection", module, mirror)));
             MethodReference observersCheck = new MethodReference(ObserversCheck, module.TypeSystem.Boolean, behaviour) { HasThis = true };
+            MethodReference localConnection = new MethodReference(LocalConnection,
+                new TypeReference("Mirror", "NetworkConnectionToClient", module, mirror), new TypeReference("Mirror", "NetworkServer", module, mirror));
 
             int woven = 0;
+            foreach (MethodDefinition method in module.GetTypes().SelectMany(t => t.Methods).Where(m => m.HasBody && Has(m, "Mirror.CommandAttribute")).ToList())
+            {
+                ParameterDefinition sender = method.Parameters.LastOrDefault();
+                if (sender == null || sender.ParameterType.FullName != "Mirror.NetworkConnectionToClient" || IsWoven(method)) continue;
+
+                method.Body.SimplifyMacros();
+                ILProcessor il = method.Body.GetILProcessor();
+                Instruction first = method.Body.Instructions[0];
+                il.InsertBefore(first, il.Create(OpCodes.Ldarg, sender));
+                il.InsertBefore(first, il.Create(OpCodes.Brtrue, first));
+                il.InsertBefore(first, il.Create(OpCodes.Call, localConnection));
+                il.InsertBefore(first, il.Create(OpCodes.Starg, sender));
+                method.Body.OptimizeMacros();
+                woven++;
+            }
             foreach (MethodDefinition method in module.GetTypes().SelectMany(t => t.Methods).Where(m => m.HasBody).ToList())
             {
                 bool target = Has(method, "Mirror.TargetRpcAttribute");
@@ -49,7 +69,7 @@ static class Weaver
                 woven++;
             }
             if (woven > 0) assembly.Write(new WriterParameters { WriteSymbols = symbols });
-            Console.WriteLine("Weaver: " + woven + " RPC methods woven in " + Path.GetFileName(path));
+            Console.WriteLine("Weaver: " + woven + " RPC and command methods woven in " + Path.GetFileName(path));
         }
         return 0;
     }
@@ -62,6 +82,6 @@ static class Weaver
     static bool IsWoven(MethodDefinition method)
     {
         return method.Body.Instructions.Take(3).Any(i => i.OpCode == OpCodes.Call
-            && i.Operand is MethodReference m && (m.Name == TargetCheck || m.Name == ObserversCheck));
+            && i.Operand is MethodReference m && (m.Name == TargetCheck || m.Name == ObserversCheck || m.Name == LocalConnection));
     }
 }

@@ -1,9 +1,10 @@
 // Stand-in for Mirror networking in one process, like Mirror's host mode: server and local client share each object.
-// A [Command] call simply runs the method. An RPC reaches only the clients that Mirror sends it to, and here the local
-// client is the only one with a screen: the weaver (stubs/Weaver) puts at the start of each [TargetRpc] a return unless
-// its target is the local client's connection, and of each [ClientRpc] a return unless the local client observes the
-// object (match interest management). Messages of the local client reach the server's handlers and back; what is sent
-// to other (remote) connections is not delivered.
+// A [Command] call simply runs the method; a call that gives no `NetworkConnectionToClient sender` is the local
+// client's, and the weaver fills it with the local client's connection. An RPC reaches only the clients that Mirror
+// sends it to, and here the local client is the only one with a screen: the weaver (stubs/Weaver) puts at the start of
+// each [TargetRpc] a return unless its target is the local client's connection, and of each [ClientRpc] a return
+// unless the local client observes the object (match interest management). Messages of the local client reach the
+// server's handlers and back; what is sent to other (remote) connections is not delivered.
 // [SyncVar] hooks are called by the frame loop when a field's value changed since it was last seen.
 using System;
 using System.Collections.Generic;
