@@ -63,11 +63,11 @@ public class EnglishObject : NetworkBehaviour
     // C L I E N T -> С Е Р В Е Р
 
     [Command(requiresAuthority = false)]
-    public void CmdMethod(uint targetNetId)
+    public void CmdMethod(uint targetNetId, NetworkConnectionToClient sender = null)
     {
         Debug.Log("игрок нажал на казино");
 
-        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity identity))
+        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity identity) && identity == sender.identity)
         {
             Debug.Log("спавн есть");
 
@@ -82,10 +82,10 @@ public class EnglishObject : NetworkBehaviour
 
 
     [Command(requiresAuthority = false)] 
-    public void CmdSendOtvet(uint targetNetId, string param_otvet)  // кнопка нажалась -> отправляю ответ
+    public void CmdSendOtvet(uint targetNetId, string param_otvet, NetworkConnectionToClient sender = null)  // кнопка нажалась -> отправляю ответ
     {
 
-        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity identity))
+        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity identity) && identity == sender.identity)
         {
             if (!string.IsNullOrEmpty(param_otvet) && !string.IsNullOrEmpty(otvet))
             {
@@ -149,9 +149,9 @@ public class EnglishObject : NetworkBehaviour
 
 
     [Command(requiresAuthority = false)]
-    public void CmdRequestTopPlayers(uint targetNetId, string playerNick)
+    public void CmdRequestTopPlayers(uint targetNetId, string playerNick, NetworkConnectionToClient sender = null)
     {
-        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity identity) && identity != null && identity.connectionToClient != null)
+        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity identity) && identity != null && identity == sender.identity && identity.connectionToClient != null)
         {
             Debug.Log("Rating request");
 

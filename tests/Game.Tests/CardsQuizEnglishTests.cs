@@ -38,6 +38,9 @@ namespace Game.Tests
 
         static uint Id(GameObject player) { return player.GetComponent<NetworkIdentity>().netId; }
 
+        /// <summary>The connection a remote player's commands come in on (Mirror's `sender`).</summary>
+        static NetworkConnectionToClient Conn(GameObject player) { return player.GetComponent<NetworkIdentity>().connectionToClient; }
+
         static Button[] Cards(GameObject panel) { return panel.transform.GetChild(2).Cast<Transform>().Select(t => t.GetComponent<Button>()).ToArray(); }
 
         static string CardText(Button card) { return card.GetComponentInChildren<TextMeshProUGUI>().text; }
@@ -61,7 +64,7 @@ namespace Game.Tests
             Press(panel, 4);   // pressing again does not make anna her own rival
             Assert.Equal("anna ожидает соперника", Text(panel, 3));
             Assert.Empty(Cards(panel));
-            world.manager.room_casino.network_objectes[FindPara].GetComponent<FindParaObject>().CmdInteractive(Id(bob));
+            world.manager.room_casino.network_objectes[FindPara].GetComponent<FindParaObject>().CmdInteractive(Id(bob), Conn(bob));
             Engine.Tick();
             return Deal();
         }
@@ -127,13 +130,14 @@ namespace Game.Tests
                 var panel = World.Ui.panel_find_para_game;
                 Button[] cards = Cards(panel);
                 var table = world.manager.room_casino.network_objectes[FindPara].GetComponent<FindParaObject>();
+                var bob = world.manager.spisok_connectov.Single(c => c.nick == "bob").connection;
                 // bob's card button on his own device calls the [Command] CmdCardClicked: his UI is not in this process
                 var bobTaps = typeof(FindParaObject).GetMethod("CmdCardClicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
                 int[][] pairs = Enumerable.Range(1, 10).Select(v => Enumerable.Range(0, 20).Where(i => deal[i] == v).ToArray()).ToArray();
                 void Turn(bool anna, int first, int second)
                 {
                     if (anna) { cards[first].onClick.Invoke(); cards[second].onClick.Invoke(); }
-                    else { bobTaps.Invoke(table, new object[] { first }); bobTaps.Invoke(table, new object[] { second }); }
+                    else { bobTaps.Invoke(table, new object[] { first, bob }); bobTaps.Invoke(table, new object[] { second, bob }); }
                     Engine.Run(1.5f);
                 }
                 Turn(true, pairs[0][0], pairs[0][1]);
@@ -206,8 +210,8 @@ namespace Game.Tests
                 Assert.True(Alerted(late));
 
                 Engine.Run(30f);   // the next question; bob answers it on his device
-                if (table == Quiz) obj.GetComponent<VictorinaObject>().CmdSendOtvet(Id(bob), second);
-                else obj.GetComponent<EnglishObject>().CmdSendOtvet(Id(bob), second);
+                if (table == Quiz) obj.GetComponent<VictorinaObject>().CmdSendOtvet(Id(bob), second, Conn(bob));
+                else obj.GetComponent<EnglishObject>().CmdSendOtvet(Id(bob), second, Conn(bob));
                 for (int i = 0; i < 1000 && Text(panel, 1).Contains("Ожидайте"); i++) Engine.Tick();   // the third question
                 Engine.Run(24.9f);   // nobody answers
                 Assert.DoesNotContain("Ожидайте", Text(panel, 1));

@@ -90,7 +90,7 @@ namespace Game.Tests
                 Assert.False(BetShown);
 
                 Random.InitState(1);   // the draw falls on blue: boris wins
-                casino.CmdInteractivCasino(boris.GetComponent<NetworkIdentity>().netId, 10, "blue");
+                casino.CmdInteractivCasino(boris.GetComponent<NetworkIdentity>().netId, 10, "blue", boris.GetComponent<NetworkIdentity>().connectionToClient);
                 Engine.Run(0.2f);
                 Assert.Equal(90, boris.GetComponent<Money>().money);
                 Assert.StartsWith("<color=blue>boris</color> vs <color=green>anna</color>", PanelText);

@@ -184,7 +184,7 @@ namespace Game.Tests
                 OwnScreen();
                 petya.GetComponent<ToggleSpisokRoom>().StartCasino();
                 OwnScreen();
-                world.manager.room_casino.network_objectes[0].GetComponent<CasinoObject>().CmdMethod(petya.GetComponent<NetworkIdentity>().netId);
+                world.manager.room_casino.network_objectes[0].GetComponent<CasinoObject>().CmdMethod(petya.GetComponent<NetworkIdentity>().netId, petya.GetComponent<NetworkIdentity>().connectionToClient);
                 OwnScreen();
                 petya.GetComponent<ToggleSpisokRoom>().StartRuletka();
                 OwnScreen();

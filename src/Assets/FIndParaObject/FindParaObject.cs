@@ -61,10 +61,10 @@ public class FindParaObject : NetworkBehaviour
     }
     
     [Command(requiresAuthority = false)]
-    public void CmdMethod(uint targetNetId)
+    public void CmdMethod(uint targetNetId, NetworkConnectionToClient sender = null)
     {
         Debug.Log("sdfgsdfg + " + cards.Count);
-        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity targetIdentity) && targetIdentity != null)
+        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity targetIdentity) && targetIdentity != null && targetIdentity == sender.identity)
         {
             if (targetIdentity.connectionToClient != null)
             {
@@ -281,8 +281,11 @@ public class FindParaObject : NetworkBehaviour
     }
     
     [Command(requiresAuthority = false)]
-    void CmdCardClicked(int cardIndex)
+    void CmdCardClicked(int cardIndex, NetworkConnectionToClient sender = null)
     {
+        // ходит только тот игрок, чей сейчас ход, и только картой из колоды
+        if (sender.identity == null || (sender.identity.gameObject != player1 && sender.identity.gameObject != player2)
+            || sender.identity.GetComponent<PlayerNick>().nick != kto_hodit_nick || cardIndex < 0 || cardIndex >= cards.Count) return;
         OnServerCardClicked(cardIndex);
     }
     
@@ -491,10 +494,10 @@ public class FindParaObject : NetworkBehaviour
     }
 
     [Command(requiresAuthority = false)]
-    public void CmdInteractive(uint targetNetId)
+    public void CmdInteractive(uint targetNetId, NetworkConnectionToClient sender = null)
     {
         Debug.Log("sdfgsdfg + " + cards.Count);
-        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity targetIdentity) && targetIdentity != null)
+        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity targetIdentity) && targetIdentity != null && targetIdentity == sender.identity)
         {
             if (targetIdentity.connectionToClient != null)
             {

@@ -26,10 +26,10 @@ public class CasinoObject : NetworkBehaviour
     }
 
     [Command(requiresAuthority = false)]
-    public void CmdMethod(uint targetNetId)
+    public void CmdMethod(uint targetNetId, NetworkConnectionToClient sender = null)
     {
         Debug.Log("игрок нажал на казино");
-        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity networkIdentity))
+        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity networkIdentity) && networkIdentity == sender.identity)
         {
             Debug.Log("спавн есть");
             if (networkIdentity != null && networkIdentity.connectionToClient != null)
@@ -134,11 +134,11 @@ public class CasinoObject : NetworkBehaviour
     }
 
     [Command(requiresAuthority = false)]
-    public void CmdInteractivCasino(uint player_netid, int param_stavka, string param_storona)
+    public void CmdInteractivCasino(uint player_netid, int param_stavka, string param_storona, NetworkConnectionToClient sender = null)
     {
         if (param_stavka > 0 || player1 != null)
         {
-            if (NetworkServer.spawned.TryGetValue(player_netid, out NetworkIdentity nidfuprok))
+            if (NetworkServer.spawned.TryGetValue(player_netid, out NetworkIdentity nidfuprok) && nidfuprok == sender.identity)
             {
                 if (nidfuprok != null)
                 {

@@ -41,11 +41,11 @@ public class VictorinaObject : NetworkBehaviour
         }
     }
     [Command(requiresAuthority = false)]
-    public void CmdMethod(uint targetNetId)
+    public void CmdMethod(uint targetNetId, NetworkConnectionToClient sender = null)
     {
         Debug.Log("игрок нажал на казино");
         // Проверяем, содержит ли словарь spawned объект с указанным targetNetId
-        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity target))
+        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity target) && target == sender.identity)
         {
             Debug.Log("спавн есть");
             // Проверяем мы получили объект NetworkIdentity
@@ -58,10 +58,10 @@ public class VictorinaObject : NetworkBehaviour
         }
     }
     [Command(requiresAuthority = false)]
-    public void CmdSendOtvet(uint targetNetId, string param_otvet)
+    public void CmdSendOtvet(uint targetNetId, string param_otvet, NetworkConnectionToClient sender = null)
     {
         // Проверяем, содержит ли словарь spawned объект с указанным targetNetId
-        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity target))
+        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity target) && target == sender.identity)
         {
             if (!string.IsNullOrEmpty(param_otvet) && !string.IsNullOrEmpty(otvet))
             {
@@ -109,10 +109,10 @@ public class VictorinaObject : NetworkBehaviour
         panel_viktorina.transform.GetChild(1).GetComponent<TextMeshProUGUI>().text = otvet;
     }
     [Command(requiresAuthority = false)]
-    public void CmdRequestTopPlayers(uint targetNetId, string playerNick)
+    public void CmdRequestTopPlayers(uint targetNetId, string playerNick, NetworkConnectionToClient sender = null)
     {
         // Проверяем, содержит ли словарь spawned объект с указанным targetNetId
-        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity requestingPlayer))
+        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity requestingPlayer) && requestingPlayer == sender.identity)
         {
             // Проверяем мы получили объект NetworkIdentity
             if (requestingPlayer != null && requestingPlayer.connectionToClient != null)
