@@ -136,6 +136,52 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>anna bets 10 on green, boris (his device) 10: the coin spins.</summary>
+        static CasinoObject TwoBets(World world, out NetworkIdentity boris)
+        {
+            world.SignIn("anna");
+            boris = world.SignInRemote("boris").GetComponent<NetworkIdentity>();
+            var casino = EnterCasino(world, boris.gameObject);
+            Press(Panel.GetChild(6).GetChild(2));
+            Bet("10");
+            Random.InitState(1);   // the draw falls on blue: boris wins
+            casino.CmdInteractivCasino(boris.netId, 10, "blue", boris.connectionToClient);
+            return casino;
+        }
+
+        [Fact]
+        public void CasinoTablePaysAndFreesWhenTheWinnerLeavesDuringTheSpin()
+        {
+            using (var world = new World())
+            {
+                TwoBets(world, out NetworkIdentity boris);
+                Engine.Run(1f);
+                boris.connectionToClient.Disconnect();
+                Engine.Run(2.5f);
+                Assert.Equal("Вы проиграли за игровым столом!", AlertText);
+                Assert.Equal("", PanelText);
+                Assert.True(BetShown);
+                Assert.Equal(110, world.SignInRemote("boris").GetComponent<Money>().money);
+                World.NoException();
+            }
+        }
+
+        [Fact]
+        public void CasinoTableWithTheMoneyServerDownLogsTheUnpaidPrizeAndSeatsNobody()
+        {
+            using (var world = new World())
+            {
+                var casino = TwoBets(world, out _);
+                world.backend.StopAsync().GetAwaiter().GetResult();
+                Engine.Run(3.2f);
+                Assert.True(World.Logged("Выигрыш 20 не выплачен игроку boris"));
+                Bet("10");
+                Tap(casino.gameObject);
+                Assert.Equal("", PanelText);
+                World.NoException();
+            }
+        }
+
         /// <summary>The bet table of the owner's room, tapped where it stands.</summary>
         static void TapBetTable(World world, string owner)
         {

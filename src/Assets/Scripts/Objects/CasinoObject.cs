@@ -119,12 +119,12 @@ public class CasinoObject : NetworkBehaviour
         }
 
         panel_mini_game.transform.GetChild(2).GetComponent<Button>().onClick.RemoveAllListeners();
-        if (!string.IsNullOrEmpty(panel_mini_game.transform.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text)) { int.Parse(panel_mini_game.transform.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text); }
+        if (!string.IsNullOrEmpty(panel_mini_game.transform.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text)) { int.TryParse(panel_mini_game.transform.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text, out _); }
         Debug.Log("ставка");
         panel_mini_game.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(()=> CmdInteractivCasino(
                 NetworkClient.localPlayer.gameObject.GetComponent<NetworkIdentity>().netId,
-                string.IsNullOrEmpty(panel_mini_game.transform.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text) ? 0 :
-                int.Parse(panel_mini_game.transform.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text), storona));
+                int.TryParse(panel_mini_game.transform.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text, out int param_stavka) ? param_stavka : 0,
+                storona));
     }
 
     [TargetRpc]
@@ -152,7 +152,7 @@ public class CasinoObject : NetworkBehaviour
                     }
                     else if (player1 == null && player2 != nidfuprok.gameObject)
                     {
-                        player1 = nidfuprok.gameObject;
+                        player1 = player2;
                         player2 = null;
                         StartCoroutine(CrtMinusMoney(param_stavka, nidfuprok.gameObject, param_storona));
                     }
@@ -327,6 +327,10 @@ public class CasinoObject : NetworkBehaviour
                         winner.GetComponent<Money>().RpcUpdateMoney(info[2]);
                     }
                 }
+                else
+                {
+                    Debug.LogError("Выигрыш " + reward.ToString() + " не выплачен игроку " + nick + ": " + www.error);
+                }
             }
         }
     }
@@ -419,6 +423,19 @@ public class CasinoObject : NetworkBehaviour
                         }
                     }
                 }
+                else
+                {
+                    Debug.Log("запрос не выполнился + " + www.error);
+                    if (player1 == player)
+                    {
+                        player1 = null;
+                        player1_storona = "";
+                    }
+                    if (player2 == player)
+                    {
+                        player2 = null;
+                    }
+                }
             }
         }
     }
@@ -426,6 +443,8 @@ public class CasinoObject : NetworkBehaviour
     IEnumerator ServerTimerProkrut()
     {
         int randomNumber = Random.Range(0, 2);
+        string nick_player1 = player1.GetComponent<PlayerNick>().nick;   // игрок может выйти во время вращения
+        string nick_player2 = player2.GetComponent<PlayerNick>().nick;
 
         {
             string player1name;
@@ -456,24 +475,24 @@ public class CasinoObject : NetworkBehaviour
         Debug.Log("это был второй игрок, подводим итоги");
         if ((randomNumber == 0 && player1_storona == "blue") || (randomNumber == 1 && player1_storona == "green"))
         {
-            StartCoroutine(CrtPlusMoney(player1.GetComponent<PlayerNick>().nick, stavka * 2, player1));
-            if (NetworkServer.spawned.TryGetValue(player1.GetComponent<NetworkIdentity>().netId, out NetworkIdentity finviner1vfuj) && finviner1vfuj != null)
+            StartCoroutine(CrtPlusMoney(nick_player1, stavka * 2, player1));
+            if (player1 != null && NetworkServer.spawned.TryGetValue(player1.GetComponent<NetworkIdentity>().netId, out NetworkIdentity finviner1vfuj) && finviner1vfuj != null)
             {
                 ShowAlert(finviner1vfuj.connectionToClient, "text:Вы победили за игровым столом! (+" + stavka.ToString() + "  <size=200%><sprite name=\"coin\"></SIZE>");
             }
-            if (NetworkServer.spawned.TryGetValue(player2.GetComponent<NetworkIdentity>().netId, out NetworkIdentity finviner2vfuj) && finviner2vfuj != null)
+            if (player2 != null && NetworkServer.spawned.TryGetValue(player2.GetComponent<NetworkIdentity>().netId, out NetworkIdentity finviner2vfuj) && finviner2vfuj != null)
             {
                 ShowAlert(finviner2vfuj.connectionToClient, "text:Вы проиграли за игровым столом!");
             }
         }
         else
         {
-            StartCoroutine(CrtPlusMoney(player2.GetComponent<PlayerNick>().nick, stavka * 2, player2));
-            if (NetworkServer.spawned.TryGetValue(player2.GetComponent<NetworkIdentity>().netId, out NetworkIdentity finviner2vfuj) && finviner2vfuj != null)
+            StartCoroutine(CrtPlusMoney(nick_player2, stavka * 2, player2));
+            if (player2 != null && NetworkServer.spawned.TryGetValue(player2.GetComponent<NetworkIdentity>().netId, out NetworkIdentity finviner2vfuj) && finviner2vfuj != null)
             {
                 ShowAlert(finviner2vfuj.connectionToClient, "text:Вы победили за игровым столом! (+" + stavka.ToString() + "  <size=200%><sprite name=\"coin\"></SIZE>");
             }
-            if (NetworkServer.spawned.TryGetValue(player1.GetComponent<NetworkIdentity>().netId, out NetworkIdentity finviner1vfuj) && finviner1vfuj != null)
+            if (player1 != null && NetworkServer.spawned.TryGetValue(player1.GetComponent<NetworkIdentity>().netId, out NetworkIdentity finviner1vfuj) && finviner1vfuj != null)
             {
                 ShowAlert(finviner1vfuj.connectionToClient, "text:Вы проиграли за игровым столом!");
             }
