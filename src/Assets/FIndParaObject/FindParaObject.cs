@@ -314,6 +314,14 @@ public class FindParaObject : NetworkBehaviour
                 matchCount++;
 
                 ResetOtkritieCards();
+
+                if (player1 == null || player2 == null)
+                {
+                    player1 = null;
+                    player2 = null;
+                    RpcVsemUpdateText(0, "Список оджидания пуст","","",0,0);
+                    return;
+                }
                 
                 // Определяем, кто заработал очко
                 if (kto_hodit_nick == player1.GetComponent<PlayerNick>().nick)
@@ -448,6 +456,7 @@ public class FindParaObject : NetworkBehaviour
     IEnumerator HideCardsAfterDelay()
     {
         yield return new WaitForSeconds(1);
+        if (firstRevealed == null || secondRevealed == null) yield break;   // игра уже закрыта, карты сброшены
 
         // Скрываем карты через RPC для всех клиентов
         RpcHideCards(firstRevealed.index, secondRevealed.index);
@@ -513,7 +522,7 @@ public class FindParaObject : NetworkBehaviour
                     player1 = player2;
                     player2 = null;
                 }
-                else if (player1 != null && player2 == null)
+                if (player1 != null && player2 == null)
                 {
                     if (go_conn != player1)
                     {
