@@ -43,7 +43,7 @@ public class PlayerMiniGame : NetworkBehaviour
     }
     public void InteractivMiniGame()
     {
-        int stavka = string.IsNullOrEmpty(panel_mini_game.transform.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text) ? 0 : int.Parse(panel_mini_game.transform.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text);
+        int.TryParse(panel_mini_game.transform.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text, out int stavka);
         CmdInteractiveMiniGame(stavka);
     }
 
@@ -102,6 +102,10 @@ public class PlayerMiniGame : NetworkBehaviour
                         winner.GetComponent<Money>().RpcUpdateMoney(parts[2]);
                     }
                 }
+            }
+            else
+            {
+                Debug.LogError($"Выигрыш {reward} не выплачен игроку {nick}: {www.error}");
             }
         }
 
