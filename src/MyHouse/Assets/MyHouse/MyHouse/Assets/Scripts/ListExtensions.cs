@@ -3,10 +3,10 @@ using System.Collections.Generic;
 
 public static class ListExtensions
 {
+    static System.Random rng = new System.Random();
+
     public static void Shuffle<T>(this IList<T> list)
     {
-        System.Random rng = new System.Random();
-
         int n = list.Count;
         while (n > 1)
         {

@@ -244,7 +244,7 @@ public class VictorinaObject : NetworkBehaviour
                 
                 otvet = dataArray[1];
                 //скрыть часть ответа
-                dataArray[1].Trim();
+                otvet = dataArray[1].Trim();
                 string maskedString;
 
                 if (otvet.Length <= 2)
