@@ -61,10 +61,10 @@ public class FindParaObject : NetworkBehaviour
     }
     
     [Command(requiresAuthority = false)]
-    public void CmdMethod(uint targetNetId)
+    public void CmdMethod(uint targetNetId, NetworkConnectionToClient sender = null)
     {
         Debug.Log("sdfgsdfg + " + cards.Count);
-        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity targetIdentity) && targetIdentity != null)
+        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity targetIdentity) && targetIdentity != null && targetIdentity == sender.identity)
         {
             if (targetIdentity.connectionToClient != null)
             {
@@ -281,8 +281,11 @@ public class FindParaObject : NetworkBehaviour
     }
     
     [Command(requiresAuthority = false)]
-    void CmdCardClicked(int cardIndex)
+    void CmdCardClicked(int cardIndex, NetworkConnectionToClient sender = null)
     {
+        // ходит только тот игрок, чей сейчас ход, и только картой из колоды
+        if (sender.identity == null || (sender.identity.gameObject != player1 && sender.identity.gameObject != player2)
+            || sender.identity.GetComponent<PlayerNick>().nick != kto_hodit_nick || cardIndex < 0 || cardIndex >= cards.Count) return;
         OnServerCardClicked(cardIndex);
     }
     
@@ -311,6 +314,14 @@ public class FindParaObject : NetworkBehaviour
                 matchCount++;
 
                 ResetOtkritieCards();
+
+                if (player1 == null || player2 == null)
+                {
+                    player1 = null;
+                    player2 = null;
+                    RpcVsemUpdateText(0, "Список оджидания пуст","","",0,0);
+                    return;
+                }
                 
                 // Определяем, кто заработал очко
                 if (kto_hodit_nick == player1.GetComponent<PlayerNick>().nick)
@@ -445,6 +456,7 @@ public class FindParaObject : NetworkBehaviour
     IEnumerator HideCardsAfterDelay()
     {
         yield return new WaitForSeconds(1);
+        if (firstRevealed == null || secondRevealed == null) yield break;   // игра уже закрыта, карты сброшены
 
         // Скрываем карты через RPC для всех клиентов
         RpcHideCards(firstRevealed.index, secondRevealed.index);
@@ -491,10 +503,10 @@ public class FindParaObject : NetworkBehaviour
     }
 
     [Command(requiresAuthority = false)]
-    public void CmdInteractive(uint targetNetId)
+    public void CmdInteractive(uint targetNetId, NetworkConnectionToClient sender = null)
     {
         Debug.Log("sdfgsdfg + " + cards.Count);
-        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity targetIdentity) && targetIdentity != null)
+        if (NetworkServer.spawned.TryGetValue(targetNetId, out NetworkIdentity targetIdentity) && targetIdentity != null && targetIdentity == sender.identity)
         {
             if (targetIdentity.connectionToClient != null)
             {
@@ -510,7 +522,7 @@ public class FindParaObject : NetworkBehaviour
                     player1 = player2;
                     player2 = null;
                 }
-                else if (player1 != null && player2 == null)
+                if (player1 != null && player2 == null)
                 {
                     if (go_conn != player1)
                     {
