@@ -131,10 +131,10 @@ namespace Game.Tests
                 world.SignInRemote("vasya");
                 int roomId = world.manager.spisok_connectov.Single().room_id;
                 Disconnect(world, "vasya");
-                // the backend holds a room with a malformed floor entry and a malformed block
+                // the backend holds a room with a malformed floor entry and a malformed block, and ids that another version saved
                 var form = new WWWForm();
-                form.AddField("change_room_pol", "0:0:1/0:1/1:1:2");
-                form.AddField("change_room_blocks", "1:1:2:1/3:3:4");
+                form.AddField("change_room_pol", "0:0:1/0:1/2:2:99/1:1:2");
+                form.AddField("change_room_blocks", "2:2:99:1/1:1:2:1/3:3:4");
                 form.AddField("id_room", roomId);
                 using (UnityWebRequest request = UnityWebRequest.Post(world.manager.domen + "/request.php", form)) request.SendWebRequest();
 

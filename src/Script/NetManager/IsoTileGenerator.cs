@@ -77,6 +77,7 @@ namespace NetManager {
                     }
                     else {
                         Debug.Log("не найден с айди " + type);
+                        continue;
                     }
                     // Определение позиции префаба в сетке
                     
@@ -142,6 +143,9 @@ namespace NetManager {
                     if (object_for_build != null) {
 
                         prefab = object_for_build.prefab_object;
+                    }
+                    else {
+                        continue;
                     }
                     // Определение позиции префаба в сетке
                     float cellWidth = tileSize.x * 0.5f;
