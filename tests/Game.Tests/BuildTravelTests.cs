@@ -124,6 +124,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BrushPaintsEmptyCells()
+        {
+            using (var world = new World())
+            {
+                // a room saved with one floor tile
+                Post("change_room_pol=0:0:1&change_room_blocks=&id_room=" + Post("nickname=kist&password=secret").Split(':')[1]);
+                var iso = world.SignIn("kist").GetComponent<IsoTileGenerator>();
+                Press(World.Ui.button_toggle_rezhim_build);
+                Press(World.Ui.button_toggle_brush);
+                Press(World.Ui.panel_spisok_objects.transform.GetChild(0).GetChild(2).gameObject);
+                Drag(Cell(9, 9), (9, 8), (9, 7));
+                Assert.All(new[] { 9, 8, 7 }, y => Assert.Equal(3, iso.roomStructure.Single(o => o.x == 9 && o.y == y).type));
+                Assert.DoesNotContain(Debug.history, l => l.StartsWith("Exception"));
+            }
+        }
+
+        [Fact]
         public void PlacementRulesRefuseOccupiedOutsideAndBadStrings()
         {
             using (var world = new World())

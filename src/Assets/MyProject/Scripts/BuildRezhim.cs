@@ -251,7 +251,7 @@ public class BuildRezhim : NetworkBehaviour
                 }
                 if (hit.collider != null)
                 {
-                    if (hit.collider.CompareTag("BuildObject") || (hit.collider.CompareTag("Clickable") && brush))
+                    if (hit.collider.CompareTag("BuildObject") || (hit.collider.CompareTag("Clickable") && brush && object_for_building != null))
                     {
                         tanut = true;
                     }
@@ -378,8 +378,11 @@ public class BuildRezhim : NetworkBehaviour
                         object_for_building.GetComponent<SpriteRenderer>().color = new Color(0.5f, 1.0f, 0.5f);
                         object_for_building.GetComponent<SpriteRenderer>().sortingOrder = 1;
 
-                        Debug.Log("удаление 355");
-                        Destroy(object_for_building);
+                        if (!brush)
+                        {
+                            Debug.Log("удаление 355");
+                            Destroy(object_for_building);
+                        }
                         building = true;
 
                         isoTileGenerator.roomStructure.Add(newRoomObject);
