@@ -217,6 +217,7 @@ namespace NetManager
              if (playerToRemove != null)
              {
                  StartCoroutine(SaveDataPlayer(playerToRemove));
+                 RemovePlayerFromRoulette(playerToRemove.nick);
                  MinusPlayerInRoom(playerToRemove.player_object.GetComponent<ToggleSpisokRoom>().current_room_id);
                  spisok_connectov.Remove(playerToRemove);
              }
@@ -298,7 +299,7 @@ namespace NetManager
         UnityWebRequest request = UnityWebRequest.Post(url, form);
         yield return request.SendWebRequest();
         Debug.Log("запрос");
-        if (request.result == UnityWebRequest.Result.Success)
+        if (request.result == UnityWebRequest.Result.Success && !spisok_connectov.Any(player => player.nick == message.nick))
         {
              
 
@@ -621,6 +622,7 @@ namespace NetManager
             if (www.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogError("Failed to load room data. Error: " + www.error);
+                www.Dispose();
                 yield break;
             }
             Debug.Log("ответ комнаты:" + www.downloadHandler.text);
