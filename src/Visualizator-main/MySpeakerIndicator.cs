@@ -28,6 +28,10 @@ public class MySpeakerIndicator : NetworkBehaviour
 
     private void Update()
     {
+        if (_voicePlayerState == null && _dissonanceComms != null && _player != null)
+        {
+            _voicePlayerState = _dissonanceComms.FindPlayer(_player.PlayerId);
+        }
         if (!isLocalPlayer && !isServer && _voicePlayerState != null)
         {
             if (_voicePlayerState.IsSpeaking)
