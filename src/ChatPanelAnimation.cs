@@ -63,6 +63,7 @@ public class ChatPanelAnimation : MonoBehaviour
         Vector3 targetPosition = isPanelVisible
             ? new Vector3(startPosition.x, topYPosition, startPosition.z)
             : new Vector3(startPosition.x, bottomYPosition, startPosition.z);
+        isPanelVisible = !isPanelVisible;
 
         // Анимация перемещения панели
         while (elapsedTime < animationSpeed)
@@ -73,7 +74,6 @@ public class ChatPanelAnimation : MonoBehaviour
         }
 
         panelTransform.localPosition = targetPosition;
-        isPanelVisible = !isPanelVisible;
     }
     
 }

@@ -176,6 +176,7 @@ public class FindPlayers : NetworkBehaviour
         else
         {
             Debug.LogError("Failed to load room data. Error: " + www.error);
+            www.Dispose();
         }
 
     }

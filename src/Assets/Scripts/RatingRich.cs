@@ -30,6 +30,7 @@ public class RatingRich : NetworkBehaviour
         if (www.result != UnityWebRequest.Result.Success)
         {
             Debug.LogError("Failed to load room data. Error: " + www.error);
+            www.Dispose();
             yield break;
         }
 

@@ -913,7 +913,8 @@ public class PanelPlayer : NetworkBehaviour
     [ClientRpc]
     public void RpcSendLike(uint objNetId)
     {
-        GameObject networkObject = NetworkClient.spawned[objNetId].gameObject;
+        NetworkClient.spawned.TryGetValue(objNetId, out NetworkIdentity identity);
+        GameObject networkObject = identity != null ? identity.gameObject : null;
         if (networkObject != null)
         {
             Vector3 worldPosition = gameObject.transform.position + new Vector3(0f,23+0,0);
@@ -969,7 +970,8 @@ public class PanelPlayer : NetworkBehaviour
     [ClientRpc]
     public void RpcSendMoney(uint objNetId, int sum)
     {
-        GameObject networkObject = NetworkClient.spawned[objNetId].gameObject;
+        NetworkClient.spawned.TryGetValue(objNetId, out NetworkIdentity identity);
+        GameObject networkObject = identity != null ? identity.gameObject : null;
         if (networkObject != null)
         {
             Debug.Log("Передали деньги игроку: " + networkObject.GetComponent<PlayerNick>().nick);

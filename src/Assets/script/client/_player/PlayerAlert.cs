@@ -80,7 +80,7 @@ public class PlayerAlert : NetworkBehaviour
         }
         else if (command == "text")
         {
-            string text_alert = parts[1];
+            string text_alert = alert.Substring(command.Length + 1);
 
             if (isAlertShowing)
             {

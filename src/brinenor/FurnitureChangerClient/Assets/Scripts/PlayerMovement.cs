@@ -92,8 +92,8 @@ public class PlayerMovement : NetworkBehaviour
 
                 if (touch.phase == TouchPhase.Ended)
                 {
-                    // Check if the touch did not move and the end position is near the start position
-                    if (touch.deltaPosition.sqrMagnitude == 0 && touchStartPos == touch.position)
+                    // Check if the touch did not move (by 10 pixels) and the end position is near the start position
+                    if (touch.deltaPosition.magnitude < 10 && Vector2.Distance(touchStartPos, touch.position) < 10)
                     {
                         Vector2 worldPoint = Camera.main.ScreenToWorldPoint(touch.position);
                         RaycastHit2D hit = Physics2D.Raycast(worldPoint, Vector2.zero);
