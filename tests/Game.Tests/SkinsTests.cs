@@ -98,6 +98,7 @@ namespace Game.Tests
                 World.SkinPicture("", 1, 20);
                 World.SkinPicture("", 2, 24);
                 var carl = world.SignInRemote("carl");
+                carl.GetComponent<SkinHR>().CmdChangeSkin(3, "jackets");   // no picture on the server: his avatar is drawn all the same
                 carl.GetComponent<NetworkIdentity>().connectionToClient.Disconnect();
                 var anna = world.SignIn("anna");
                 var boris = world.SignInRemote("boris");
@@ -165,6 +166,7 @@ namespace Game.Tests
 
                 // a path outside c:\Skins\ is not read
                 player.GetComponent<MySkins>().CmdNeedImage("../../outside", "jackets");
+                player.GetComponent<SkinHR>().CmdNeedImage("../../outside", "jackets");
                 Assert.Empty(Directory.GetFiles(Application.persistentDataPath, "outside.png", SearchOption.AllDirectories));
 
                 // jacket 2 has no picture on the server, jacket 3 is no PNG: my skins shows jacket 1 only

@@ -163,6 +163,12 @@ public class SkinHR : NetworkBehaviour
 
             yield return new WaitUntil(() => (!skinReceivedDict.ContainsKey(key)) || skinReceivedDict[key]); 
 
+            if (!File.Exists(destinationImagePath))
+            {
+                skinReceivedDict.Remove(key);
+                yield break;
+            }
+
             byte[] fileData = File.ReadAllBytes(destinationImagePath);
             Texture2D texture = new Texture2D(2, 2);
             if (!texture.LoadImage(fileData))
@@ -518,12 +524,22 @@ public class SkinHR : NetworkBehaviour
         byte[] fileData = null;
 
 
-        if (File.Exists(fullFilePath))
+        if (IsInsideFolder(localImagePath, fullFilePath) && File.Exists(fullFilePath))
         {
             fileData = File.ReadAllBytes(fullFilePath);
         }
 
         RpcSaveImage(fileData, id_image, type);
+    }
+
+    private static bool IsInsideFolder(string baseFolder, string path)
+    {
+        string basePath = Path.GetFullPath(baseFolder);
+        if (!basePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
+        {
+            basePath += Path.DirectorySeparatorChar;
+        }
+        return Path.GetFullPath(path).StartsWith(basePath, System.StringComparison.Ordinal);
     }
 
     [TargetRpc]
@@ -549,14 +565,14 @@ public class SkinHR : NetworkBehaviour
                 File.WriteAllBytes(destinationImagePath, fileData);
                 
             }
+        }
 
-            string key = id_image + "_" + type;
+        string key = id_image + "_" + type;
 
 
-            if (skinReceivedDict.ContainsKey(key))
-            {
-                skinReceivedDict[key] = true;
-            }
+        if (skinReceivedDict.ContainsKey(key))
+        {
+            skinReceivedDict[key] = true;
         }
     }
 
