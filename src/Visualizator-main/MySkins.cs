@@ -12,7 +12,8 @@ using System.Collections.Generic;
 public class MySkins : NetworkBehaviour
 {
     int currentSkinIndex = 0;  // Индекс текущего скина
-    bool skinReceived = false;
+    HashSet<string> skinReceived = new HashSet<string>();  // пути скинов, на которые пришел ответ сервера
+    Coroutine loadAllSkinsCoroutine;
 
 
 
@@ -120,7 +121,11 @@ public class MySkins : NetworkBehaviour
             Destroy(child.gameObject);
         }
         panel_my_skins.SetActive(true);
-        StartCoroutine(LoadAllSkins(spisok_shop_skins));
+        if (loadAllSkinsCoroutine != null)
+        {
+            StopCoroutine(loadAllSkinsCoroutine);
+        }
+        loadAllSkinsCoroutine = StartCoroutine(LoadAllSkins(spisok_shop_skins));
     }
 
     IEnumerator LoadAllSkins(string spisok_shop_skins)
@@ -150,9 +155,9 @@ public class MySkins : NetworkBehaviour
                 if (!File.Exists(destinationImagePath))
                 {
                     //запросим у сервера скин
-                    skinReceived = false;
+                    skinReceived.Remove(destinationImagePath);
                     CmdNeedImage(currentSkinIndex.ToString(), type);
-                    yield return new WaitUntil(() => skinReceived);
+                    yield return new WaitUntil(() => skinReceived.Contains(destinationImagePath));
 
                     if (!File.Exists(destinationImagePath))
                     {
@@ -164,7 +169,7 @@ public class MySkins : NetworkBehaviour
                     Texture2D texture = new Texture2D(2, 2); // Create a temporary 2x2 texture
                     if (!texture.LoadImage(fileData))
                     {
-                        yield break;
+                        continue;
                     }
 
                     GameObject galochka = UstanovkaTexture(texture, type);
@@ -182,7 +187,7 @@ public class MySkins : NetworkBehaviour
                     Texture2D texture = new Texture2D(2, 2); // Create a temporary 2x2 texture
                     if (!texture.LoadImage(fileData))
                     {
-                        yield break;
+                        continue;
                     }
 
                     GameObject galochka = UstanovkaTexture(texture, type);
@@ -524,6 +529,6 @@ public class MySkins : NetworkBehaviour
             File.WriteAllBytes(destinationImagePath, fileData);
 
         }
-        skinReceived = true;
+        skinReceived.Add(destinationImagePath);
     }
 }
