@@ -154,12 +154,47 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void CategorySwitchedWhileLoading()
+        {
+            using (var world = new World())
+            {
+                foreach (var t in World.SkinTypes) World.SkinPicture(t, 1);
+                for (int id = 2; id <= 7; id++) World.SkinPicture(id < 5 ? "jackets" : "trousers", id, 32 + id);
+                var player = world.SignIn("anna");
+                var ui = World.Ui;
+                player.GetComponent<ShopSkins>().CmdBuySkin(2);
+                player.GetComponent<ShopSkins>().CmdBuySkin(5);
+
+                // my skins opened on jackets and switched to trousers at once: the trousers only, each bound to its id
+                World.Press(ui.button_toggle_my_skins);
+                Press(Child(ui.buttonsChangeTypeMySkins, 1));
+                Assert.Equal(2, ui.parent_spisok_my_skins.transform.childCount);
+                Press(Child(ui.parent_spisok_my_skins, 1));
+                Press(ui.save_skin, 1.5f);
+                Assert.Equal(5, player.GetComponent<SkinHR>().id_trousers);
+
+                // the same in the shop: each Show button previews its own skin
+                var cam = Clothes(ui.playerTextureCam);
+                World.Press(ui.button_toggle_shop_skins);
+                Press(Child(ui.buttonsChangeTypeShopSkins, 1));
+                foreach (Transform s in ui.parent_spisok_shop_skins.transform)
+                {
+                    Press(Child(s.gameObject, 20));
+                    bool j = s.GetChild(5).gameObject.activeSelf;
+                    Assert.Equal(s.GetChild(j ? 5 : 10).GetComponent<Image>().sprite.texture.width, (j ? cam.spriteRenderersJackets : cam.spriteRenderersTrousers)[0].sprite.texture.width);
+                }
+                World.NoException();
+            }
+        }
+
+        [Fact]
         public void PictureRules()
         {
             using (var world = new World())
             {
                 foreach (var t in World.SkinTypes) World.SkinPicture(t, 1);
                 World.SkinPicture("jackets", 3, png: false);
+                foreach (int id in new[] { 6, 7 }) World.SkinPicture("trousers", id);
                 File.WriteAllBytes("outside.png", World.Png(32, 16));
                 var player = world.SignIn("anna");
                 var ui = World.Ui;
@@ -181,6 +216,11 @@ namespace Game.Tests
                 player.GetComponent<SkinHR>().CmdChangeSkin(3, "jackets");
                 Engine.Run(0.5f);
                 Assert.Same(jacket, Clothes(player).spriteRenderersJackets[0].sprite);
+
+                // trousers 5 has no picture on the server: the shop lists 6 and 7
+                Press(ui.button_toggle_shop_skins);
+                Press(Child(ui.buttonsChangeTypeShopSkins, 1));
+                Assert.Equal(2, ui.parent_spisok_shop_skins.transform.childCount);
                 World.NoException();
             }
         }

@@ -11,7 +11,8 @@ using Mirror;
 public class ShopSkins : NetworkBehaviour
 {
     private int currentSkinIndex;
-    private bool skinReceived;
+    private HashSet<string> skinReceived = new HashSet<string>(); // пути скинов, на которые пришел ответ сервера
+    private Coroutine loadAllSkinsCoroutine;
     public SpriteRenderer skin;
 
     public GameObject panel_shop_skins;
@@ -106,7 +107,10 @@ public class ShopSkins : NetworkBehaviour
 
 
         panel_shop_skins.SetActive(true);
-        StartCoroutine(LoadAllSkins(spisok_shop_skins));
+        if (loadAllSkinsCoroutine != null) {
+            StopCoroutine(loadAllSkinsCoroutine);
+        }
+        loadAllSkinsCoroutine = StartCoroutine(LoadAllSkins(spisok_shop_skins));
     }
 
 
@@ -135,18 +139,21 @@ public class ShopSkins : NetworkBehaviour
 
             if(!File.Exists(destinationImagePath))
             {
-                skinReceived = false;
+                skinReceived.Remove(destinationImagePath);
                 CmdNeedImage(currentSkinIndex.ToString(), type);
                 //ожитание получения скина
-                yield return new WaitUntil(() => skinReceived == true);
+                yield return new WaitUntil(() => skinReceived.Contains(destinationImagePath));
 
-
+                if (!File.Exists(destinationImagePath))
+                {
+                    continue;
+                }
 
                 byte[] data = File.ReadAllBytes(destinationImagePath);
 
                 Texture2D texture = new Texture2D(2, 2);
                 if (!texture.LoadImage(data)) {
-                    yield break;
+                    continue;
                 }
 
                 var go = UstanovkaTexture(texture, type);
@@ -169,7 +176,7 @@ public class ShopSkins : NetworkBehaviour
 
                 Texture2D texture = new Texture2D(2, 2);
                 if (!texture.LoadImage(data)) {
-                    yield break;
+                    continue;
                 }
 
                 var go = UstanovkaTexture(texture, type);
@@ -385,10 +392,10 @@ public class ShopSkins : NetworkBehaviour
 
         string destinationImagePath = Path.Combine(directory, imageLink);
 
-        if(!File.Exists(destinationImagePath))
+        if(fileData != null && !File.Exists(destinationImagePath))
         {
             File.WriteAllBytes(destinationImagePath, fileData);  
         }
-        skinReceived = true;
+        skinReceived.Add(destinationImagePath);
     }
 }
