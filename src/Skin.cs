@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using Mirror;
 using System.IO;
 using UnityEngine;
@@ -18,7 +19,7 @@ public class Skin : NetworkBehaviour {
     string destinationPath = "Assets/Images/";
     public string folder_for_skins_android = "skins";
     public SpriteRenderer skin;
-    public bool skinReceived=false;
+    public HashSet<string> skinReceived = new HashSet<string>(); // пути скинов, на которые пришел ответ сервера
 
     void Start()
     {
@@ -49,11 +50,11 @@ public class Skin : NetworkBehaviour {
         // Если файла не существует, сохраняем его
         if (!File.Exists(destinationImagePath))
         {
-            skinReceived = false;
+            skinReceived.Remove(destinationImagePath);
             CmdNeedImage(id_show_skin.ToString());
 
             // ждем нужный файл
-            yield return new WaitUntil(() => skinReceived);
+            yield return new WaitUntil(() => skinReceived.Contains(destinationImagePath));
 
             if (!File.Exists(destinationImagePath))
                 yield break;
@@ -118,7 +119,7 @@ public class Skin : NetworkBehaviour {
         if (IsInsideFolder(androidFolderPath, destinationImagePath) && !File.Exists(destinationImagePath) && fileData != null)
             File.WriteAllBytes(destinationImagePath, fileData);
 
-        skinReceived = true;
+        skinReceived.Add(destinationImagePath);
     }
 
     private static bool IsInsideFolder(string baseFolder, string path)
@@ -134,7 +135,7 @@ public class Skin : NetworkBehaviour {
 
     private void OnIdSkinChanged(int oldValue, int newValue)
     {
-        GameObject local_player = Mirror.NetworkClient.localPlayer.gameObject;
+        GameObject local_player = Mirror.NetworkClient.localPlayer != null ? Mirror.NetworkClient.localPlayer.gameObject : null;
         if (local_player != null)
             StartCoroutine(local_player.GetComponent<Skin>().ShowSkin(this.gameObject, id_skin));
     }
