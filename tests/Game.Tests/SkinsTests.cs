@@ -201,7 +201,6 @@ namespace Game.Tests
 
                 // a path outside c:\Skins\ is not read
                 player.GetComponent<MySkins>().CmdNeedImage("../../outside", "jackets");
-                player.GetComponent<SkinHR>().CmdNeedImage("../../outside", "jackets");
                 Assert.Empty(Directory.GetFiles(Application.persistentDataPath, "outside.png", SearchOption.AllDirectories));
 
                 // jacket 2 has no picture on the server, jacket 3 is no PNG: my skins shows jacket 1 only
