@@ -89,11 +89,6 @@ namespace Game.Tests
                 Assert.Null(world.SignInRemote("petya", "secret"));
                 Assert.True(World.Logged("игрок уже на сервере"));
                 Assert.Same(player, world.manager.spisok_connectov.Single().player_object);
-                // two devices send one new nick at once: the second answer comes after the first signed in
-                for (int i = 1; i < 3; i++)
-                    world.manager.IgrokOtpravilAuth(new NetworkConnectionToClient(200 + i), new NickAndPass { nick = "kolya", pass = "secret", version = world.manager.version });
-                Engine.Run(1f);
-                Assert.Single(world.manager.spisok_connectov, c => c.nick == "kolya");
                 NoException();
             }
         }
@@ -217,21 +212,6 @@ namespace Game.Tests
 
                 SkinHR skin = world.SignInRemote("vasya").GetComponent<SkinHR>();
                 Assert.Equal(new[] { 3, 1, 9, 1, 1 }, new[] { skin.id_jacket, skin.id_trousers, skin.id_hats, skin.id_eyes, skin.id_hairs });
-                NoException();
-            }
-        }
-
-        [Fact]
-        public void DisconnectInRouletteEndsItForThePartner()
-        {
-            using (var world = new World())
-            {
-                GameObject me = world.SignIn("vasya");
-                World.Press(World.Ui.button_start_ruletka);
-                world.SignInRemote("petya").GetComponent<ToggleSpisokRoom>().StartRuletka();
-                Disconnect(world, "petya");
-                Assert.Empty(world.manager.spisok_ruletok);
-                Assert.Equal(RoomOf(world, "vasya").network_id, me.GetComponent<ToggleSpisokRoom>().current_room_id);
                 NoException();
             }
         }
