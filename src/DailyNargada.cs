@@ -8,13 +8,6 @@ public class DailyNargada : NetworkBehaviour
 {
     [SyncVar]
     public int est_nagrada;
-
-    public int Networkest_nagrada
-    {
-        get { return est_nagrada; }
-        set { est_nagrada = value; }
-    }
-
     public void Start()
     {
         if (isLocalPlayer && est_nagrada == 1)

@@ -405,7 +405,7 @@ public class EnglishObject : NetworkBehaviour
             {
                 if (winner != null)
                 {
-                    winner.GetComponent<Money>().Networkmoney = int.Parse(splitData[2]);
+                    winner.GetComponent<Money>().money = int.Parse(splitData[2]);
                     winner.GetComponent<Money>().RpcUpdateMoney(splitData[2]);
                     winner.GetComponent<PlayerAlert>().RpcAlert("text:Вы победили в англовикторине! (+100 <size=200%><sprite name=\"coin\"></SIZE>)");
                 }

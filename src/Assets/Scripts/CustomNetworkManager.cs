@@ -555,10 +555,10 @@ namespace NetManager
             GameObject joe = Instantiate(playerPrefab, spawnPosition, Quaternion.identity);
             joe.GetComponent<NetworkMatch>().matchId = new System.Guid(id_room_to_spawn, 0, 0, new byte[8]);
 
-            joe.GetComponent<ToggleSpisokRoom>().Networkcurrent_room_id = id_room_to_spawn;
-            joe.GetComponent<ToggleSpisokRoom>().Networkcurrent_room_owner = connectedPlayer.nick;
-            joe.GetComponent<PlayerNick>().Networknick = connectedPlayer.nick;
-            joe.GetComponent<Money>().Networkmoney = connectedPlayer.money;
+            joe.GetComponent<ToggleSpisokRoom>().current_room_id = id_room_to_spawn;
+            joe.GetComponent<ToggleSpisokRoom>().current_room_owner = connectedPlayer.nick;
+            joe.GetComponent<PlayerNick>().nick = connectedPlayer.nick;
+            joe.GetComponent<Money>().money = connectedPlayer.money;
             if (targetRoom.mini_game_manager != null)
             {
                 joe.GetComponent<PlayerMiniGame>().mini_game_manager = targetRoom.mini_game_manager.GetComponent<MiniGameManager>();
@@ -566,14 +566,14 @@ namespace NetManager
 
 
 
-            joe.GetComponent<PlayerTutorial>().Networkcmd_id_step = connectedPlayer.status_obuchenie;
-            joe.GetComponent<DailyNargada>().Networkest_nagrada = connectedPlayer.daily_nagrada;
+            joe.GetComponent<PlayerTutorial>().cmd_id_step = connectedPlayer.status_obuchenie;
+            joe.GetComponent<DailyNargada>().est_nagrada = connectedPlayer.daily_nagrada;
 
-            joe.GetComponent<SkinHR>().Networkid_jacket = connectedPlayer.id_jacket;
-            joe.GetComponent<SkinHR>().Networkid_trousers = connectedPlayer.id_trousers;
-            joe.GetComponent<SkinHR>().Networkid_hats = connectedPlayer.id_hats;
-            joe.GetComponent<SkinHR>().Networkid_eyes = connectedPlayer.id_eyes;
-            joe.GetComponent<SkinHR>().Networkid_hairs = connectedPlayer.id_hairs;
+            joe.GetComponent<SkinHR>().id_jacket = connectedPlayer.id_jacket;
+            joe.GetComponent<SkinHR>().id_trousers = connectedPlayer.id_trousers;
+            joe.GetComponent<SkinHR>().id_hats = connectedPlayer.id_hats;
+            joe.GetComponent<SkinHR>().id_eyes = connectedPlayer.id_eyes;
+            joe.GetComponent<SkinHR>().id_hairs = connectedPlayer.id_hairs;
 
 
             connectedPlayer.player_object = joe;
@@ -726,7 +726,7 @@ namespace NetManager
                     }
         
                     existingRuletka.spisok_connectov.Add(playerToAdd);
-                    playerToAdd.player_object.GetComponent<SkinHR>().Networkvisible = false;
+                    playerToAdd.player_object.GetComponent<SkinHR>().visible = false;
         
                     Room ruletka_room = spisok_room.Where(room => room.network_id == network_id_room).FirstOrDefault();
         
@@ -744,9 +744,9 @@ namespace NetManager
                     ruletka_room.count_players = existingRuletka.spisok_connectov.Count;
                     MinusPlayerInRoom(playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().current_room_id);
         
-                    playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().Networkcurrent_room_id = network_id_room;
-                    playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().Networkcurrent_room_owner = "ruletka";
-                    playerToAdd.player_object.GetComponent<SkinHR>().Networkvisible = false;
+                    playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().current_room_id = network_id_room;
+                    playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().current_room_owner = "ruletka";
+                    playerToAdd.player_object.GetComponent<SkinHR>().visible = false;
                     playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().SuccessChangeRoom(network_id_room, "ruletka");
                     playerToAdd.player_object.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
         
@@ -823,9 +823,9 @@ namespace NetManager
         
                             int current_room_id = PlusPlayerInRoom(player.player_object, player.room_id, player.nick);
         
-                            player.player_object.GetComponent<ToggleSpisokRoom>().Networkcurrent_room_id = current_room_id;
-                            player.player_object.GetComponent<ToggleSpisokRoom>().Networkcurrent_room_owner = player.nick;
-                            player.player_object.GetComponent<SkinHR>().Networkvisible = true;
+                            player.player_object.GetComponent<ToggleSpisokRoom>().current_room_id = current_room_id;
+                            player.player_object.GetComponent<ToggleSpisokRoom>().current_room_owner = player.nick;
+                            player.player_object.GetComponent<SkinHR>().visible = true;
                             player.player_object.GetComponent<ToggleSpisokRoom>().SuccessChangeRoom(current_room_id, player.nick);
                             player.player_object.GetComponent<NetworkMatch>().matchId = new System.Guid(current_room_id, 0, 0, new byte[8]);
         
@@ -869,9 +869,9 @@ namespace NetManager
                 MinusPlayerInRoom(playerToRemove.player_object.GetComponent<ToggleSpisokRoom>().current_room_id);
 
 
-                playerToRemove.player_object.GetComponent<ToggleSpisokRoom>().Networkcurrent_room_id = room_casino.network_id; ;
-                playerToRemove.player_object.GetComponent<ToggleSpisokRoom>().Networkcurrent_room_owner = "casino";
-                playerToRemove.player_object.GetComponent<SkinHR>().Networkvisible = true;
+                playerToRemove.player_object.GetComponent<ToggleSpisokRoom>().current_room_id = room_casino.network_id; ;
+                playerToRemove.player_object.GetComponent<ToggleSpisokRoom>().current_room_owner = "casino";
+                playerToRemove.player_object.GetComponent<SkinHR>().visible = true;
                 playerToRemove.player_object.GetComponent<ToggleSpisokRoom>().SuccessChangeRoom(room_casino.network_id, "casino");
                 playerToRemove.player_object.GetComponent<NetworkMatch>().matchId = new System.Guid(room_casino.network_id, 0, 0, new byte[8]);
                               playerToRemove.player_object.GetComponent<IsoTileGenerator>().TileGenerator("0:0:10/0:1:10/0:2:10/0:3:10/0:4:10/0:5:10/0:6:10/0:7:10/0:8:10/0:9:10/1:0:10/1:1:10/1:2:10/1:3:10/1:4:10/1:5:10/1:6:10/1:7:10/1:8:10/1:9:10/2:0:10/2:1:10/2:2:10/2:3:10/2:4:10/2:5:10/2:6:10/2:7:10/2:8:10/2:9:10/3:0:10/3:1:10/3:2:10/3:3:10/3:4:10/3:5:10/3:6:10/3:7:10/3:8:10/3:9:10/4:0:10/4:1:10/4:2:10/4:3:10/4:4:10/4:5:10/4:6:10/4:7:10/4:8:10/4:9:10/5:0:10/5:1:10/5:2:10/5:3:10/5:4:10/5:5:10/5:6:10/5:7:10/5:8:10/5:9:10/6:0:10/6:1:10/6:2:10/6:3:10/6:4:10/6:5:10/6:6:10/6:7:10/6:8:10/6:9:10/7:0:10/7:1:10/7:2:10/7:3:10/7:4:10/7:5:10/7:6:10/7:7:10/7:8:10/7:9:10/8:0:10/8:1:10/8:2:10/8:3:10/8:4:10/8:5:10/8:6:10/8:7:10/8:8:10/8:9:10/9:0:10/9:1:10/9:2:10/9:3:10/9:4:10/9:5:10/9:6:10/9:7:10/9:8:10/9:9:10", "");

@@ -12,18 +12,6 @@ namespace NetManager
         [SyncVar]
         public string current_room_owner;
 
-        public int Networkcurrent_room_id
-        {
-            get { return current_room_id; }
-            set { current_room_id = value; }
-        }
-
-        public string Networkcurrent_room_owner
-        {
-            get { return current_room_owner; }
-            set { current_room_owner = value; }
-        }
-
         public GameObject button_start_ruletka;
         public GameObject button_stop_ruletka;
         public GameObject button_like_ruletka;
@@ -68,7 +56,7 @@ namespace NetManager
             {
                 foreach (ConnectIgroka player in ruletka_igroka.spisok_connectov)
                 {
-                    player.player_object.GetComponent<SkinHR>().Networkvisible = true;
+                    player.player_object.GetComponent<SkinHR>().visible = true;
                 }
                 Debug.Log("Оба игрока рулетки поставили лайк, показываем их");
             }
@@ -83,8 +71,8 @@ namespace NetManager
 
             int new_room_id = manager.PlusPlayerInRoom(gameObject, id_room, nick);
 
-            Networkcurrent_room_id = new_room_id;
-            Networkcurrent_room_owner = nick;
+            current_room_id = new_room_id;
+            current_room_owner = nick;
             SuccessChangeRoom(new_room_id, nick);
             GetComponent<NetworkMatch>().matchId = new System.Guid(new_room_id, 0, 0, new byte[8]);
 

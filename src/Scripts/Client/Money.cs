@@ -8,12 +8,6 @@ public class Money : NetworkBehaviour
     [SyncVar]
     public int money;
 
-    public int Networkmoney
-    {
-        get { return money; }
-        set { money = value; }
-    }
-
     public GameObject prefabInfoPlusMoney;
 
     public AudioSource audioSource;

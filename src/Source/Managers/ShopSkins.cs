@@ -349,7 +349,7 @@ public class ShopSkins : NetworkBehaviour
             string[] row = request.downloadHandler.text.Split(':'); // 0 - ответ сервера, 1 - количество денег на аккаунте
 
             if (row[0] == "1") {
-                GetComponent<Money>().Networkmoney = int.Parse(row[1]);
+                GetComponent<Money>().money = int.Parse(row[1]);
                 GetComponent<Money>().RpcUpdateMoney(row[1]);
             }
         }

@@ -89,8 +89,6 @@ namespace Mirror
         public bool isClient { get { return NetworkClient.active; } }
         public bool isLocalPlayer { get { return netIdentity != null && netIdentity.isLocalPlayer; } }
 
-        public virtual bool Weaved() { return false; }
-
         /// <summary>Woven into each [TargetRpc]: Mirror sends it to the given connection, else to the object's owner.</summary>
         protected bool TargetRpcReachesLocalClient(NetworkConnection target)
         {

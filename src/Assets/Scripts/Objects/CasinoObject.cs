@@ -20,11 +20,6 @@ public class CasinoObject : NetworkBehaviour
     public string storona = "blue";
     public string player1_storona = "";
 
-    public override bool Weaved()
-    {
-        return true;
-    }
-
     [Command(requiresAuthority = false)]
     public void CmdMethod(uint targetNetId, NetworkConnectionToClient sender = null)
     {
@@ -323,7 +318,7 @@ public class CasinoObject : NetworkBehaviour
 
                     if (info[0] == "1" && winner != null)
                     {
-                        winner.GetComponent<Money>().Networkmoney = int.Parse(info[2]);
+                        winner.GetComponent<Money>().money = int.Parse(info[2]);
                         winner.GetComponent<Money>().RpcUpdateMoney(info[2]);
                     }
                 }
@@ -376,7 +371,7 @@ public class CasinoObject : NetworkBehaviour
                     string[] info = www.downloadHandler.text.Split(':');//delimitatr
                     if (info[0] == "1")
                     {
-                        player.GetComponent<Money>().Networkmoney = int.Parse(info[2]);
+                        player.GetComponent<Money>().money = int.Parse(info[2]);
                         player.GetComponent<Money>().RpcUpdateMoney(info[2]);
                         if (player1 == player && player2 == null)
                         {

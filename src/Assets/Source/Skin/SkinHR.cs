@@ -28,42 +28,6 @@ public class SkinHR : NetworkBehaviour
 
     [SyncVar(hook = nameof(OnIdSkinChangedHairs))] public int id_hairs = 21;
 
-    public int Networkid_jacket
-    {
-        get { return id_jacket; }
-        set { id_jacket = value; }
-    }
-
-    public int Networkid_trousers
-    {
-        get { return id_trousers; }
-        set { id_trousers = value; }
-    }
-
-    public int Networkid_hats
-    {
-        get { return id_hats; }
-        set { id_hats = value; }
-    }
-
-    public bool Networkvisible
-    {
-        get { return visible; }
-        set { visible = value; }
-    }
-
-    public int Networkid_eyes
-    {
-        get { return id_eyes; }
-        set { id_eyes = value; }
-    }
-
-    public int Networkid_hairs
-    {
-        get { return id_hairs; }
-        set { id_hairs = value; }
-    }
-
 
 
     private string localImagePath = @"c:\Skins\";

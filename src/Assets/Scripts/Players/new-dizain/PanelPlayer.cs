@@ -855,7 +855,7 @@ public class PanelPlayer : NetworkBehaviour
             {
                 Debug.Log("да");
 
-                GetComponent<Money>().Networkmoney = int.Parse(parts[1]);
+                GetComponent<Money>().money = int.Parse(parts[1]);
                 GetComponent<Money>().RpcUpdateMoney(parts[1]);
                 GetComponent<PlayerAlert>().RpcAlert("text:Подарок игроку " + komu_nick + " успешно отправлен!");
                 NetManager.ConnectIgroka komu = NetManager.CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(x => x.nick == komu_nick);
@@ -951,11 +951,11 @@ public class PanelPlayer : NetworkBehaviour
             string[] parts = request.downloadHandler.text.Split(':');
             if (parts[0] == "1")
             {
-                GetComponent<Money>().Networkmoney = int.Parse(parts[3]);
+                GetComponent<Money>().money = int.Parse(parts[3]);
                 GetComponent<Money>().RpcUpdateMoney(parts[3]);
                 if (obj_receiver != null)
                 {
-                    obj_receiver.GetComponent<Money>().Networkmoney = int.Parse(parts[4]);
+                    obj_receiver.GetComponent<Money>().money = int.Parse(parts[4]);
                     obj_receiver.GetComponent<Money>().RpcUpdateMoney(parts[4]);
                     obj_receiver.GetComponent<Money>().ShowAlertPlusMoney(sum);
                 }

@@ -98,7 +98,7 @@ public class PlayerMiniGame : NetworkBehaviour
                 {
                     if (winner != null)
                     {
-                        winner.GetComponent<Money>().Networkmoney = int.Parse(parts[2]);
+                        winner.GetComponent<Money>().money = int.Parse(parts[2]);
                         winner.GetComponent<Money>().RpcUpdateMoney(parts[2]);
                     }
                 }
@@ -139,7 +139,7 @@ public class PlayerMiniGame : NetworkBehaviour
                 string[] parts = www.downloadHandler.text.Split(':');
                 if (parts[0] == "1")
                 {
-                    GetComponent<Money>().Networkmoney = int.Parse(parts[2]);
+                    GetComponent<Money>().money = int.Parse(parts[2]);
                     GetComponent<Money>().RpcUpdateMoney(parts[2]);
 
                     if (mini_game_manager.player1 == null)

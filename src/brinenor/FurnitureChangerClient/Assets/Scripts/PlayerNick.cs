@@ -7,12 +7,6 @@ public class PlayerNick : NetworkBehaviour
     [SyncVar]
     public string nick;
 
-    public string Networknick
-    {
-        get { return nick; }
-        set { nick = value; }
-    }
-
     public TextMeshProUGUI text_nick;
 
    void Start()

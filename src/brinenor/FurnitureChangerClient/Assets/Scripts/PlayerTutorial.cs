@@ -8,13 +8,6 @@ public class PlayerTutorial : NetworkBehaviour
 {
     [SyncVar]
     public int cmd_id_step;
-
-    public int Networkcmd_id_step
-    {
-        get { return cmd_id_step; }
-        set { cmd_id_step = value; }
-    }
-
     public int id_step;
     public string[] text_tutorial;
     public GameObject prefab_panel_tutorial;

@@ -296,7 +296,7 @@ public class VictorinaObject : NetworkBehaviour
                 if (text1[0] == "1" && winner != null)
                 {
                     //win;money
-                    winner.GetComponent<Money>().Networkmoney = int.Parse(text1[2]);
+                    winner.GetComponent<Money>().money = int.Parse(text1[2]);
                     winner.GetComponent<Money>().RpcUpdateMoney(text1[2]);
                     winner.GetComponent<PlayerAlert>().RpcAlert("text:Вы победили в викторине! (+100 <size=200%><sprite name=\"coin\"></SIZE>)");
 
