@@ -58,7 +58,7 @@ public class FindPlayers : NetworkBehaviour
             filter_hobbi = dropdownHobbi.options[selectedHobbyIndex].text;
 
 
-            CmdFindPLayers(this.chast_nicka, this.filter_country, this.filter_hobbi);
+            CmdFindPlayers(this.chast_nicka, this.filter_country, this.filter_hobbi);
             Debug.Log("ищем: "+ this.chast_nicka + this.filter_country + this.filter_hobbi);
         });
     }
@@ -66,7 +66,7 @@ public class FindPlayers : NetworkBehaviour
     public void OpenPanelFind()
     {
         panel_find_players.SetActive(true);
-        CmdFindPLayers("", filter_country, filter_hobbi);
+        CmdFindPlayers("", filter_country, filter_hobbi);
     }
     void OnInputValueChanged(string chast_nicka_param)
     {
@@ -94,11 +94,11 @@ public class FindPlayers : NetworkBehaviour
         .Replace("Т", "T").Replace("В", "B").Replace("О", "O").Replace("Р", "P").Replace("М", "M")
         .Replace("Н", "H").Replace("К", "K").Replace("Е", "E").Replace("С", "C");;
 
-        CmdFindPLayers(chast_nicka, filter_country, filter_hobbi);
+        CmdFindPlayers(chast_nicka, filter_country, filter_hobbi);
     }
 
     [Command]
-    public void CmdFindPLayers(string chast_nicka, string filter_country, string filter_hobbi)
+    public void CmdFindPlayers(string chast_nicka, string filter_country, string filter_hobbi)
     {
         StartCoroutine(CrtFindPlayers(chast_nicka, filter_country,  filter_hobbi));
     }
@@ -205,7 +205,7 @@ public class FindPlayers : NetworkBehaviour
                 {
                     GetComponent<PanelPlayer>().OpenProfile(nick); 
                 });
-                StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutineDva(obj.transform.GetChild(2).GetComponent<RawImage>(), words[1]));
+                StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutine(obj.transform.GetChild(2).GetComponent<RawImage>(), words[1]));
             }
           
 

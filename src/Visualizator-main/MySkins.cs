@@ -42,20 +42,20 @@ public class MySkins : NetworkBehaviour
     //открываем панель "мои скины"
     public void NaznachitToggleMySkins(Button button_toggle_my_skins, GameObject param_panel_my_skins, GameObject param_parent_spisok_my_skins, GameObject buttonsChangeTypeMySkins)
     {
-        button_toggle_my_skins.onClick.AddListener(() => ToggleShopSkins("jackets"));
+        button_toggle_my_skins.onClick.AddListener(() => ToggleMySkins("jackets"));
         panel_my_skins = param_panel_my_skins;
         parent_spisok_my_skins = param_parent_spisok_my_skins;
 
         //назначим кнопки для смены типа образов
-        buttonsChangeTypeMySkins.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(() => CmdLoadSpisokShopSkins("jackets"));
-        buttonsChangeTypeMySkins.transform.GetChild(1).GetComponent<Button>().onClick.AddListener(() => CmdLoadSpisokShopSkins("trousers"));
-        buttonsChangeTypeMySkins.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(() => CmdLoadSpisokShopSkins("hats"));
-        buttonsChangeTypeMySkins.transform.GetChild(3).GetComponent<Button>().onClick.AddListener(() => CmdLoadSpisokShopSkins("eyes"));
-        buttonsChangeTypeMySkins.transform.GetChild(4).GetComponent<Button>().onClick.AddListener(() => CmdLoadSpisokShopSkins("hairs"));
+        buttonsChangeTypeMySkins.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(() => CmdLoadSpisokMySkins("jackets"));
+        buttonsChangeTypeMySkins.transform.GetChild(1).GetComponent<Button>().onClick.AddListener(() => CmdLoadSpisokMySkins("trousers"));
+        buttonsChangeTypeMySkins.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(() => CmdLoadSpisokMySkins("hats"));
+        buttonsChangeTypeMySkins.transform.GetChild(3).GetComponent<Button>().onClick.AddListener(() => CmdLoadSpisokMySkins("eyes"));
+        buttonsChangeTypeMySkins.transform.GetChild(4).GetComponent<Button>().onClick.AddListener(() => CmdLoadSpisokMySkins("hairs"));
     }
 
     //открыть панель с образами
-    public void ToggleShopSkins(string type)
+    public void ToggleMySkins(string type)
     {
         Debug.Log("тагл мои скины");
         if (panel_my_skins.activeSelf)
@@ -75,18 +75,18 @@ public class MySkins : NetworkBehaviour
             //демонстрировать образ в полный рост в cam4Finish
             GetComponent<SkinHR>().CreateSkinPolniyRost(GameObject.Find("ManagerNaznacheniya").GetComponent<ManagerNaznacheniya>().playerTextureCam, GetComponent<SkinHR>().GetStringAvatarSkin());
 
-            CmdLoadSpisokShopSkins(type);
+            CmdLoadSpisokMySkins(type);
         }
     }
 
     [Command]
 
-    public void CmdLoadSpisokShopSkins(string type)
+    public void CmdLoadSpisokMySkins(string type)
     {
-        StartCoroutine(CrtLoadSpisokShopSkins(type));
+        StartCoroutine(CrtLoadSpisokMySkins(type));
     }
 
-    private IEnumerator CrtLoadSpisokShopSkins(string type)
+    private IEnumerator CrtLoadSpisokMySkins(string type)
     {
         string url = NetManager.CustomNetworkManager.singleton.domen + "/request.php";
         WWWForm form = new WWWForm();
@@ -104,7 +104,7 @@ public class MySkins : NetworkBehaviour
             string[] massiv_soobsheniy = request.downloadHandler.text.Split(':');
             if (massiv_soobsheniy[0] == "1")
             {
-                RpcLoadSpisokShopSkins(massiv_soobsheniy[1]);
+                RpcLoadSpisokMySkins(massiv_soobsheniy[1]);
             }
 
 
@@ -113,7 +113,7 @@ public class MySkins : NetworkBehaviour
     }
 
     [TargetRpc]
-    public void RpcLoadSpisokShopSkins(string spisok_shop_skins)
+    public void RpcLoadSpisokMySkins(string spisok_my_skins)
     {
         //удаляем предыдущие образы из панели
         foreach (Transform child in parent_spisok_my_skins.transform)
@@ -125,14 +125,14 @@ public class MySkins : NetworkBehaviour
         {
             StopCoroutine(loadAllSkinsCoroutine);
         }
-        loadAllSkinsCoroutine = StartCoroutine(LoadAllSkins(spisok_shop_skins));
+        loadAllSkinsCoroutine = StartCoroutine(LoadAllSkins(spisok_my_skins));
     }
 
-    IEnumerator LoadAllSkins(string spisok_shop_skins)
+    IEnumerator LoadAllSkins(string spisok_my_skins)
     {
-        string[] skinIDs = spisok_shop_skins.Split('/');
+        string[] skinIDs = spisok_my_skins.Split('/');
 
-        if (spisok_shop_skins != "")
+        if (spisok_my_skins != "")
         {
             foreach (string skinID in skinIDs)
             {

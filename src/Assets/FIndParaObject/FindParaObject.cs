@@ -143,9 +143,9 @@ public class FindParaObject : NetworkBehaviour
             if (!est_avatarki)
             {
                 panel_find_para_game.transform.GetChild(6).gameObject.SetActive(true);
-                StartCoroutine(NetworkClient.localPlayer.gameObject.GetComponent<SkinHR>().CreateAvatarkaCoroutineDva(panel_find_para_game.transform.GetChild(6).GetChild(0).GetComponent<RawImage>(), "1/" + avatarka_player1));
+                StartCoroutine(NetworkClient.localPlayer.gameObject.GetComponent<SkinHR>().CreateAvatarkaCoroutine(panel_find_para_game.transform.GetChild(6).GetChild(0).GetComponent<RawImage>(), "1/" + avatarka_player1));
                 panel_find_para_game.transform.GetChild(7).gameObject.SetActive(true);
-                StartCoroutine(NetworkClient.localPlayer.gameObject.GetComponent<SkinHR>().CreateAvatarkaCoroutineDva(panel_find_para_game.transform.GetChild(7).GetChild(0).GetComponent<RawImage>(), "1/" + avatarka_player2));
+                StartCoroutine(NetworkClient.localPlayer.gameObject.GetComponent<SkinHR>().CreateAvatarkaCoroutine(panel_find_para_game.transform.GetChild(7).GetChild(0).GetComponent<RawImage>(), "1/" + avatarka_player2));
 
                 est_avatarki = true;
             }
@@ -189,9 +189,9 @@ public class FindParaObject : NetworkBehaviour
             if (!est_avatarki)
             {
                 panel_find_para_game.transform.GetChild(6).gameObject.SetActive(true);
-                StartCoroutine(NetworkClient.localPlayer.gameObject.GetComponent<SkinHR>().CreateAvatarkaCoroutineDva(panel_find_para_game.transform.GetChild(6).GetChild(0).GetComponent<RawImage>(), "1/" + avatarka_player1));
+                StartCoroutine(NetworkClient.localPlayer.gameObject.GetComponent<SkinHR>().CreateAvatarkaCoroutine(panel_find_para_game.transform.GetChild(6).GetChild(0).GetComponent<RawImage>(), "1/" + avatarka_player1));
                 panel_find_para_game.transform.GetChild(7).gameObject.SetActive(true);
-                StartCoroutine(NetworkClient.localPlayer.gameObject.GetComponent<SkinHR>().CreateAvatarkaCoroutineDva(panel_find_para_game.transform.GetChild(7).GetChild(0).GetComponent<RawImage>(), "1/" + avatarka_player2));
+                StartCoroutine(NetworkClient.localPlayer.gameObject.GetComponent<SkinHR>().CreateAvatarkaCoroutine(panel_find_para_game.transform.GetChild(7).GetChild(0).GetComponent<RawImage>(), "1/" + avatarka_player2));
 
                 est_avatarki = true;
             }

@@ -100,7 +100,7 @@ public class RatingRich : NetworkBehaviour
                 GetComponent<PanelPlayer>().OpenProfile(nick);
             });
 
-            StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutineDva(newObject.transform.GetChild(2).GetComponent<RawImage>(), ace[2]));
+            StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutine(newObject.transform.GetChild(2).GetComponent<RawImage>(), ace[2]));
         }
     }
 }

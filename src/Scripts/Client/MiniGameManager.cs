@@ -9,9 +9,9 @@ public class MiniGameManager : NetworkBehaviour
     public int stavka;
 
     [ClientRpc]
-    public void Textdf(string texdfg)
+    public void RpcDebugLog(string text)
     {
-        Debug.Log(texdfg);
+        Debug.Log(text);
     }
 
 }

@@ -25,9 +25,9 @@ public class PlayerLS : NetworkBehaviour
     [Command]
     public void CmdLoadSobesedniki()
     {
-        StartCoroutine(CrtLoadSobesednikiDva());
+        StartCoroutine(CrtLoadSobesedniki());
     }
-    public IEnumerator CrtLoadSobesednikiDva()
+    public IEnumerator CrtLoadSobesedniki()
     {
         string url = NetManager.CustomNetworkManager.singleton.domen + "/ls.php";
         WWWForm form = new WWWForm();
@@ -73,7 +73,7 @@ public class PlayerLS : NetworkBehaviour
                     konechniy_skin = konechniy_skin.Remove(konechniy_skin.Length - 1);
                 }
                 Debug.Log(konechniy_skin);
-                RpcLoadSobesednikiDva(konechniy_skin);
+                RpcLoadSobesedniki(konechniy_skin);
 
             }
             else
@@ -86,7 +86,7 @@ public class PlayerLS : NetworkBehaviour
         www.Dispose();
     }
     [TargetRpc]
-    public void RpcLoadSobesednikiDva(string sobesedniki)
+    public void RpcLoadSobesedniki(string sobesedniki)
     {
 
         Debug.Log(sobesedniki);
@@ -106,7 +106,7 @@ public class PlayerLS : NetworkBehaviour
             sobesednik.transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = nick;
             sobesednik.GetComponent<Button>().onClick.AddListener(() => OpenPerepiska(nick, false));
           
-            StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutineDva(sobesednik.transform.GetChild(2).GetComponent<RawImage>(), el[1]));
+            StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutine(sobesednik.transform.GetChild(2).GetComponent<RawImage>(), el[1]));
         }
     }
 

@@ -234,7 +234,7 @@ public class SkinHR : NetworkBehaviour
 
     }
 
-    public IEnumerator CreateAvatarkaCoroutineDva(RawImage kuda_ustanovit_avatarku, string string_avatarka)
+    public IEnumerator CreateAvatarkaCoroutine(RawImage kuda_ustanovit_avatarku, string string_avatarka)
     {
         if (kuda_ustanovit_avatarku != null)
         {
@@ -249,12 +249,12 @@ public class SkinHR : NetworkBehaviour
 
         isCreatingAvatarka = true;
 
-        yield return StartCoroutine(CreateAvatarkaDva(kuda_ustanovit_avatarku, string_avatarka));
+        yield return StartCoroutine(CreateAvatarka(kuda_ustanovit_avatarku, string_avatarka));
 
         isCreatingAvatarka = false;
     }
 
-    public IEnumerator CreateAvatarkaDva(RawImage kuda_ustanovit_avatarku, string string_avatarka)
+    public IEnumerator CreateAvatarka(RawImage kuda_ustanovit_avatarku, string string_avatarka)
     {
         Debug.Log("отрисовка аватарки");
 

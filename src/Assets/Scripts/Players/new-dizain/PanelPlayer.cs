@@ -31,7 +31,7 @@ public class PanelPlayer : NetworkBehaviour
     {
         if (player != null)
         {
-            StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutineDva(panelPlayer.transform.GetChild(8).GetComponent<RawImage>(), "1/"+ player.GetComponent<SkinHR>().GetStringAvatarSkin()));
+            StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutine(panelPlayer.transform.GetChild(8).GetComponent<RawImage>(), "1/"+ player.GetComponent<SkinHR>().GetStringAvatarSkin()));
             current_player = player;
             if (player.GetComponent<PlayerNick>().nick == GetComponent<PlayerNick>().nick)
             {
@@ -712,7 +712,7 @@ public class PanelPlayer : NetworkBehaviour
                     // Открытие нового профиля по команде профиля
                     CmdOpenProfile(nickame);
                 });
-                StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutineDva(newButton.transform.GetChild(2).GetComponent<RawImage>(), string_avat));
+                StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutine(newButton.transform.GetChild(2).GetComponent<RawImage>(), string_avat));
             }
         }
     }
@@ -831,9 +831,9 @@ public class PanelPlayer : NetworkBehaviour
     [Command]
     public void CmdSendPodarok(int id_podarok, string komu_nick)
     {
-        StartCoroutine(CtrSendPodarok(id_podarok, komu_nick));
+        StartCoroutine(CrtSendPodarok(id_podarok, komu_nick));
     }
-    private IEnumerator CtrSendPodarok(int id_podarok, string komu_nick)
+    private IEnumerator CrtSendPodarok(int id_podarok, string komu_nick)
     {
         string postUrl = NetManager.CustomNetworkManager.singleton.domen+"/podarki.php";
         WWWForm postForm = new WWWForm();
@@ -890,7 +890,7 @@ public class PanelPlayer : NetworkBehaviour
             Debug.Log("есть игрок");
             string sender = GetComponent<PlayerNick>().nick;
             string receiver = networkIdentity.GetComponent<PlayerNick>().nick;
-            StartCoroutine(CrtBuySkin(sender, receiver,sum, objNetId, networkIdentity));
+            StartCoroutine(CrtSendMoney(sender, receiver,sum, objNetId, networkIdentity));
         }
         else
         {
@@ -928,7 +928,7 @@ public class PanelPlayer : NetworkBehaviour
         }
     }
 
-    private IEnumerator CrtBuySkin(string sender, string receiver, int sum, uint objNetId, GameObject obj_receiver)
+    private IEnumerator CrtSendMoney(string sender, string receiver, int sum, uint objNetId, GameObject obj_receiver)
     {
         // Создаем данные для отправки в PHP-скрипт
         string postUrl = NetManager.CustomNetworkManager.singleton.domen+"/request.php";

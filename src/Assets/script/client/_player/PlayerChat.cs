@@ -122,7 +122,7 @@ public class PlayerChat : NetworkBehaviour
                 obj.transform.GetChild(3).GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => {NetworkClient.localPlayer.gameObject.GetComponent<PanelPlayer>().OpenProfile(nick); });
 
                 // Устанавливаем аватарку
-                StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutineDva(obj.transform.GetChild(2).GetComponent<RawImage>(), "1/" + string_avatar));
+                StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutine(obj.transform.GetChild(2).GetComponent<RawImage>(), "1/" + string_avatar));
             }
 
             GameObject obj_nad_golovoy = Instantiate(prefab_message_nad_golovoy, panelChatNadGolovoy.transform);
