@@ -31,11 +31,11 @@ public class DailyNargada : NetworkBehaviour
     }
     IEnumerator CrtGetDailyNagrada(string nick, int reward, GameObject winner)
     {
-        string domen = NetManager.CustomNetworkManager.singleton.domen + "/request.php";
+        string url = NetManager.CustomNetworkManager.singleton.domen + "/request.php";
         WWWForm form = new WWWForm();
         form.AddField("get_daily_reward", nick);
         form.AddField("plus_money", reward);
-        UnityWebRequest www = UnityWebRequest.Post(domen, form);
+        UnityWebRequest www = UnityWebRequest.Post(url, form);
         yield return www.SendWebRequest();
         Debug.Log(www.downloadHandler.text);
         if (www.result == UnityWebRequest.Result.Success)

@@ -279,11 +279,11 @@ public class EnglishObject : NetworkBehaviour
                     int maxScore = sortedPlayers[0].Value;
 
                     // Найти объект топ-игрока
-                    ConnectIgroka player_object = CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(r => r.nick == topPlayer);
+                    ConnectIgroka player = CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(r => r.nick == topPlayer);
 
-                    if (player_object != null)
+                    if (player != null)
                     {
-                        StartCoroutine(CrtPlusMoney(topPlayer, 100, player_object.player_object));  // Прибавление монеток
+                        StartCoroutine(CrtPlusMoney(topPlayer, 100, player.player_object));  // Прибавление монеток
                     }
                     else
                     {

@@ -487,11 +487,11 @@ public class MySkins : NetworkBehaviour
     public void CmdNeedImage(string id_image, string type)
     {
         //проверка наличия файла
-        string localImagePath1 = Path.Combine(localImagePath, type, id_image + ".png");
+        string fullFilePath = Path.Combine(localImagePath, type, id_image + ".png");
         byte[] fileData = null;
-        if (IsInsideFolder(localImagePath, localImagePath1) && File.Exists(localImagePath1))
+        if (IsInsideFolder(localImagePath, fullFilePath) && File.Exists(fullFilePath))
         {
-            fileData = File.ReadAllBytes(localImagePath1);
+            fileData = File.ReadAllBytes(fullFilePath);
 
         }
         RpcGetImage(fileData, id_image, type);

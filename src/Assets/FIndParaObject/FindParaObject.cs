@@ -351,21 +351,21 @@ public class FindParaObject : NetworkBehaviour
                 
                 if (matchCount == cards.Count / 2)
                 {
-                    string g = "";
+                    string itog = "";
                     if (score_player_1 > score_player_2)
                     {
-                        g = "Игра окончена! Побеждает " + player1.GetComponent<PlayerNick>().nick + "!";
+                        itog = "Игра окончена! Побеждает " + player1.GetComponent<PlayerNick>().nick + "!";
                     }
                     else if (score_player_2 > score_player_1)
                     {
-                        g = "Игра окончена! Побеждает " + player2.GetComponent<PlayerNick>().nick + "!";
+                        itog = "Игра окончена! Побеждает " + player2.GetComponent<PlayerNick>().nick + "!";
                     }
                     else if (score_player_1 == score_player_2)
                     {
-                        g = "Игра окончена! Ничья!";
+                        itog = "Игра окончена! Ничья!";
                     }
                     
-                    RpcVsemUpdateText(1, g,
+                    RpcVsemUpdateText(1, itog,
                         avatarka_player1, 
                         avatarka_player2,
                         score_player_1, 
@@ -511,11 +511,11 @@ public class FindParaObject : NetworkBehaviour
             if (targetIdentity.connectionToClient != null)
             {
                 NetworkConnectionToClient conn = targetIdentity.connectionToClient;
-                GameObject go_conn = targetIdentity.gameObject;
+                GameObject player_object = targetIdentity.gameObject;
 
                 if (player1 == null && player2 == null)
                 {
-                    player1 = go_conn;
+                    player1 = player_object;
                 }
                 else if (player2 != null && player1 == null)
                 {
@@ -524,9 +524,9 @@ public class FindParaObject : NetworkBehaviour
                 }
                 if (player1 != null && player2 == null)
                 {
-                    if (go_conn != player1)
+                    if (player_object != player1)
                     {
-                        player2 = go_conn;
+                        player2 = player_object;
                         score_player_1 = 0;
                         score_player_2 = 0;
                         kto_hodit_nick = player1.GetComponent<PlayerNick>().nick;

@@ -59,9 +59,9 @@ namespace NetManager
 
             int nextFreeId = 1;
 
-            foreach (Room conn in spisok_room)
+            foreach (Room room in spisok_room)
             {
-                if (conn.network_id == nextFreeId)
+                if (room.network_id == nextFreeId)
                 {
                     nextFreeId++;
                 }
@@ -110,12 +110,12 @@ namespace NetManager
             float x = (i * x_iso) - (j * x_iso);
             float y = -(i * y_iso) - (j * y_iso);
             var spawnPosition = new Vector3(x, y, 0f);
-            GameObject obj1 = null;
+            GameObject casino_object = null;
 
-            obj1 = Instantiate(casino_object_prefab, spawnPosition, Quaternion.identity);
-            obj1.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
-            NetworkServer.Spawn(obj1);
-            new_room_casino.network_objectes.Add(obj1);
+            casino_object = Instantiate(casino_object_prefab, spawnPosition, Quaternion.identity);
+            casino_object.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
+            NetworkServer.Spawn(casino_object);
+            new_room_casino.network_objectes.Add(casino_object);
 
 
             i = 8;
@@ -126,12 +126,12 @@ namespace NetManager
             x = (i * x_iso) - (j * x_iso);
             y = -(i * y_iso) - (j * y_iso);
             spawnPosition = new Vector3(x, y, 0f);
-            GameObject obj2 = null;
+            GameObject find_para_object = null;
 
-            obj2 = Instantiate(find_para_object_prefab, spawnPosition, Quaternion.identity);
-            obj2.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
-            NetworkServer.Spawn(obj2);
-            new_room_casino.network_objectes.Add(obj2);
+            find_para_object = Instantiate(find_para_object_prefab, spawnPosition, Quaternion.identity);
+            find_para_object.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
+            NetworkServer.Spawn(find_para_object);
+            new_room_casino.network_objectes.Add(find_para_object);
 
 
             i = 2;
@@ -142,12 +142,12 @@ namespace NetManager
             x = (i * x_iso) - (j * x_iso);
             y = -(i * y_iso) - (j * y_iso);
             spawnPosition = new Vector3(x, y, 0f);
-            GameObject obj3 = null;
+            GameObject viktorina_object = null;
 
-            obj3 = Instantiate(viktorina_prefab, spawnPosition, Quaternion.identity);
-            obj3.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
-            NetworkServer.Spawn(obj3);
-            new_room_casino.network_objectes.Add(obj3);
+            viktorina_object = Instantiate(viktorina_prefab, spawnPosition, Quaternion.identity);
+            viktorina_object.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
+            NetworkServer.Spawn(viktorina_object);
+            new_room_casino.network_objectes.Add(viktorina_object);
 
 
             i = 2;
@@ -158,12 +158,12 @@ namespace NetManager
             x = (i * x_iso) - (j * x_iso);
             y = -(i * y_iso) - (j * y_iso);
             spawnPosition = new Vector3(x, y, 0f);
-            GameObject obj4 = null;
+            GameObject english_object = null;
 
-            obj4 = Instantiate(english_prefab, spawnPosition, Quaternion.identity);
-            obj4.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
-            NetworkServer.Spawn(obj4);
-            new_room_casino.network_objectes.Add(obj4);
+            english_object = Instantiate(english_prefab, spawnPosition, Quaternion.identity);
+            english_object.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
+            NetworkServer.Spawn(english_object);
+            new_room_casino.network_objectes.Add(english_object);
 
             spisok_room.Add(new_room_casino);
             room_casino = new_room_casino;
@@ -276,11 +276,11 @@ namespace NetManager
             }
             else
             {
-                ResultAuth arl = new ResultAuth()
+                ResultAuth resultAuth = new ResultAuth()
                 {
                     code_result = "oldversion"
                 };
-                conn.Send(arl);
+                conn.Send(resultAuth);
             }
 
         }
@@ -307,11 +307,11 @@ namespace NetManager
             string[] words = request.downloadHandler.text.Split(':');
             Debug.Log(request.downloadHandler.text);
 
-            ResultAuth arl;
+            ResultAuth resultAuth;
 
             if (words[0] == "0")
             {
-                arl = new ResultAuth()
+                resultAuth = new ResultAuth()
                 {
                     code_result = words[0],
                     nickname = message.nick,
@@ -322,7 +322,7 @@ namespace NetManager
             {
                 
 
-                    arl = new ResultAuth()
+                    resultAuth = new ResultAuth()
                 {
                     code_result = words[0],
                 };
@@ -350,7 +350,7 @@ namespace NetManager
 
             else if (words[0] == "2")
             {
-                arl = new ResultAuth()
+                resultAuth = new ResultAuth()
                 {
                     code_result = words[0],
                     nickname = message.nick,
@@ -383,7 +383,7 @@ namespace NetManager
             else
             {
                         Debug.Log("хз");
-                arl = new ResultAuth()
+                resultAuth = new ResultAuth()
                 {
                     code_result = "UNKNOWN",
                     nickname = message.nick,
@@ -392,7 +392,7 @@ namespace NetManager
                 };
             }
 
-                conn.Send(arl);
+                conn.Send(resultAuth);
                 Debug.Log("перемещаем");
             }
 
@@ -552,31 +552,31 @@ namespace NetManager
             Debug.Log("его айди комнаты: " + connectedPlayer.room_id);
 
            
-            GameObject joe = Instantiate(playerPrefab, spawnPosition, Quaternion.identity);
-            joe.GetComponent<NetworkMatch>().matchId = new System.Guid(id_room_to_spawn, 0, 0, new byte[8]);
+            GameObject player_object = Instantiate(playerPrefab, spawnPosition, Quaternion.identity);
+            player_object.GetComponent<NetworkMatch>().matchId = new System.Guid(id_room_to_spawn, 0, 0, new byte[8]);
 
-            joe.GetComponent<ToggleSpisokRoom>().current_room_id = id_room_to_spawn;
-            joe.GetComponent<ToggleSpisokRoom>().current_room_owner = connectedPlayer.nick;
-            joe.GetComponent<PlayerNick>().nick = connectedPlayer.nick;
-            joe.GetComponent<Money>().money = connectedPlayer.money;
+            player_object.GetComponent<ToggleSpisokRoom>().current_room_id = id_room_to_spawn;
+            player_object.GetComponent<ToggleSpisokRoom>().current_room_owner = connectedPlayer.nick;
+            player_object.GetComponent<PlayerNick>().nick = connectedPlayer.nick;
+            player_object.GetComponent<Money>().money = connectedPlayer.money;
             if (targetRoom.mini_game_manager != null)
             {
-                joe.GetComponent<PlayerMiniGame>().mini_game_manager = targetRoom.mini_game_manager.GetComponent<MiniGameManager>();
+                player_object.GetComponent<PlayerMiniGame>().mini_game_manager = targetRoom.mini_game_manager.GetComponent<MiniGameManager>();
             }
 
 
 
-            joe.GetComponent<PlayerTutorial>().cmd_id_step = connectedPlayer.status_obuchenie;
-            joe.GetComponent<DailyNargada>().est_nagrada = connectedPlayer.daily_nagrada;
+            player_object.GetComponent<PlayerTutorial>().cmd_id_step = connectedPlayer.status_obuchenie;
+            player_object.GetComponent<DailyNargada>().est_nagrada = connectedPlayer.daily_nagrada;
 
-            joe.GetComponent<SkinHR>().id_jacket = connectedPlayer.id_jacket;
-            joe.GetComponent<SkinHR>().id_trousers = connectedPlayer.id_trousers;
-            joe.GetComponent<SkinHR>().id_hats = connectedPlayer.id_hats;
-            joe.GetComponent<SkinHR>().id_eyes = connectedPlayer.id_eyes;
-            joe.GetComponent<SkinHR>().id_hairs = connectedPlayer.id_hairs;
+            player_object.GetComponent<SkinHR>().id_jacket = connectedPlayer.id_jacket;
+            player_object.GetComponent<SkinHR>().id_trousers = connectedPlayer.id_trousers;
+            player_object.GetComponent<SkinHR>().id_hats = connectedPlayer.id_hats;
+            player_object.GetComponent<SkinHR>().id_eyes = connectedPlayer.id_eyes;
+            player_object.GetComponent<SkinHR>().id_hairs = connectedPlayer.id_hairs;
 
 
-            connectedPlayer.player_object = joe;
+            connectedPlayer.player_object = player_object;
 
 
             if (targetRoom.structura == "")
@@ -593,7 +593,7 @@ namespace NetManager
 
             conn_player.Send(sceneMessage);
 
-            NetworkServer.AddPlayerForConnection(conn_player, joe);
+            NetworkServer.AddPlayerForConnection(conn_player, player_object);
 
 
             // Получаем сцену, к которой нужно добавить объект
@@ -602,7 +602,7 @@ namespace NetManager
             {
 
                 // Перемещаем объект на сцену
-                SceneManager.MoveGameObjectToScene(joe, scene);
+                SceneManager.MoveGameObjectToScene(player_object, scene);
                 Debug.Log("переместили на сцену");
             }
         }
@@ -852,29 +852,29 @@ namespace NetManager
         
         public void AddPlayerToCasino(string nick)
         {
-            ConnectIgroka playerToRemove = null;
+            ConnectIgroka playerToAdd = null;
 
             // Находим игрока по нику в спискеconectovIgrokov
             foreach (ConnectIgroka player in spisok_connectov)
             {
                 if (player.nick == nick)
                 {
-                    playerToRemove = player;
+                    playerToAdd = player;
                     break;
                 }
             }
 
-            if (playerToRemove != null)
+            if (playerToAdd != null)
             {
-                MinusPlayerInRoom(playerToRemove.player_object.GetComponent<ToggleSpisokRoom>().current_room_id);
+                MinusPlayerInRoom(playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().current_room_id);
 
 
-                playerToRemove.player_object.GetComponent<ToggleSpisokRoom>().current_room_id = room_casino.network_id; ;
-                playerToRemove.player_object.GetComponent<ToggleSpisokRoom>().current_room_owner = "casino";
-                playerToRemove.player_object.GetComponent<SkinHR>().visible = true;
-                playerToRemove.player_object.GetComponent<ToggleSpisokRoom>().SuccessChangeRoom(room_casino.network_id, "casino");
-                playerToRemove.player_object.GetComponent<NetworkMatch>().matchId = new System.Guid(room_casino.network_id, 0, 0, new byte[8]);
-                              playerToRemove.player_object.GetComponent<IsoTileGenerator>().TileGenerator("0:0:10/0:1:10/0:2:10/0:3:10/0:4:10/0:5:10/0:6:10/0:7:10/0:8:10/0:9:10/1:0:10/1:1:10/1:2:10/1:3:10/1:4:10/1:5:10/1:6:10/1:7:10/1:8:10/1:9:10/2:0:10/2:1:10/2:2:10/2:3:10/2:4:10/2:5:10/2:6:10/2:7:10/2:8:10/2:9:10/3:0:10/3:1:10/3:2:10/3:3:10/3:4:10/3:5:10/3:6:10/3:7:10/3:8:10/3:9:10/4:0:10/4:1:10/4:2:10/4:3:10/4:4:10/4:5:10/4:6:10/4:7:10/4:8:10/4:9:10/5:0:10/5:1:10/5:2:10/5:3:10/5:4:10/5:5:10/5:6:10/5:7:10/5:8:10/5:9:10/6:0:10/6:1:10/6:2:10/6:3:10/6:4:10/6:5:10/6:6:10/6:7:10/6:8:10/6:9:10/7:0:10/7:1:10/7:2:10/7:3:10/7:4:10/7:5:10/7:6:10/7:7:10/7:8:10/7:9:10/8:0:10/8:1:10/8:2:10/8:3:10/8:4:10/8:5:10/8:6:10/8:7:10/8:8:10/8:9:10/9:0:10/9:1:10/9:2:10/9:3:10/9:4:10/9:5:10/9:6:10/9:7:10/9:8:10/9:9:10", "");
+                playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().current_room_id = room_casino.network_id; ;
+                playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().current_room_owner = "casino";
+                playerToAdd.player_object.GetComponent<SkinHR>().visible = true;
+                playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().SuccessChangeRoom(room_casino.network_id, "casino");
+                playerToAdd.player_object.GetComponent<NetworkMatch>().matchId = new System.Guid(room_casino.network_id, 0, 0, new byte[8]);
+                              playerToAdd.player_object.GetComponent<IsoTileGenerator>().TileGenerator("0:0:10/0:1:10/0:2:10/0:3:10/0:4:10/0:5:10/0:6:10/0:7:10/0:8:10/0:9:10/1:0:10/1:1:10/1:2:10/1:3:10/1:4:10/1:5:10/1:6:10/1:7:10/1:8:10/1:9:10/2:0:10/2:1:10/2:2:10/2:3:10/2:4:10/2:5:10/2:6:10/2:7:10/2:8:10/2:9:10/3:0:10/3:1:10/3:2:10/3:3:10/3:4:10/3:5:10/3:6:10/3:7:10/3:8:10/3:9:10/4:0:10/4:1:10/4:2:10/4:3:10/4:4:10/4:5:10/4:6:10/4:7:10/4:8:10/4:9:10/5:0:10/5:1:10/5:2:10/5:3:10/5:4:10/5:5:10/5:6:10/5:7:10/5:8:10/5:9:10/6:0:10/6:1:10/6:2:10/6:3:10/6:4:10/6:5:10/6:6:10/6:7:10/6:8:10/6:9:10/7:0:10/7:1:10/7:2:10/7:3:10/7:4:10/7:5:10/7:6:10/7:7:10/7:8:10/7:9:10/8:0:10/8:1:10/8:2:10/8:3:10/8:4:10/8:5:10/8:6:10/8:7:10/8:8:10/8:9:10/9:0:10/9:1:10/9:2:10/9:3:10/9:4:10/9:5:10/9:6:10/9:7:10/9:8:10/9:9:10", "");
 
 
             }

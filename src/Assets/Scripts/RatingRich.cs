@@ -20,10 +20,10 @@ public class RatingRich : NetworkBehaviour
     public IEnumerator CrtLoadRatingRich()
     {
         string uri = NetManager.CustomNetworkManager.singleton.domen + "/request.php";
-        WWWForm wee = new WWWForm();
-        wee.AddField("ratingrich", 1);
+        WWWForm form = new WWWForm();
+        form.AddField("ratingrich", 1);
 
-        UnityWebRequest www = UnityWebRequest.Post(uri, wee);
+        UnityWebRequest www = UnityWebRequest.Post(uri, form);
 
         yield return www.SendWebRequest();
 
@@ -40,19 +40,19 @@ public class RatingRich : NetworkBehaviour
 
             string sobesedniki = ""; 
 
-            var splitPos = www.downloadHandler.text.Split(',');
+            var spisok_players = www.downloadHandler.text.Split(',');
 
             Debug.Log("собеседники: " + www.downloadHandler.text);
 
-            foreach (string players in splitPos)
+            foreach (string player_info in spisok_players)
             {
-                string[] skinDataArray = players.Split(':');
+                string[] skinDataArray = player_info.Split(':');
 
-                NetManager.ConnectIgroka find = NetManager.CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(r => r.nick == skinDataArray[0]);
+                NetManager.ConnectIgroka player = NetManager.CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(r => r.nick == skinDataArray[0]);
 
-                if (find != null)
+                if (player != null)
                 {
-                    sobesedniki += find.nick + ":" + skinDataArray[1] + ":1" + "/" + find.player_object.GetComponent<SkinHR>().GetStringAvatarSkin() + "=";
+                    sobesedniki += player.nick + ":" + skinDataArray[1] + ":1" + "/" + player.player_object.GetComponent<SkinHR>().GetStringAvatarSkin() + "=";
                 }
                 else
                 {
@@ -83,11 +83,11 @@ public class RatingRich : NetworkBehaviour
             Destroy(child.gameObject);
         }
 
-        foreach (string players in sobesedniki.Split('='))
+        foreach (string player_info in sobesedniki.Split('='))
         {
-            var ace = players.Split(':');
-            string nick = ace[0];
-            string zolotishki = ace[1];
+            var parts = player_info.Split(':');
+            string nick = parts[0];
+            string zolotishki = parts[1];
 
             Debug.Log(nick);
 
@@ -100,7 +100,7 @@ public class RatingRich : NetworkBehaviour
                 GetComponent<PanelPlayer>().OpenProfile(nick);
             });
 
-            StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutine(newObject.transform.GetChild(2).GetComponent<RawImage>(), ace[2]));
+            StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutine(newObject.transform.GetChild(2).GetComponent<RawImage>(), parts[2]));
         }
     }
 }

@@ -65,11 +65,11 @@ public class SelectHobbies : MonoBehaviour
         List<string> availableHobbies = all_hobbies.Except(myHobbiesList).OrderBy(hobby => hobby).ToList();
         foreach (var currentHobby in availableHobbies)
         {
-            GameObject _NewPrefabHobby = Instantiate(prefab_hobbi_v_spiske, availableHobbiesParent);
-            _NewPrefabHobby.transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = currentHobby;
+            GameObject newPrefabHobby = Instantiate(prefab_hobbi_v_spiske, availableHobbiesParent);
+            newPrefabHobby.transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = currentHobby;
 
             // Привязываем обработчик события к кнопке
-            _NewPrefabHobby.GetComponent<Button>().onClick.AddListener(() =>
+            newPrefabHobby.GetComponent<Button>().onClick.AddListener(() =>
             {
                 AddNewHobby(currentHobby);
             });

@@ -108,8 +108,8 @@ namespace NetManager {
             managerNaz.gameCamera.GetComponent<CameraController>().player = gameObject;
 
             GameObject ManagerBottomPanelObj = GameObject.Find("ManagerBottomPanel");
-            ManagerBottomPanel ManagerBottomPanel = ManagerBottomPanelObj.GetComponent<ManagerBottomPanel>();
-            ManagerBottomPanel.Inicialization(gameObject);
+            ManagerBottomPanel managerBottomPanel = ManagerBottomPanelObj.GetComponent<ManagerBottomPanel>();
+            managerBottomPanel.Inicialization(gameObject);
             
             GetComponent<PlayerAnimations>().InicializationButtonsAnimations(managerNaz.parent_buttons_animations);
 

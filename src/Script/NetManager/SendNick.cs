@@ -31,14 +31,14 @@ namespace NetManager {
                 // Проверяем, что разделение успешно произошло и получены две части
                 if (chasti.Length == 2) {
                     // Первая часть - это первое слово
-                    string ivan = chasti[0];
+                    string nick = chasti[0];
 
                     // Вторая часть - это второе слово
-                    string ivanpass = chasti[1];
+                    string pass = chasti[1];
 
                     // Присваиваем значения полям ввода
-                    inputNick.text = ivan;
-                    inputPass.text = ivanpass;
+                    inputNick.text = nick;
+                    inputPass.text = pass;
                     Debug.Log("вписали");
                 }
             }
@@ -46,14 +46,14 @@ namespace NetManager {
         public void SendAuthVoid() { // отправка на сервер данных об авторизации
             Debug.Log("отправляем");
             if(!boolAuth) {
-                string meshok = inputNick.text.Trim().Replace("а", "a").Replace("о", "o").Replace("е", "e").Replace("с", "c").Replace("р", "p").Replace("у", "y").Replace("А", "A").Replace("В", "B").Replace("Т", "T").Replace("В", "B").Replace("О", "O").Replace("Р", "P").Replace("М", "M").Replace("Н", "H").Replace("К", "K").Replace("Е", "E").Replace("С", "C");
-                string meshokpass = inputPass.text.Trim().Replace("а", "a").Replace("о", "o").Replace("е", "e").Replace("с", "c").Replace("р", "p").Replace("у", "y").Replace("А", "A").Replace("В", "B").Replace("Т", "T").Replace("В", "B").Replace("О", "O").Replace("Р", "P").Replace("М", "M").Replace("Н", "H").Replace("К", "K").Replace("Е", "E").Replace("С", "C");
-                Debug.Log(meshok);
-                if (meshok.Length > 3 && meshokpass.Length > 3) {
-                    string nomer = meshok + ";" + meshokpass; // Пример сообщения
-                    string shifr = EncryptString(nomer, encryptionShift);
+                string nick = inputNick.text.Trim().Replace("а", "a").Replace("о", "o").Replace("е", "e").Replace("с", "c").Replace("р", "p").Replace("у", "y").Replace("А", "A").Replace("В", "B").Replace("Т", "T").Replace("В", "B").Replace("О", "O").Replace("Р", "P").Replace("М", "M").Replace("Н", "H").Replace("К", "K").Replace("Е", "E").Replace("С", "C");
+                string pass = inputPass.text.Trim().Replace("а", "a").Replace("о", "o").Replace("е", "e").Replace("с", "c").Replace("р", "p").Replace("у", "y").Replace("А", "A").Replace("В", "B").Replace("Т", "T").Replace("В", "B").Replace("О", "O").Replace("Р", "P").Replace("М", "M").Replace("Н", "H").Replace("К", "K").Replace("Е", "E").Replace("С", "C");
+                Debug.Log(nick);
+                if (nick.Length > 3 && pass.Length > 3) {
+                    string dannie = nick + ";" + pass; // Пример сообщения
+                    string shifr = EncryptString(dannie, encryptionShift);
                     PlayerPrefs.SetString("Fg95g1g94A", shifr);
-                    CustomNetworkManager.singleton.SendAuthNaServer(meshok, meshokpass);
+                    CustomNetworkManager.singleton.SendAuthNaServer(nick, pass);
                     boolAuth = true;
                 }
             }else

@@ -156,16 +156,16 @@ public class ShopSkins : NetworkBehaviour
                     continue;
                 }
 
-                var go = UstanovkaTexture(texture, type);
+                var item_skin = UstanovkaTexture(texture, type);
 
                 int tempIndex = currentSkinIndex;
-                go.transform.GetChild(20).gameObject.SetActive(true);
-                go.transform.GetChild(20).GetComponent<Button>().onClick.AddListener(() => Show(type, tempIndex));
+                item_skin.transform.GetChild(20).gameObject.SetActive(true);
+                item_skin.transform.GetChild(20).GetComponent<Button>().onClick.AddListener(() => Show(type, tempIndex));
 
-                go.transform.GetChild(21).gameObject.SetActive(true);
-                go.transform.GetChild(21).GetComponent<Button>().onClick.AddListener(() => Buy(type, tempIndex));
+                item_skin.transform.GetChild(21).gameObject.SetActive(true);
+                item_skin.transform.GetChild(21).GetComponent<Button>().onClick.AddListener(() => Buy(type, tempIndex));
 
-                go.transform.GetChild(1).GetComponent<TextMeshProUGUI>().text = price + " <size=100%><voffset=0.3em><sprite name=\"coin\"></voffset></size>";
+                item_skin.transform.GetChild(1).GetComponent<TextMeshProUGUI>().text = price + " <size=100%><voffset=0.3em><sprite name=\"coin\"></voffset></size>";
                 
                 currentSkinIndex += 1;
 
@@ -179,16 +179,16 @@ public class ShopSkins : NetworkBehaviour
                     continue;
                 }
 
-                var go = UstanovkaTexture(texture, type);
+                var item_skin = UstanovkaTexture(texture, type);
 
                 int tempIndex = currentSkinIndex;
-                go.transform.GetChild(20).gameObject.SetActive(true);
-                go.transform.GetChild(20).GetComponent<Button>().onClick.AddListener(() => Show(type, tempIndex));
+                item_skin.transform.GetChild(20).gameObject.SetActive(true);
+                item_skin.transform.GetChild(20).GetComponent<Button>().onClick.AddListener(() => Show(type, tempIndex));
 
-                go.transform.GetChild(21).gameObject.SetActive(true);
-                go.transform.GetChild(21).GetComponent<Button>().onClick.AddListener(() => Buy(type, tempIndex));
+                item_skin.transform.GetChild(21).gameObject.SetActive(true);
+                item_skin.transform.GetChild(21).GetComponent<Button>().onClick.AddListener(() => Buy(type, tempIndex));
 
-                go.transform.GetChild(1).GetComponent<TextMeshProUGUI>().text = price + " <size=100%><voffset=0.3em><sprite name=\"coin\"></voffset></size>";
+                item_skin.transform.GetChild(1).GetComponent<TextMeshProUGUI>().text = price + " <size=100%><voffset=0.3em><sprite name=\"coin\"></voffset></size>";
                 
                 currentSkinIndex += 1;
             }
@@ -201,7 +201,7 @@ public class ShopSkins : NetworkBehaviour
     public GameObject UstanovkaTexture(Texture2D texture, string type) {
 
         if (type == "jackets") {
-            GameObject g = Instantiate(prefab_skin_in_shop, parent_spisok_shop_skins.transform);
+            GameObject item_skin_new = Instantiate(prefab_skin_in_shop, parent_spisok_shop_skins.transform);
 
             List<Sprite> spriteList = new List<Sprite>();
             for (int i = 0; i < 3; i++) {
@@ -214,22 +214,22 @@ public class ShopSkins : NetworkBehaviour
                 }
             }
 
-            g.transform.GetChild(3).gameObject.SetActive(true);
-            g.transform.GetChild(4).gameObject.SetActive(true);
-            g.transform.GetChild(5).gameObject.SetActive(true);
-            g.transform.GetChild(6).gameObject.SetActive(true);
-            g.transform.GetChild(7).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(3).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(4).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(5).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(6).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(7).gameObject.SetActive(true);
 
-            g.transform.GetChild(3).GetComponent<Image>().sprite = spriteList[1];
-            g.transform.GetChild(4).GetComponent<Image>().sprite = spriteList[2];
-            g.transform.GetChild(5).GetComponent<Image>().sprite = spriteList[0];
-            g.transform.GetChild(6).GetComponent<Image>().sprite = spriteList[1];
-            g.transform.GetChild(7).GetComponent<Image>().sprite = spriteList[2];
+            item_skin_new.transform.GetChild(3).GetComponent<Image>().sprite = spriteList[1];
+            item_skin_new.transform.GetChild(4).GetComponent<Image>().sprite = spriteList[2];
+            item_skin_new.transform.GetChild(5).GetComponent<Image>().sprite = spriteList[0];
+            item_skin_new.transform.GetChild(6).GetComponent<Image>().sprite = spriteList[1];
+            item_skin_new.transform.GetChild(7).GetComponent<Image>().sprite = spriteList[2];
 
-            return g;
+            return item_skin_new;
         }
         else if (type == "trousers") {
-            GameObject g = Instantiate(prefab_skin_in_shop, parent_spisok_shop_skins.transform);
+            GameObject item_skin_new = Instantiate(prefab_skin_in_shop, parent_spisok_shop_skins.transform);
 
             List<Sprite> spriteList = new List<Sprite>();
             for (int i = 0; i < 3; i++) {
@@ -240,33 +240,33 @@ public class ShopSkins : NetworkBehaviour
                 spriteList.Add(slicedSprite);
             }
 
-            g.transform.GetChild(8).gameObject.SetActive(true);
-            g.transform.GetChild(9).gameObject.SetActive(true);
-            g.transform.GetChild(10).gameObject.SetActive(true);
-            g.transform.GetChild(11).gameObject.SetActive(true);
-            g.transform.GetChild(12).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(8).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(9).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(10).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(11).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(12).gameObject.SetActive(true);
 
-            g.transform.GetChild(8).GetComponent<Image>().sprite = spriteList[1];
-            g.transform.GetChild(9).GetComponent<Image>().sprite = spriteList[2];
-            g.transform.GetChild(10).GetComponent<Image>().sprite = spriteList[0];
-            g.transform.GetChild(11).GetComponent<Image>().sprite = spriteList[1];
-            g.transform.GetChild(12).GetComponent<Image>().sprite = spriteList[2];
+            item_skin_new.transform.GetChild(8).GetComponent<Image>().sprite = spriteList[1];
+            item_skin_new.transform.GetChild(9).GetComponent<Image>().sprite = spriteList[2];
+            item_skin_new.transform.GetChild(10).GetComponent<Image>().sprite = spriteList[0];
+            item_skin_new.transform.GetChild(11).GetComponent<Image>().sprite = spriteList[1];
+            item_skin_new.transform.GetChild(12).GetComponent<Image>().sprite = spriteList[2];
 
-            return g;
+            return item_skin_new;
         }
         else if (type == "hats") {
-            GameObject g = Instantiate(prefab_skin_in_shop, parent_spisok_shop_skins.transform);
+            GameObject item_skin_new = Instantiate(prefab_skin_in_shop, parent_spisok_shop_skins.transform);
 
                 Rect sliceRect = new Rect(0, 0, texture.width, texture.height);
                 Sprite slicedSprite = Sprite.Create(texture, sliceRect, new UnityEngine.Vector2(0.5f, 0.5f), 100);
 
-                g.transform.GetChild(13).gameObject.SetActive(true);
-                g.transform.GetChild(13).GetComponent<Image>().sprite = slicedSprite;
+                item_skin_new.transform.GetChild(13).gameObject.SetActive(true);
+                item_skin_new.transform.GetChild(13).GetComponent<Image>().sprite = slicedSprite;
 
-            return g;
+            return item_skin_new;
         }
         else if (type == "eyes") {
-            GameObject g = Instantiate(prefab_skin_in_shop, parent_spisok_shop_skins.transform);
+            GameObject item_skin_new = Instantiate(prefab_skin_in_shop, parent_spisok_shop_skins.transform);
 
             List<Sprite> spriteList = new List<Sprite>();
             for (int i = 0; i < 4; i++) {
@@ -277,20 +277,20 @@ public class ShopSkins : NetworkBehaviour
                 spriteList.Add(slicedSprite);
             }
 
-            g.transform.GetChild(14).gameObject.SetActive(true);
-            g.transform.GetChild(15).gameObject.SetActive(true);
-            g.transform.GetChild(16).gameObject.SetActive(true);
-            g.transform.GetChild(17).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(14).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(15).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(16).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(17).gameObject.SetActive(true);
 
-            g.transform.GetChild(14).GetComponent<Image>().sprite = spriteList[0];
-            g.transform.GetChild(15).GetComponent<Image>().sprite = spriteList[2];
-            g.transform.GetChild(16).GetComponent<Image>().sprite = spriteList[3];
-            g.transform.GetChild(17).GetComponent<Image>().sprite = spriteList[1];
+            item_skin_new.transform.GetChild(14).GetComponent<Image>().sprite = spriteList[0];
+            item_skin_new.transform.GetChild(15).GetComponent<Image>().sprite = spriteList[2];
+            item_skin_new.transform.GetChild(16).GetComponent<Image>().sprite = spriteList[3];
+            item_skin_new.transform.GetChild(17).GetComponent<Image>().sprite = spriteList[1];
 
-            return g;
+            return item_skin_new;
         }
         else if (type == "hairs") {
-            GameObject g = Instantiate(prefab_skin_in_shop, parent_spisok_shop_skins.transform);
+            GameObject item_skin_new = Instantiate(prefab_skin_in_shop, parent_spisok_shop_skins.transform);
 
             int halfWidth = texture.width / 2;
             int height = texture.height;
@@ -302,13 +302,13 @@ public class ShopSkins : NetworkBehaviour
             Sprite side_1_Sprite = Sprite.Create(texture, side_1_Rect, new Vector2(0.5f, 0.5f), 100);
             Sprite side_2_Sprite = Sprite.Create(texture, side_2_Rect, new Vector2(0.5f, 0.5f), 100);
 
-            g.transform.GetChild(18).gameObject.SetActive(true);
-            g.transform.GetChild(18).GetComponent<Image>().sprite = side_1_Sprite;
+            item_skin_new.transform.GetChild(18).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(18).GetComponent<Image>().sprite = side_1_Sprite;
 
-            g.transform.GetChild(19).gameObject.SetActive(true);
-            g.transform.GetChild(19).GetComponent<Image>().sprite = side_2_Sprite;
+            item_skin_new.transform.GetChild(19).gameObject.SetActive(true);
+            item_skin_new.transform.GetChild(19).GetComponent<Image>().sprite = side_2_Sprite;
 
-            return g;
+            return item_skin_new;
         }
 
         return null;

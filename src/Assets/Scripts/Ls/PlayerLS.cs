@@ -51,16 +51,16 @@ public class PlayerLS : NetworkBehaviour
 
                 string konechniy_skin = "";
 
-                string[] y = www.downloadHandler.text.Split(',');
+                string[] spisok_sobesednikov = www.downloadHandler.text.Split(',');
                 Debug.Log("собеседники: " + www.downloadHandler.text);
-                foreach (string skinData in y)
+                foreach (string skinData in spisok_sobesednikov)
                 {
                     string[] skinDataArray = skinData.Split(':');
 
-                    NetManager.ConnectIgroka cc = NetManager.CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(r => r.nick == skinDataArray[0]);
-                    if (cc != null)
+                    NetManager.ConnectIgroka player = NetManager.CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(r => r.nick == skinDataArray[0]);
+                    if (player != null)
                     {
-                        konechniy_skin = konechniy_skin + cc.nick + ":1/" + cc.player_object.GetComponent<SkinHR>().GetStringAvatarSkin()+"=";
+                        konechniy_skin = konechniy_skin + player.nick + ":1/" + player.player_object.GetComponent<SkinHR>().GetStringAvatarSkin()+"=";
                     }
                     else
                     {
@@ -91,22 +91,22 @@ public class PlayerLS : NetworkBehaviour
 
         Debug.Log(sobesedniki);
 
-        foreach (Transform g in panel_sobesedniki.transform.GetChild(1))
+        foreach (Transform child in panel_sobesedniki.transform.GetChild(1))
         {
-            Destroy(g.gameObject);
+            Destroy(child.gameObject);
         }
 
-        foreach (string g in sobesedniki.Split('='))
+        foreach (string info in sobesedniki.Split('='))
         {
-            string[] el = g.Split(':');
-            string nick = el[0];
+            string[] parts = info.Split(':');
+            string nick = parts[0];
             Debug.Log(nick);
 
             GameObject sobesednik = Instantiate(prefab_sobesednik, panel_sobesedniki.transform.GetChild(1));
             sobesednik.transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = nick;
             sobesednik.GetComponent<Button>().onClick.AddListener(() => OpenPerepiska(nick, false));
           
-            StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutine(sobesednik.transform.GetChild(2).GetComponent<RawImage>(), el[1]));
+            StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutine(sobesednik.transform.GetChild(2).GetComponent<RawImage>(), parts[1]));
         }
     }
 
@@ -161,28 +161,28 @@ public class PlayerLS : NetworkBehaviour
         panel_perepiska.transform.GetChild(3).GetComponent<Button>().onClick.RemoveAllListeners();
         panel_perepiska.transform.GetChild(3).GetComponent<Button>().onClick.AddListener(() => { 
 
-            TMP_InputField naznach = panel_perepiska.transform.GetChild(2).GetComponent<TMP_InputField>();
+            TMP_InputField input_sms = panel_perepiska.transform.GetChild(2).GetComponent<TMP_InputField>();
 
-            string sms = naznach.text;
+            string sms = input_sms.text;
             if (!string.IsNullOrEmpty(sms))
             {
                 CmdSendSms(sms, s_kem_dialog);
-                naznach.text = "";
+                input_sms.text = "";
             }
 
         });
 
 
-        foreach (Transform g in panel_perepiska.transform.GetChild(1))
+        foreach (Transform child in panel_perepiska.transform.GetChild(1))
         {
-            Destroy(g.gameObject);
+            Destroy(child.gameObject);
         }
-        foreach (string g in smski.Split(':'))
+        foreach (string text_sms in smski.Split(':'))
         {
-            if (!string.IsNullOrEmpty(g.Trim()))
+            if (!string.IsNullOrEmpty(text_sms.Trim()))
             {
-                GameObject sobesednik = Instantiate(prefab_sms, panel_perepiska.transform.GetChild(1));
-                sobesednik.GetComponent<TextMeshProUGUI>().text = g;
+                GameObject new_sms = Instantiate(prefab_sms, panel_perepiska.transform.GetChild(1));
+                new_sms.GetComponent<TextMeshProUGUI>().text = text_sms;
             }
 
             LayoutRebuilder.ForceRebuildLayoutImmediate(panel_perepiska.transform.GetChild(1).GetComponent<RectTransform>());
@@ -200,14 +200,14 @@ public class PlayerLS : NetworkBehaviour
             {
                 if(GetComponent<PlayerNick>().nick == komu_sms || GetComponent<PlayerNick>().nick == ot_kogo_sms)
                 {
-                    foreach (Transform g in panel_perepiska.transform.GetChild(1))
+                    foreach (Transform child in panel_perepiska.transform.GetChild(1))
                     {
-                        Destroy(g.gameObject);
+                        Destroy(child.gameObject);
                     }
-                    foreach (string g in smski.Split(':'))
+                    foreach (string text_sms in smski.Split(':'))
                     {
-                        GameObject sobesednik = Instantiate(prefab_sms, panel_perepiska.transform.GetChild(1));
-                        sobesednik.GetComponent<TextMeshProUGUI>().text = g;
+                        GameObject new_sms = Instantiate(prefab_sms, panel_perepiska.transform.GetChild(1));
+                        new_sms.GetComponent<TextMeshProUGUI>().text = text_sms;
                     }
                     LayoutRebuilder.ForceRebuildLayoutImmediate(panel_perepiska.transform.GetChild(1).GetComponent<RectTransform>());
                     return;
@@ -256,10 +256,10 @@ public class PlayerLS : NetworkBehaviour
             if (www.downloadHandler.text != "")
             {
                 UpdatePerepiska(www.downloadHandler.text, GetComponent<PlayerNick>().nick, komu_sms, GetComponent<SkinHR>().GetStringAvatarSkin());
-                NetManager.ConnectIgroka cc = NetManager.CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(r => r.nick == komu_sms);
-                if (cc != null)
+                NetManager.ConnectIgroka player = NetManager.CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(r => r.nick == komu_sms);
+                if (player != null)
                 {
-                    cc.player_object.GetComponent<PlayerLS>().UpdatePerepiska(www.downloadHandler.text, GetComponent<PlayerNick>().nick, komu_sms, "1/" + GetComponent<SkinHR>().GetStringAvatarSkin());
+                    player.player_object.GetComponent<PlayerLS>().UpdatePerepiska(www.downloadHandler.text, GetComponent<PlayerNick>().nick, komu_sms, "1/" + GetComponent<SkinHR>().GetStringAvatarSkin());
                 }
             }
         }

@@ -133,23 +133,23 @@ public class CasinoObject : NetworkBehaviour
     {
         if (param_stavka > 0 || player1 != null)
         {
-            if (NetworkServer.spawned.TryGetValue(player_netid, out NetworkIdentity nidfuprok) && nidfuprok == sender.identity)
+            if (NetworkServer.spawned.TryGetValue(player_netid, out NetworkIdentity playerIdentity) && playerIdentity == sender.identity)
             {
-                if (nidfuprok != null)
+                if (playerIdentity != null)
                 {
                     if (player1 == null && player2 == null)
                     {
-                        StartCoroutine(CrtMinusMoney(param_stavka, nidfuprok.gameObject, param_storona));
+                        StartCoroutine(CrtMinusMoney(param_stavka, playerIdentity.gameObject, param_storona));
                     }
-                    else if (player2 == null && player1 != nidfuprok.gameObject)
+                    else if (player2 == null && player1 != playerIdentity.gameObject)
                     {
-                        StartCoroutine(CrtMinusMoney(param_stavka, nidfuprok.gameObject, param_storona));
+                        StartCoroutine(CrtMinusMoney(param_stavka, playerIdentity.gameObject, param_storona));
                     }
-                    else if (player1 == null && player2 != nidfuprok.gameObject)
+                    else if (player1 == null && player2 != playerIdentity.gameObject)
                     {
                         player1 = player2;
                         player2 = null;
-                        StartCoroutine(CrtMinusMoney(param_stavka, nidfuprok.gameObject, param_storona));
+                        StartCoroutine(CrtMinusMoney(param_stavka, playerIdentity.gameObject, param_storona));
                     }
                 }
             }
@@ -301,14 +301,14 @@ public class CasinoObject : NetworkBehaviour
     private IEnumerator CrtPlusMoney(string nick, int reward, GameObject winner)
     {
         {
-            string domen = NetManager.CustomNetworkManager.singleton.domen + "/request.php";
+            string url = NetManager.CustomNetworkManager.singleton.domen + "/request.php";
 
             WWWForm form = new WWWForm();
             form.AddField("nick", 1);
             form.AddField("plus_money", reward);
             form.AddField("nickname", nick);
 
-            using (UnityWebRequest www = UnityWebRequest.Post(domen, form))
+            using (UnityWebRequest www = UnityWebRequest.Post(url, form))
             {
                 yield return www.SendWebRequest();
 
@@ -355,14 +355,14 @@ public class CasinoObject : NetworkBehaviour
                 }
             }
 
-            string domen = NetManager.CustomNetworkManager.singleton.domen + "/request.php";
+            string url = NetManager.CustomNetworkManager.singleton.domen + "/request.php";
 
             WWWForm form = new WWWForm();
             form.AddField("nick", 1);
             form.AddField("minus_money", stavka);
             form.AddField("nickname", player.GetComponent<PlayerNick>().nick);
 
-            using (UnityWebRequest www = UnityWebRequest.Post(domen, form))
+            using (UnityWebRequest www = UnityWebRequest.Post(url, form))
             {
                 yield return www.SendWebRequest();
 
@@ -471,25 +471,25 @@ public class CasinoObject : NetworkBehaviour
         if ((randomNumber == 0 && player1_storona == "blue") || (randomNumber == 1 && player1_storona == "green"))
         {
             StartCoroutine(CrtPlusMoney(nick_player1, stavka * 2, player1));
-            if (player1 != null && NetworkServer.spawned.TryGetValue(player1.GetComponent<NetworkIdentity>().netId, out NetworkIdentity finviner1vfuj) && finviner1vfuj != null)
+            if (player1 != null && NetworkServer.spawned.TryGetValue(player1.GetComponent<NetworkIdentity>().netId, out NetworkIdentity player1Identity) && player1Identity != null)
             {
-                ShowAlert(finviner1vfuj.connectionToClient, "text:Вы победили за игровым столом! (+" + stavka.ToString() + "  <size=200%><sprite name=\"coin\"></SIZE>");
+                ShowAlert(player1Identity.connectionToClient, "text:Вы победили за игровым столом! (+" + stavka.ToString() + "  <size=200%><sprite name=\"coin\"></SIZE>");
             }
-            if (player2 != null && NetworkServer.spawned.TryGetValue(player2.GetComponent<NetworkIdentity>().netId, out NetworkIdentity finviner2vfuj) && finviner2vfuj != null)
+            if (player2 != null && NetworkServer.spawned.TryGetValue(player2.GetComponent<NetworkIdentity>().netId, out NetworkIdentity player2Identity) && player2Identity != null)
             {
-                ShowAlert(finviner2vfuj.connectionToClient, "text:Вы проиграли за игровым столом!");
+                ShowAlert(player2Identity.connectionToClient, "text:Вы проиграли за игровым столом!");
             }
         }
         else
         {
             StartCoroutine(CrtPlusMoney(nick_player2, stavka * 2, player2));
-            if (player2 != null && NetworkServer.spawned.TryGetValue(player2.GetComponent<NetworkIdentity>().netId, out NetworkIdentity finviner2vfuj) && finviner2vfuj != null)
+            if (player2 != null && NetworkServer.spawned.TryGetValue(player2.GetComponent<NetworkIdentity>().netId, out NetworkIdentity player2Identity) && player2Identity != null)
             {
-                ShowAlert(finviner2vfuj.connectionToClient, "text:Вы победили за игровым столом! (+" + stavka.ToString() + "  <size=200%><sprite name=\"coin\"></SIZE>");
+                ShowAlert(player2Identity.connectionToClient, "text:Вы победили за игровым столом! (+" + stavka.ToString() + "  <size=200%><sprite name=\"coin\"></SIZE>");
             }
-            if (player1 != null && NetworkServer.spawned.TryGetValue(player1.GetComponent<NetworkIdentity>().netId, out NetworkIdentity finviner1vfuj) && finviner1vfuj != null)
+            if (player1 != null && NetworkServer.spawned.TryGetValue(player1.GetComponent<NetworkIdentity>().netId, out NetworkIdentity player1Identity) && player1Identity != null)
             {
-                ShowAlert(finviner1vfuj.connectionToClient, "text:Вы проиграли за игровым столом!");
+                ShowAlert(player1Identity.connectionToClient, "text:Вы проиграли за игровым столом!");
             }
         }
         player1 = null;

@@ -284,12 +284,12 @@ public class SkinHR : NetworkBehaviour
         if (kuda_ustanovit_avatarku != null)
         {
             GameObject.Find("CameraAvatarka").GetComponent<Camera>().Render();
-            Texture2D t = new Texture2D(renderTextureAvatarka.width, renderTextureAvatarka.height, TextureFormat.RGBA32, false);
+            Texture2D texture = new Texture2D(renderTextureAvatarka.width, renderTextureAvatarka.height, TextureFormat.RGBA32, false);
             RenderTexture.active = renderTextureAvatarka;
-            t.ReadPixels(new Rect(0, 0, renderTextureAvatarka.width, renderTextureAvatarka.height), 0, 0);
-            t.Apply();
+            texture.ReadPixels(new Rect(0, 0, renderTextureAvatarka.width, renderTextureAvatarka.height), 0, 0);
+            texture.Apply();
 
-            kuda_ustanovit_avatarku.texture = t;
+            kuda_ustanovit_avatarku.texture = texture;
             kuda_ustanovit_avatarku.color = new UnityEngine.Color(1f, 1f, 1f, 1f);
 
             if (online == 1)
@@ -411,10 +411,10 @@ public class SkinHR : NetworkBehaviour
         {
 
             int halfWidth = texture.width / 2;
-            int halfHeight = texture.height;
+            int height = texture.height;
 
-            Rect leftHalfRect = new Rect(0, 0, halfWidth, halfHeight);
-            Rect rightHalfRect = new Rect(halfWidth, 0, halfWidth, halfHeight);
+            Rect leftHalfRect = new Rect(0, 0, halfWidth, height);
+            Rect rightHalfRect = new Rect(halfWidth, 0, halfWidth, height);
 
 
             Sprite leftHalfSprite = Sprite.Create(texture, leftHalfRect, new Vector2(0.5f, 0.5f), 100f);

@@ -126,19 +126,19 @@ public class PanelPlayer : NetworkBehaviour
             {
                 NetManager.ConnectIgroka player = NetManager.CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(x => x.nick == nick);
                 string string_avatarka = "";
-                string status_onlines = "";
+                string status_online = "";
                 if (player != null)
                 {
                     string_avatarka = player.player_object.GetComponent<SkinHR>().GetStringAvatarSkin();
-                    status_onlines = "Сейчас в игре";
+                    status_online = "Сейчас в игре";
                 }
                 else
                 {
                     string_avatarka = parts[7];
-                    status_onlines = "Был(-а) в игре " + parts[9];
+                    status_online = "Был(-а) в игре " + parts[9];
                 }
 
-                RpcOpenProfile(parts[1],parts[2],parts[3], nick, parts[4], parts[5], parts[6],string_avatarka,parts[8],status_onlines, parts[10], parts[11]);
+                RpcOpenProfile(parts[1],parts[2],parts[3], nick, parts[4], parts[5], parts[6],string_avatarka,parts[8],status_online, parts[10], parts[11]);
             }
         }
 
@@ -164,8 +164,8 @@ public class PanelPlayer : NetworkBehaviour
         GameObject.Find("ManagerNaznacheniya").GetComponent<ManagerNaznacheniya>().parent_profile_panel.SetActive(true);
         if(profilesDictionary.ContainsKey(nick))
         {
-            GameObject player = profilesDictionary[nick];
-            Destroy(player);
+            GameObject panel_profile = profilesDictionary[nick];
+            Destroy(panel_profile);
             
             profilesDictionary.Remove(nick);
         }
@@ -310,8 +310,8 @@ public class PanelPlayer : NetworkBehaviour
 
         if (profilesDictionary.ContainsKey(nick))
         {
-            GameObject player = profilesDictionary[nick];
-            Destroy(player);
+            GameObject panel_profile = profilesDictionary[nick];
+            Destroy(panel_profile);
             profilesDictionary.Remove(nick);
         }
         info_profiles.RemoveAll(info => info.nick == nick);
@@ -360,19 +360,19 @@ public class PanelPlayer : NetworkBehaviour
             {
                 NetManager.ConnectIgroka player = NetManager.CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(x => x.nick == nick);
                 string string_avatarka = "";
-                string status_onlines = "";
+                string status_online = "";
                 if (player != null)
                 {
                     string_avatarka = player.player_object.GetComponent<SkinHR>().GetStringAvatarSkin();
-                    status_onlines = "Сейчас в игре";
+                    status_online = "Сейчас в игре";
                 }
                 else
                 {
                     string_avatarka = parts[7];
-                    status_onlines = "Был(-а) в игре " + parts[9];
+                    status_online = "Был(-а) в игре " + parts[9];
                 }
 
-                RpcOpenProfile(parts[1],parts[2],parts[3], nick, parts[4], parts[5], parts[6],string_avatarka,parts[8],status_onlines,parts[10], parts[11]);
+                RpcOpenProfile(parts[1],parts[2],parts[3], nick, parts[4], parts[5], parts[6],string_avatarka,parts[8],status_online,parts[10], parts[11]);
             }
         }
 
@@ -696,13 +696,13 @@ public class PanelPlayer : NetworkBehaviour
             {
                 string[] player = player_s.Split('&');
                 
-                string nickame = player[0];
+                string nickname = player[0];
                 string string_avat = player[1];
                 // Создание новой кнопки из префаба
                 GameObject newButton = Instantiate(prefab_button_player_v_spiske, new_spisok_player.transform.GetChild(1).GetChild(0));
 
                 // Установка имени игрока на кнопке
-                newButton.transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = nickame;
+                newButton.transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = nickname;
                 
                 
                 
@@ -710,7 +710,7 @@ public class PanelPlayer : NetworkBehaviour
                 newButton.GetComponent<Button>().onClick.AddListener(() =>
                 {
                     // Открытие нового профиля по команде профиля
-                    CmdOpenProfile(nickame);
+                    CmdOpenProfile(nickname);
                 });
                 StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutine(newButton.transform.GetChild(2).GetComponent<RawImage>(), string_avat));
             }
@@ -763,30 +763,30 @@ public class PanelPlayer : NetworkBehaviour
         Debug.Log("ПОДАРКИ ИГРОКА " + komu + ": " + spisok_podarkov);
         GameObject _prefab_panel_spisok_podarkov = prefab_panel_spisok_podarkov;
         
-        GameObject new_spisok_player =
+        GameObject new_spisok_podarkov =
             Instantiate(_prefab_panel_spisok_podarkov, parent_profile_panel.transform);
         
 
-        new_spisok_player.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(() =>
+        new_spisok_podarkov.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(() =>
         {
-            Destroy(new_spisok_player);
+            Destroy(new_spisok_podarkov);
         }); // Закрытие панели
 
-        new_spisok_player.transform.GetChild(3).GetComponent<TextMeshProUGUI>().text = "ПОДАРКИ ИГРОКА " + komu;
+        new_spisok_podarkov.transform.GetChild(3).GetComponent<TextMeshProUGUI>().text = "ПОДАРКИ ИГРОКА " + komu;
 
         
         // Создание элементов на основе spisok_podarkov
         if (!string.IsNullOrEmpty(spisok_podarkov))
         {
-            string[] playerInfo = spisok_podarkov.Split('/');
-            foreach (string player_s in playerInfo)
+            string[] podarkiInfo = spisok_podarkov.Split('/');
+            foreach (string podarok_s in podarkiInfo)
             {
-                Debug.Log(player_s);
-                string[] podarki = player_s.Split('-');
+                Debug.Log(podarok_s);
+                string[] podarki = podarok_s.Split('-');
                 
                 
                 // Создание нового элемента из префаба
-                GameObject newButton = Instantiate(prefab_podarok_v_spiske, new_spisok_player.transform.GetChild(1).GetChild(0));
+                GameObject newButton = Instantiate(prefab_podarok_v_spiske, new_spisok_podarkov.transform.GetChild(1).GetChild(0));
 
                 // Установка картинки подарка
                 newButton.transform.GetChild(0).GetComponent<Image>().sprite = sprites_podarki[int.Parse(podarki[0])];
@@ -812,19 +812,19 @@ public class PanelPlayer : NetworkBehaviour
             Destroy(new_panel_spisok_shop_podarkov);
         }); // Закрытие панели
 
-        int id_kokarda = 0;
+        int id_podarka = 0;
         // Проходим по всем кнопкам подарков в списке
         foreach (Transform child in new_panel_spisok_shop_podarkov.transform.GetChild(1).GetChild(0))
         {
             // Для каждой кнопки добавляем обработчик события
-            int _id_podarok = id_kokarda;
+            int _id_podarok = id_podarka;
             child.GetComponent<Button>().onClick.AddListener(() =>
             {
                 // При нажатии на кнопку отправляется соответствующий подарок
                 CmdSendPodarok(_id_podarok, komu_nick);
             });
 
-            id_kokarda++;
+            id_podarka++;
         }
     }
     
@@ -884,13 +884,13 @@ public class PanelPlayer : NetworkBehaviour
         }
         
         NetworkServer.spawned.TryGetValue(objNetId, out NetworkIdentity identity);
-        GameObject networkIdentity = identity != null ? identity.gameObject : null;
-        if (networkIdentity != null)
+        GameObject networkObject = identity != null ? identity.gameObject : null;
+        if (networkObject != null)
         {
             Debug.Log("есть игрок");
             string sender = GetComponent<PlayerNick>().nick;
-            string receiver = networkIdentity.GetComponent<PlayerNick>().nick;
-            StartCoroutine(CrtSendMoney(sender, receiver,sum, objNetId, networkIdentity));
+            string receiver = networkObject.GetComponent<PlayerNick>().nick;
+            StartCoroutine(CrtSendMoney(sender, receiver,sum, objNetId, networkObject));
         }
         else
         {
@@ -903,8 +903,8 @@ public class PanelPlayer : NetworkBehaviour
     {
         Debug.Log("лайк");
         NetworkServer.spawned.TryGetValue(objNetId, out NetworkIdentity identity);
-        GameObject networkIdentity = identity != null ? identity.gameObject : null;
-        if (networkIdentity != null)
+        GameObject networkObject = identity != null ? identity.gameObject : null;
+        if (networkObject != null)
         {
             RpcSendLike(objNetId);
         }

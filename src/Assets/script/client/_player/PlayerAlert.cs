@@ -62,14 +62,14 @@ public class PlayerAlert : NetworkBehaviour
             alertTransform = alertObj.GetComponent<RectTransform>();
 
 
-            TMPro.TextMeshProUGUI TMP = alertObj.transform.GetChild(0).GetComponent<TMPro.TextMeshProUGUI>(); // Выставляем значение уведомления
+            TMPro.TextMeshProUGUI textAlert = alertObj.transform.GetChild(0).GetComponent<TMPro.TextMeshProUGUI>(); // Выставляем значение уведомления
 
             // Устанавливаем отправителя
-            TMP.text = "Новое сообщение от игрока " + ot_kogo_sms;
+            textAlert.text = "Новое сообщение от игрока " + ot_kogo_sms;
 
             // Назначение функционала кнопки в уведомлении
-            Button but = alertObj.GetComponent<Button>();
-            but.onClick.AddListener(()=>{ GetComponent<PlayerLS>().OpenPerepiska(ot_kogo_sms, false); Destroy(alertObj); });
+            Button button = alertObj.GetComponent<Button>();
+            button.onClick.AddListener(()=>{ GetComponent<PlayerLS>().OpenPerepiska(ot_kogo_sms, false); Destroy(alertObj); });
 
             Vector2 position = new Vector2(0, screenHeight / 2 + spawn_distance); // Устанавливаем начальную позицию тревожного окна
             alertTransform.anchoredPosition = position;
@@ -98,9 +98,9 @@ public class PlayerAlert : NetworkBehaviour
             GameObject alertObj = Instantiate(alertPrefab, canvas.transform); // Создаем объект тревожного окна из префаба
             alertTransform = alertObj.GetComponent<RectTransform>();
 
-            TMPro.TextMeshProUGUI TMP = alertObj.transform.GetChild(0).GetComponent<TMPro.TextMeshProUGUI>(); // Выставляем значение уведомления
+            TMPro.TextMeshProUGUI textAlert = alertObj.transform.GetChild(0).GetComponent<TMPro.TextMeshProUGUI>(); // Выставляем значение уведомления
 
-            TMP.text = text_alert;
+            textAlert.text = text_alert;
 
             Vector2 position = new Vector2(0, screenHeight / 2 + spawn_distance); // Устанавливаем начальную позицию тревожного окна
             alertTransform.anchoredPosition = position;

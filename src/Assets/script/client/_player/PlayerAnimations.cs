@@ -21,8 +21,8 @@ public class PlayerAnimations : MonoBehaviour
         panel_animations = parent_buttons_animations;
 
         // Обниматься
-        Button but1 = parent_buttons_animations.GetChild(0).GetComponent<Button>();
-        but1.onClick.AddListener(() =>
+        Button buttonObnimanie = parent_buttons_animations.GetChild(0).GetComponent<Button>();
+        buttonObnimanie.onClick.AddListener(() =>
         {
             if (!GetComponent<Animator>().GetBool("obnimanie"))
             {
@@ -36,8 +36,8 @@ public class PlayerAnimations : MonoBehaviour
         });
 
         // Танцевать
-        Button but2 = parent_buttons_animations.GetChild(1).GetComponent<Button>();
-        but2.onClick.AddListener(() =>
+        Button buttonDance = parent_buttons_animations.GetChild(1).GetComponent<Button>();
+        buttonDance.onClick.AddListener(() =>
         {
             if (!GetComponent<Animator>().GetBool("dance"))
             {

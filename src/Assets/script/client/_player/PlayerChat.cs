@@ -49,10 +49,10 @@ public class PlayerChat : NetworkBehaviour
             GameObject obj = System.Array.Find(scene.GetRootGameObjects(), obj => obj.name == "ManagerNaznacheniya");
             if (obj != null)
             {
-                ManagerNaznacheniya ID = obj.GetComponent<ManagerNaznacheniya>();
-                inputChat = ID.inputChat;
-                buttonSendChat = ID.buttonSendChat;
-                panelChat = ID.panelChat;
+                ManagerNaznacheniya managerNaz = obj.GetComponent<ManagerNaznacheniya>();
+                inputChat = managerNaz.inputChat;
+                buttonSendChat = managerNaz.buttonSendChat;
+                panelChat = managerNaz.panelChat;
                 load = true;
 
                 if (isLocalPlayer)

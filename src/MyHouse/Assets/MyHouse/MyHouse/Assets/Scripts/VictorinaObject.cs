@@ -202,11 +202,11 @@ public class VictorinaObject : NetworkBehaviour
 
     private IEnumerator GetVopros()
     {
-        string domen = NetManager.CustomNetworkManager.singleton.domen + "/victorina2.php";
+        string url = NetManager.CustomNetworkManager.singleton.domen + "/victorina2.php";
 
         WWWForm form = new WWWForm();
 
-        using (UnityWebRequest request = UnityWebRequest.Post(domen, form))
+        using (UnityWebRequest request = UnityWebRequest.Post(url, form))
         {
             yield return request.SendWebRequest();
             if (request.result == UnityWebRequest.Result.Success)
@@ -227,11 +227,11 @@ public class VictorinaObject : NetworkBehaviour
                         // Выбираем первого игрока (с наибольшим счетом)
                         string topPlayer = topPlayers[0].Key;
                         int topScore = topPlayers[0].Value;
-                        NetManager.ConnectIgroka player_netid = NetManager.CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(r => r.nick == topPlayer);
+                        NetManager.ConnectIgroka player = NetManager.CustomNetworkManager.singleton.spisok_connectov.FirstOrDefault(r => r.nick == topPlayer);
 
-                        if(player_netid != null)
+                        if(player != null)
                         {
-                            StartCoroutine(CrtPlusMoney(topPlayer, 100, player_netid.player_object));
+                            StartCoroutine(CrtPlusMoney(topPlayer, 100, player.player_object));
                         }
                         else
                         {
@@ -282,22 +282,22 @@ public class VictorinaObject : NetworkBehaviour
     }
     IEnumerator CrtPlusMoney(string nick, int reward, GameObject winner)
     {
-        string domen = NetManager.CustomNetworkManager.singleton.domen + "/request.php";
+        string url = NetManager.CustomNetworkManager.singleton.domen + "/request.php";
         WWWForm form = new WWWForm();
         form.AddField("nick", 1);
         form.AddField("plus_money", reward);
         form.AddField("nickname", nick);
-        using (UnityWebRequest www = UnityWebRequest.Post(domen, form))
+        using (UnityWebRequest www = UnityWebRequest.Post(url, form))
         {
             yield return www.SendWebRequest();
             if (www.result == UnityWebRequest.Result.Success)
             {
-                string[] text1 = www.downloadHandler.text.Split(':');
-                if (text1[0] == "1" && winner != null)
+                string[] info = www.downloadHandler.text.Split(':');
+                if (info[0] == "1" && winner != null)
                 {
                     //win;money
-                    winner.GetComponent<Money>().money = int.Parse(text1[2]);
-                    winner.GetComponent<Money>().RpcUpdateMoney(text1[2]);
+                    winner.GetComponent<Money>().money = int.Parse(info[2]);
+                    winner.GetComponent<Money>().RpcUpdateMoney(info[2]);
                     winner.GetComponent<PlayerAlert>().RpcAlert("text:Вы победили в викторине! (+100 <size=200%><sprite name=\"coin\"></SIZE>)");
 
                 }
