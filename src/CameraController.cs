@@ -94,8 +94,6 @@ public class CameraController : MonoBehaviour
         {
             isZooming = false;
         }
-        return;
-
     }
     bool AreAllTouchesNotOverUI()
     {

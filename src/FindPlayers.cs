@@ -92,7 +92,7 @@ public class FindPlayers : NetworkBehaviour
         this.chast_nicka = chast_nicka = chast_nicka.Trim().Replace("а", "a").Replace("о", "o").Replace("е", "e")
             .Replace("с", "c").Replace("р", "p").Replace("у", "y").Replace("А", "A").Replace("В", "B")
         .Replace("Т", "T").Replace("В", "B").Replace("О", "O").Replace("Р", "P").Replace("М", "M")
-        .Replace("Н", "H").Replace("К", "K").Replace("Е", "E").Replace("С", "C");;
+        .Replace("Н", "H").Replace("К", "K").Replace("Е", "E").Replace("С", "C");
 
         CmdFindPlayers(chast_nicka, filter_country, filter_hobbi);
     }

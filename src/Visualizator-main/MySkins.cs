@@ -454,8 +454,7 @@ public class MySkins : NetworkBehaviour
 
 
             //современные волосы
-            Rect fullTextureRectHairSovremen = leftHalfRect;
-            Sprite fullTextureSpriteHairSovremen = Sprite.Create(texture, fullTextureRectHairSovremen, new Vector2(0.5f, 0.5f), 100f);
+            Sprite fullTextureSpriteHairSovremen = Sprite.Create(texture, leftHalfRect, new Vector2(0.5f, 0.5f), 100f);
 
 
             item_skin_new.transform.GetChild(18).gameObject.SetActive(true);
@@ -463,8 +462,7 @@ public class MySkins : NetworkBehaviour
 
 
             //и дореволюционные волосы
-            Rect fullTextureRectHairStrogie = rightHalfRect;
-            Sprite fullTextureSpriteHairStrogie = Sprite.Create(texture, fullTextureRectHairStrogie, new Vector2(0.5f, 0.5f), 100f);
+            Sprite fullTextureSpriteHairStrogie = Sprite.Create(texture, rightHalfRect, new Vector2(0.5f, 0.5f), 100f);
 
 
             item_skin_new.transform.GetChild(19).gameObject.SetActive(true);
@@ -511,7 +509,7 @@ public class MySkins : NetworkBehaviour
     [TargetRpc]
     public void RpcGetImage(byte[] fileData, string id_image, string type)
     {
-        string nameImage = id_image.ToString() + ".png";
+        string nameImage = id_image + ".png";
         
 
         // Проверяем, существует ли уже скин

@@ -208,8 +208,7 @@ public class FindParaObject : NetworkBehaviour
             cardStates.Add($"{card.cardValue}:{(card.isNaidena ? 1 : 0)}");
         }
 
-        string cardStatesString = string.Join("/", cardStates);
-        return cardStatesString;
+        return string.Join("/", cardStates);
     }
     
     [ClientRpc]

@@ -110,9 +110,7 @@ namespace NetManager
             float x = (i * x_iso) - (j * x_iso);
             float y = -(i * y_iso) - (j * y_iso);
             var spawnPosition = new Vector3(x, y, 0f);
-            GameObject casino_object = null;
-
-            casino_object = Instantiate(casino_object_prefab, spawnPosition, Quaternion.identity);
+            GameObject casino_object = Instantiate(casino_object_prefab, spawnPosition, Quaternion.identity);
             casino_object.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
             NetworkServer.Spawn(casino_object);
             new_room_casino.network_objectes.Add(casino_object);
@@ -126,9 +124,7 @@ namespace NetManager
             x = (i * x_iso) - (j * x_iso);
             y = -(i * y_iso) - (j * y_iso);
             spawnPosition = new Vector3(x, y, 0f);
-            GameObject find_para_object = null;
-
-            find_para_object = Instantiate(find_para_object_prefab, spawnPosition, Quaternion.identity);
+            GameObject find_para_object = Instantiate(find_para_object_prefab, spawnPosition, Quaternion.identity);
             find_para_object.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
             NetworkServer.Spawn(find_para_object);
             new_room_casino.network_objectes.Add(find_para_object);
@@ -142,9 +138,7 @@ namespace NetManager
             x = (i * x_iso) - (j * x_iso);
             y = -(i * y_iso) - (j * y_iso);
             spawnPosition = new Vector3(x, y, 0f);
-            GameObject viktorina_object = null;
-
-            viktorina_object = Instantiate(viktorina_prefab, spawnPosition, Quaternion.identity);
+            GameObject viktorina_object = Instantiate(viktorina_prefab, spawnPosition, Quaternion.identity);
             viktorina_object.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
             NetworkServer.Spawn(viktorina_object);
             new_room_casino.network_objectes.Add(viktorina_object);
@@ -158,9 +152,7 @@ namespace NetManager
             x = (i * x_iso) - (j * x_iso);
             y = -(i * y_iso) - (j * y_iso);
             spawnPosition = new Vector3(x, y, 0f);
-            GameObject english_object = null;
-
-            english_object = Instantiate(english_prefab, spawnPosition, Quaternion.identity);
+            GameObject english_object = Instantiate(english_prefab, spawnPosition, Quaternion.identity);
             english_object.GetComponent<NetworkMatch>().matchId = new System.Guid(network_id_room, 0, 0, new byte[8]);
             NetworkServer.Spawn(english_object);
             new_room_casino.network_objectes.Add(english_object);
@@ -869,7 +861,7 @@ namespace NetManager
                 MinusPlayerInRoom(playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().current_room_id);
 
 
-                playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().current_room_id = room_casino.network_id; ;
+                playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().current_room_id = room_casino.network_id;
                 playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().current_room_owner = "casino";
                 playerToAdd.player_object.GetComponent<SkinHR>().visible = true;
                 playerToAdd.player_object.GetComponent<ToggleSpisokRoom>().SuccessChangeRoom(room_casino.network_id, "casino");

@@ -20,7 +20,7 @@ public class SelectHobbies : MonoBehaviour
         new_hobbies = my_hobbies;
         // Получаем ссылки на родительские контейнеры
         selectedHobbiesParent = transform.GetChild(1);
-        availableHobbiesParent = transform.GetChild(2).GetChild(0); ;
+        availableHobbiesParent = transform.GetChild(2).GetChild(0);
 
         // Заполняем список выбранных хобби
         if(my_hobbies != "")

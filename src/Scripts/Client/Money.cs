@@ -27,9 +27,6 @@ public class Money : NetworkBehaviour
     public void RpcUpdateMoney(string new_money)
     {
         TextMeshProUGUI textMoney = GameObject.Find("TextMoney").GetComponent<TextMeshProUGUI>();
-        int new_moneyInt = int.Parse(new_money);
-        int old_money = int.Parse(textMoney.text);
-
         textMoney.text = new_money;
     }
     [TargetRpc]

@@ -380,7 +380,7 @@ public class ShopSkins : NetworkBehaviour
 
     [TargetRpc]
     public void RpcGetImage(byte[] fileData, string id_image, string type) {
-        string imageLink = id_image.ToString() + ".png";
+        string imageLink = id_image + ".png";
 
         var directory = Path.Combine(Application.persistentDataPath, folder_for_skins_android, type);
 

@@ -114,7 +114,6 @@ public class CasinoObject : NetworkBehaviour
         }
 
         panel_mini_game.transform.GetChild(2).GetComponent<Button>().onClick.RemoveAllListeners();
-        if (!string.IsNullOrEmpty(panel_mini_game.transform.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text)) { int.TryParse(panel_mini_game.transform.GetChild(3).GetChild(1).GetComponent<TMP_InputField>().text, out _); }
         Debug.Log("ставка");
         panel_mini_game.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(()=> CmdInteractivCasino(
                 NetworkClient.localPlayer.gameObject.GetComponent<NetworkIdentity>().netId,
@@ -348,7 +347,6 @@ public class CasinoObject : NetworkBehaviour
             }
             else if (player1 != null && player2 == null)
             {
-                stavka = stavka;
                 if (player1 != player)
                 {
                     player2 = player;

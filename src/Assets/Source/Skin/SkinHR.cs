@@ -161,9 +161,7 @@ public class SkinHR : NetworkBehaviour
 
     public string GetStringAvatarSkin()
     {
-        string itog = string.Format("jackets-{0}/trousers-{1}/hats-{2}/eyes-{3}/hairs-{4}", id_jacket, id_trousers, id_hats, id_eyes, id_hairs);
-
-        return itog;
+        return string.Format("jackets-{0}/trousers-{1}/hats-{2}/eyes-{3}/hairs-{4}", id_jacket, id_trousers, id_hats, id_eyes, id_hairs);
     }
 
     public void CreateSkinPolniyRost(GameObject maneken_player, string string_avatarka)
@@ -512,8 +510,7 @@ public class SkinHR : NetworkBehaviour
         if (fileData != null && fileData.Length > 0)
         {
 
-            string prefix_image_name = id_image.ToString();
-            string nameImage = prefix_image_name + ".png";
+            string nameImage = id_image + ".png";
 
             string destinationDirectoryPath = Path.Combine(Application.persistentDataPath, "skins", type);
 

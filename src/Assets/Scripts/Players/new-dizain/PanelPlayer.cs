@@ -656,10 +656,8 @@ public class PanelPlayer : NetworkBehaviour
     public void RpcOpenSpisokPlayer(string spisok_player, string nick, string type_spisok_player)
     {
         Debug.Log(spisok_player);
-        GameObject _prefab_panel_spisok_player = prefab_panel_spisok_player;
-        
         GameObject new_spisok_player =
-            Instantiate(_prefab_panel_spisok_player, parent_profile_panel.transform);
+            Instantiate(prefab_panel_spisok_player, parent_profile_panel.transform);
         string prefix = "";
         if (type_spisok_player == "friends")
         {
@@ -761,10 +759,8 @@ public class PanelPlayer : NetworkBehaviour
     public void RpcOpenSpisokPodarkov(string komu, string spisok_podarkov)
     {
         Debug.Log("ПОДАРКИ ИГРОКА " + komu + ": " + spisok_podarkov);
-        GameObject _prefab_panel_spisok_podarkov = prefab_panel_spisok_podarkov;
-        
         GameObject new_spisok_podarkov =
-            Instantiate(_prefab_panel_spisok_podarkov, parent_profile_panel.transform);
+            Instantiate(prefab_panel_spisok_podarkov, parent_profile_panel.transform);
         
 
         new_spisok_podarkov.transform.GetChild(2).GetComponent<Button>().onClick.AddListener(() =>
@@ -917,7 +913,7 @@ public class PanelPlayer : NetworkBehaviour
         GameObject networkObject = identity != null ? identity.gameObject : null;
         if (networkObject != null)
         {
-            Vector3 worldPosition = gameObject.transform.position + new Vector3(0f,23+0,0);
+            Vector3 worldPosition = gameObject.transform.position + new Vector3(0f,23,0);
             Vector3 target = networkObject.transform.position + new Vector3(0f,23,0);
             float height = 15;
             GameObject projectile = Instantiate(prefab_like, worldPosition, Quaternion.identity);
@@ -975,7 +971,7 @@ public class PanelPlayer : NetworkBehaviour
         if (networkObject != null)
         {
             Debug.Log("Передали деньги игроку: " + networkObject.GetComponent<PlayerNick>().nick);
-            Vector3 worldPosition = gameObject.transform.position + new Vector3(0f,23+0,0);
+            Vector3 worldPosition = gameObject.transform.position + new Vector3(0f,23,0);
             Vector3 target = networkObject.transform.position + new Vector3(0f,23,0);
         
 

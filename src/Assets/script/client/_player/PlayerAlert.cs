@@ -56,7 +56,7 @@ public class PlayerAlert : NetworkBehaviour
             }
 
             GameObject alertObj = Instantiate(alertPrefab, canvas.transform);
-            alertObj.transform.GetChild(1).transform.gameObject.SetActive(true); // включаем аватарку
+            alertObj.transform.GetChild(1).gameObject.SetActive(true); // включаем аватарку
             StartCoroutine(GetComponent<SkinHR>().CreateAvatarkaCoroutine(alertObj.transform.GetChild(2).GetComponent<RawImage>(), parts[2]));
 
             alertTransform = alertObj.GetComponent<RectTransform>();

@@ -79,7 +79,7 @@ public class PlayerChat : NetworkBehaviour
             // Проверка на то, что там есть запрещенные команды <> типо у вас надпись отображается иногда в чате, значит заключена в скобки угловые, а он, че, защита
             if (!(message.Contains("<") || message.Contains(">")))
             {
-                string nick = new string("");
+                string nick = "";
 
                 if(GetComponent<SkinHR>().visible == true)
                     nick = GetComponent<PlayerNick>().nick;

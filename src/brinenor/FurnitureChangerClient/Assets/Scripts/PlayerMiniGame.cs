@@ -22,7 +22,7 @@ public class PlayerMiniGame : NetworkBehaviour
             RpcOtvetMiniGame("Список ожидания пуст");
         } else if (mini_game_manager.player1 != null && mini_game_manager.player2 == null)
         {
-            RpcOtvetMiniGame($"{mini_game_manager.player1.GetComponent<PlayerNick>().nick.ToString()} ожидает второго игрока | Ставка: {mini_game_manager.stavka} Победитель получит: {mini_game_manager.stavka * 2}");
+            RpcOtvetMiniGame($"{mini_game_manager.player1.GetComponent<PlayerNick>().nick} ожидает второго игрока | Ставка: {mini_game_manager.stavka} Победитель получит: {mini_game_manager.stavka * 2}");
         }
     }
 
@@ -163,7 +163,7 @@ public class PlayerMiniGame : NetworkBehaviour
                         }
                         mini_game_manager.player1 = null;
                         mini_game_manager.player2 = null;
-                        NewInfoMiniGame(0, $"Список ожидания пуст");
+                        NewInfoMiniGame(0, "Список ожидания пуст");
                     }
                 }
 

@@ -242,7 +242,6 @@ public class VictorinaObject : NetworkBehaviour
                     }
                 }
                 
-                otvet = dataArray[1];
                 //скрыть часть ответа
                 otvet = dataArray[1].Trim();
                 string maskedString;
