@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>J20 find the pairs, J21 quiz, J22 English game: the casino room's tables, tapped and played.</summary>
+    /// <summary>Find the pairs, the quiz and the English game: the casino room's tables, tapped and played.</summary>
     public class CardsQuizEnglishTests
     {
         const int FindPara = 1, Quiz = 2, English = 3;   // the casino room's network objects

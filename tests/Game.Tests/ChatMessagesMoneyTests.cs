@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J7 chat, J8 private messages and alerts, J12 gold transfer and like, J13 rich rating
+    // Chat, private messages and alerts, gold transfer and like, the rich rating
     public class ChatMessagesMoneyTests
     {
         /// <summary>The game server's skin pictures (c:\Skins\type\1.png beside it): blank 32×16 PNGs.</summary>

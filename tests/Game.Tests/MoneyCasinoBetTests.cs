@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>J18 daily reward and gold, J19 casino table, J23 room bet game.</summary>
+    /// <summary>Daily reward and gold, the casino table, the room bet game.</summary>
     public class MoneyCasinoBetTests
     {
         static string GoldText { get { return GameObject.Find("TextMoney").GetComponent<TextMeshProUGUI>().text; } }

@@ -1,4 +1,4 @@
-// J9 profile, J10 edit profile, J11 gifts, J14 find players, as Alice uses them; the others sign in from other devices.
+// Profile, edit profile, gifts and find players, as Alice uses them; the others sign in from other devices.
 using System.Collections.Generic;
 using System.Linq;
 using Mirror;

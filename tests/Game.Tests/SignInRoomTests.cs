@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // J2 sign-in and registration, J3 room map, J4 disconnect
+    // Sign-in and registration, the room map, disconnect
     public class SignInRoomTests
     {
         const float W = 11.27f * 0.5f, H = 5.37f * 0.5f;   // half a tile of IsoTileGenerator.tileSize

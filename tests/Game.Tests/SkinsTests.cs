@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>J15 my skins, J16 skin shop, J17 skins shown; the game server reads c:\Skins\ under the working folder.</summary>
+    /// <summary>My skins, the skin shop, skins shown on players; the game server reads c:\Skins\ under the working folder.</summary>
     public class SkinsTests : IDisposable
     {
         public void Dispose() { File.Delete("outside.png"); }

@@ -1,4 +1,4 @@
-// J24 tutorial, J25 movement and camera, J26 animations, J27 game start wiring, J28 small scene scripts.
+// Tutorial, movement and camera, animations, the game start wiring, the small scene scripts.
 using System.Collections.Generic;
 using System.Linq;
 using Dissonance;
