@@ -567,7 +567,7 @@ public class FindParaObject : NetworkBehaviour
         private FindParaObject cardGame;
         public bool isOtkrita;
         public bool isNaidena;
-        public int index;  // Новый параметр для индекса карты
+        public int index;  // Индекс карты в колоде
 
         public Card(int value, Button btn, FindParaObject game, int idx)
         {
